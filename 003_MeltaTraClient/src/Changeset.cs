@@ -1,0 +1,449 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace MeltaTra.Client
+{
+    /// <summary>
+    /// Walks a changesets query through its own copy of the handle. With no workspace each row
+    /// becomes a SubmittedChangeset; with a workspace the query's change type picks the class.
+    /// </summary>
+    public class ChangesetEnum : IEnumerator, IDisposable
+    {
+        private Changeset m_oCurrent;
+        private Stream m_oStream;
+        private Workspace m_oWorkspace;
+        private Repository m_oRepository;
+        private IntPtr m_tChangesetsQueryHandle;
+        private SDK.TPCMWSChangesType m_tType;
+        /// <summary>
+        /// Streams already resolved by id during this enumeration.
+        /// </summary>
+        private Dictionary<uint, Stream> m_mapStreams;
+        private bool m_bDisposed;
+
+        internal ChangesetEnum(Stream oStream, Workspace oWorkspace, Repository oRepos, IntPtr tChangesetsQueryHandle, SDK.TPCMWSChangesType tType)
+        {
+            m_oStream = oStream;
+            m_oWorkspace = oWorkspace;
+            m_oRepository = oRepos;
+            // Owned copy, destroyed in Dispose; the collection's handle is left alone.
+            m_tChangesetsQueryHandle = SDK.PCM_CopyChangesetsQueryHandle(tChangesetsQueryHandle);
+            m_tType = tType;
+            m_oCurrent = null;
+            m_mapStreams = new Dictionary<uint,Stream>();
+        }
+
+        ~ChangesetEnum()
+        {
+            Dispose(false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool bDisposing)
+        {
+            if (!m_bDisposed)
+            {
+                if (m_tChangesetsQueryHandle != IntPtr.Zero)
+                {
+                    SDK.PCM_DestroyChangesetsQueryHandle(m_tChangesetsQueryHandle);
+                    m_tChangesetsQueryHandle = IntPtr.Zero;
+                }
+
+                m_bDisposed = true;
+            }
+        }
+
+        public object Current
+        {
+            get
+            {
+                if (m_oCurrent == null)
+                    MoveNext();
+
+                return m_oCurrent;
+            }
+        }
+
+        public bool MoveNext()
+        {
+            SDK.TChangeset tChange = new SDK.TChangeset();
+            SDK.TPCMReturnCode t;
+
+            if (m_oCurrent == null)
+                t = SDK.PCM_GetFirstChangeset(Connection.Handle, m_tChangesetsQueryHandle, ref tChange);
+            else
+                t = SDK.PCM_GetNextChangeset(Connection.Handle, m_tChangesetsQueryHandle, ref tChange);
+
+            Connection.HandleExceptions();
+            if (t == SDK.TPCMReturnCode.RC_OK)
+            {
+                // No workspace means a stream or repository query. If no stream was given, it is
+                // resolved from the repository by the row's stream id and may stay null if the
+                // repository has no such stream.
+                if (m_oWorkspace == null)
+                {
+                    if (m_oStream == null)
+                    {
+                        if (m_mapStreams.ContainsKey(tChange.nStreamId))
+                        {
+                            m_oStream = m_mapStreams[tChange.nStreamId];
+                        }
+                        else if (m_oRepository != null)
+                        {
+                            m_oStream = m_oRepository.Streams.ById(tChange.nStreamId);
+                            if (m_oStream != null)
+                                m_mapStreams.Add(tChange.nStreamId, m_oStream);
+                        }
+                    }
+
+                    m_oCurrent = new SubmittedChangeset(tChange, m_oStream);
+                }
+                else
+                {
+                    switch (m_tType)
+                    {
+                        case SDK.TPCMWSChangesType.pcmWSLocalChanges:
+                            {
+                                m_oCurrent = new LocalChangeset(tChange, m_oWorkspace);
+                                break;
+                            }
+                        case SDK.TPCMWSChangesType.pcmWSIntegChanges:
+                            {
+                                m_oCurrent = new IntegChangeset(tChange, m_oWorkspace);
+                                break;
+                            }
+                    }
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+
+        public void Reset()
+        {
+            m_oCurrent = null;
+        }
+
+        /// <summary>
+        /// Order matters: a given stream wins, then the repository, then the workspace's stream.
+        /// With none of them set this is null and MoveNext would throw.
+        /// </summary>
+        private Connection Connection
+        {
+            get
+            {
+                if (m_oStream != null)
+                    return m_oStream.Repository.Connection;
+                else if (m_oRepository != null)
+                    return m_oRepository.Connection;
+                else if (m_oWorkspace != null)
+                    return m_oWorkspace.Stream.Repository.Connection;
+                else
+                    return null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Snapshot of one native changeset record plus the stream or workspace it came from; exactly
+    /// one of them is expected to be set.
+    /// </summary>
+    public class Changeset
+    {
+        internal SDK.TChangeset m_tChange;
+        private SDK.TPCMWSChangesType m_tType;
+        private Stream m_oStream;
+        private Workspace m_oWorkspace;
+        
+        internal Changeset(SDK.TChangeset tChange, Stream oStream, Workspace oWorkspace, SDK.TPCMWSChangesType tType)
+        {
+            m_tChange = tChange;
+            m_oStream = oStream;
+            m_oWorkspace = oWorkspace;
+			m_tType = tType;
+        }
+
+        public uint Id           { get { return m_tChange.nId; } }
+        public string IdString   { get { return m_tChange.strId; } }
+        public uint ClientId     { get { return m_tChange.nClientId; } }
+        public uint RefNo        { get { return m_tChange.nRefNo; } }
+        public Stream Stream     { get { return m_oStream; } }
+        public Workspace Workspace { get { return m_oWorkspace; } }
+        public DateTime Timestamp { get { return new DateTime(m_tChange.oTimestamp.nYear, m_tChange.oTimestamp.nMonth, m_tChange.oTimestamp.nDay, m_tChange.oTimestamp.nHour, m_tChange.oTimestamp.nMinute, m_tChange.oTimestamp.nSecond); } }
+        public string Description { get { return m_tChange.strDescription; } }
+        public string BriefDescription { get { return m_tChange.strBriefDescription; } }
+        public string ClientName { get { return m_tChange.strClientName; } }
+
+        /// <summary>
+        /// A mapping id of 0 marks the change that created the stream.
+        /// </summary>
+        public bool IsStreamCreationChange { get { return m_tChange.nMappingId == 0; } }
+
+		public bool IsMergeChange { get { return m_tChange.bIsMergeChange; } }
+
+        /// <summary>
+        /// Submitted changes are queried by string id, local workspace changes by id, integration
+        /// changes by ref number. Any other workspace change type gives null.
+        /// </summary>
+        public ChangeItems Items
+        {
+            get
+            {
+                if ( m_oWorkspace == null )  // otherwise the ChangeItems constructor blows up
+                    return new ChangeItems(this, m_tChange.strId);
+
+                switch (m_tType)
+                {
+                    case SDK.TPCMWSChangesType.pcmWSLocalChanges:
+                        return new ChangeItems(this, m_tType, m_tChange.nId);
+                    case SDK.TPCMWSChangesType.pcmWSIntegChanges:
+                        return new ChangeItems(this, m_tType, m_tChange.nRefNo);
+                }
+
+                return null;
+            }
+        }
+
+        public ProjectItems LinkedProjectItems
+        {
+            get
+            {
+                return new ProjectItems(this);
+            }
+        }
+
+        /// <summary>
+        /// Null when neither stream nor workspace is set.
+        /// </summary>
+        internal Connection Connection
+        {
+            get
+            {
+                if (m_oStream != null)
+                    return m_oStream.Repository.Connection;
+                else if (m_oWorkspace != null)
+                    return m_oWorkspace.Stream.Repository.Connection;
+                else
+                    return null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Collection view of one changesets query handle. Which constructor ran decides which of
+    /// stream, repository or workspace is set, and only the workspace constructor sets the change
+    /// type.
+    /// </summary>
+    public class Changesets : ICollection, IEnumerable, IDisposable
+    {
+        private Stream m_oStream;
+        private Workspace m_oWorkspace;
+        private Repository m_oRepository;
+        private IntPtr m_tChangesetsQueryHandle;		// the underlying ChangesetsQuery handle
+        private SDK.TPCMWSChangesType m_tType;
+        private bool m_bDisposed;
+
+        protected internal Changesets(Stream oStream)
+        {
+            m_bDisposed = false;
+            m_oStream = oStream;
+            m_tChangesetsQueryHandle = SDK.PCM_CreateChangesetsQueryHandle(m_oStream.Repository.Connection.Handle, m_oStream.Repository.Id, m_oStream.Id);
+            m_oStream.Repository.Connection.HandleExceptions();
+        }
+
+        protected internal Changesets(Stream oStream, string strChangeName)
+        {
+            m_bDisposed = false;
+            m_oStream = oStream;
+            // Looks up a single changeset by name within the stream's repository rather than
+            // listing the stream's changesets.
+            m_tChangesetsQueryHandle = SDK.PCM_CreateChangesetQueryHandleForName(m_oStream.Repository.Connection.Handle, m_oStream.Repository.Id, strChangeName);
+            m_oStream.Repository.Connection.HandleExceptions();
+        }
+
+        protected internal Changesets(Repository oRepos, string strChangeName)
+        {
+            m_bDisposed = false;
+            m_oRepository = oRepos;
+            m_tChangesetsQueryHandle = SDK.PCM_CreateChangesetQueryHandleForName(m_oRepository.Connection.Handle, m_oRepository.Id, strChangeName);
+            m_oRepository.Connection.HandleExceptions();
+        }
+
+        protected internal Changesets(Repository oRepos, uint nChangeId)
+        {
+            m_bDisposed = false;
+            m_oRepository = oRepos;
+            m_tChangesetsQueryHandle = SDK.PCM_CreateChangesetQueryHandleForId(m_oRepository.Connection.Handle, m_oRepository.Id, nChangeId);
+            m_oRepository.Connection.HandleExceptions();
+        }
+
+        internal Changesets(Workspace oWorkspace, SDK.TPCMWSChangesType tType)
+        {
+            m_oWorkspace = oWorkspace;
+            m_tType = tType;
+            m_bDisposed = false;
+            m_tChangesetsQueryHandle = SDK.PCM_CreateWSChangesetsQueryHandle(oWorkspace.Stream.Repository.Connection.Handle, oWorkspace.Handle, tType);
+            oWorkspace.Stream.Repository.Connection.HandleExceptions();
+        }
+
+        ~Changesets()
+        {
+            Dispose(false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        
+        protected virtual void Dispose(bool bDisposing)
+        {
+            if (!m_bDisposed)
+            {
+                if (m_tChangesetsQueryHandle != IntPtr.Zero)
+                {
+                    SDK.PCM_DestroyChangesetsQueryHandle(m_tChangesetsQueryHandle);
+                    m_tChangesetsQueryHandle = IntPtr.Zero;
+                }
+
+                m_bDisposed = true;
+            }
+        }
+
+        /// <summary>
+        /// Same precedence as the enumerator: stream, then repository, then workspace.
+        /// </summary>
+        public Connection Connection
+        {
+            get
+            {
+                if (m_oStream != null)
+                    return m_oStream.Repository.Connection;
+                else if ( m_oRepository != null )
+                    return m_oRepository.Connection;
+                else if ( m_oWorkspace != null )
+                    return m_oWorkspace.Stream.Repository.Connection;
+                else
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Each lookup re-runs the query and scans linearly. A changeset with the given id is
+        /// returned as the first match; no match returns null.
+        /// </summary>
+        public Changeset ById(uint nId)
+        {
+            foreach (Changeset oChange in this)
+            {
+                if (oChange.Id == nId)
+                    return oChange;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Exact, case-sensitive comparison against the string id.
+        /// </summary>
+        public Changeset ByName(string strName)
+        {
+            foreach (Changeset oChange in this)
+            {
+                if (oChange.IdString == strName)
+                    return oChange;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Walks the whole query to reach the final row; null when the query is empty.
+        /// </summary>
+        public Changeset GetLast()
+        {
+            Changeset oChangeset = null;
+
+            foreach (Changeset oChangeTmp in this)
+            {
+                oChangeset = oChangeTmp;
+            }
+
+            return oChangeset;
+        }
+
+        /// <summary>
+        /// The foreach casts every row to LocalChangeset. Use it only on a workspace local-changes
+        /// collection, or the first other row throws InvalidCastException.
+        /// </summary>
+        public LocalChangeset Default
+        {
+            get
+            {
+                foreach (LocalChangeset oChange in this)
+                {
+                    if (oChange.IsDefault)
+                        return oChange;
+                }
+
+                return null;
+            }
+        }
+
+        // ICollection
+        public int Count
+        {
+            get
+            {
+                uint nCount = 0;
+                SDK.PCM_GetChangesetCount(Connection.Handle, ChangesetsQueryHandle, ref nCount);
+                Connection.HandleExceptions();
+                return (int)nCount;
+            }
+        }
+
+        public void CopyTo(System.Array array, int index)
+        {
+        }
+
+        public bool IsSynchronized { get { return true; } }
+        public object SyncRoot { get { return null; } }
+
+        // IEnumerable
+        public IEnumerator GetEnumerator()
+        {
+            return new ChangesetEnum(m_oStream, m_oWorkspace, m_oRepository, ChangesetsQueryHandle, m_tType);
+        }
+
+        /// <summary>
+        /// Guards every use of the handle after Dispose with ObjectDisposedException.
+        /// </summary>
+        private IntPtr ChangesetsQueryHandle
+        {
+            get
+            {
+                if (m_bDisposed)
+                    throw new ObjectDisposedException(ToString());
+
+                return m_tChangesetsQueryHandle;
+            }
+            set
+            {
+                if (m_bDisposed)
+                    throw new ObjectDisposedException(ToString());
+
+                m_tChangesetsQueryHandle = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace MeltaTra.Client
+{
+    /// <summary>
+    /// Currently releases are unimplemented, here in case we want to use them at some point
+    /// </summary>
+    public class Release : ProjectItem
+    {
+        /// <summary>
+        /// Nothing creates a Release yet; the constructor mirrors the other project items.
+        /// </summary>
+        internal Release(SDK.TStreamType tRelease, ProjectItem oParent)
+            : base(tRelease, oParent.Project, oParent.Version, oParent)
+        {
+        }
+
+    }
+}

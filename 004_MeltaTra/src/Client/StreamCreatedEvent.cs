@@ -1,0 +1,62 @@
+using System;
+
+namespace MeltaTra.Client
+{
+  /// <summary>
+  /// Raised after a stream is created.
+  /// </summary>
+  public class StreamCreatedEvent
+  {
+    public Connection Connection;
+    internal string RepositoryName;
+    internal string StreamName;
+    /// <summary>
+    /// The creation date and time.
+    /// </summary>
+    public DateTime DateAndTime;
+
+    public Repository Repository
+    {
+      get
+      {
+        // A newly created repository may not be in the cached list yet.
+        Repository tRepos = this.Connection.Repositories[this.RepositoryName];
+        if(tRepos == null)
+        {
+          // Refreshes, then disconnects and reconnects so the repository list is reloaded; any
+          // state held on the connection is reset as a side effect.
+          this.Connection.RefreshConnection();
+          this.Connection.Disconnect();
+          this.Connection.Connect();
+          tRepos = this.Connection.Repositories[RepositoryName];
+        }
+
+        return tRepos;
+      }
+    }
+
+    public Stream Stream
+    {
+      get
+      {
+        Repository tRepository = this.Repository;
+        if (tRepository != null)
+        {
+          // The stream may be newer than the cached stream list, so it is refreshed once and
+          // looked up again.
+          Stream oStream = tRepository.Streams[StreamName];
+          if(oStream == null)
+          {
+            tRepository.RefreshStreams();
+            oStream = tRepository.Streams[StreamName];
+          }
+
+          return oStream;
+        }
+
+        // Null when the repository still cannot be found after the reconnect.
+        return null;
+      }
+    }
+  }
+}
