@@ -85,7 +85,7 @@ namespace MeltaTra.Client
 
             // Runs after every SDK call, before the return code is looked at.
             Connection.HandleExceptions();
-            if (t == SDK.TPCMReturnCode.RC_OK)
+            if (t == SDK.TPCMReturnCode.pcmSuccess)
             {
                 m_oCurrent = new ChangeItem(m_oChangeset, tItem);
 

@@ -82,7 +82,7 @@ namespace MeltaTra.Client
                 t = SDK.PCM_GetNextChangeset(Connection.Handle, m_tChangesetsQueryHandle, ref tChange);
 
             Connection.HandleExceptions();
-            if (t == SDK.TPCMReturnCode.RC_OK)
+            if (t == SDK.TPCMReturnCode.pcmSuccess)
             {
                 // No workspace means a stream or repository query. If no stream was given, it is
                 // resolved from the repository by the row's stream id and may stay null if the

@@ -43,7 +43,7 @@ namespace MeltaTra.Client
                 t = SDK.PCM_GetNextClientConnection(m_oConnection.Handle, ref tUser);
 
             m_oConnection.HandleExceptions();
-            if (t == SDK.TPCMReturnCode.RC_OK)
+            if (t == SDK.TPCMReturnCode.pcmSuccess)
             {
                 m_oCurrent = new ClientConnection(
                     tUser.strName.ToString(),

@@ -214,7 +214,7 @@ namespace MeltaTra.Client
             // picks between true and false.
             m_oConnection.HandleExceptions();
 
-            if (tResult == SDK.TPCMReturnCode.pcmOK)
+            if (tResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 // Each successful step makes a new PolicySet that shares this connection.
                 m_oCurrent = new PolicySet(m_tPolicySet.nID,
@@ -357,7 +357,7 @@ namespace MeltaTra.Client
             tRet = SDK.PCM_GetFirstPolicy(m_oConnection.Handle, ID, ref tPolicy, ref nContext);
             m_oConnection.HandleExceptions();
 
-            while (tRet == SDK.TPCMReturnCode.pcmOK)
+            while (tRet == SDK.TPCMReturnCode.pcmSuccess)
             {
                 m_arrPolicies.Add(new Policy(tPolicy.strName,
                                                               tPolicy.strDescription,
@@ -419,7 +419,7 @@ namespace MeltaTra.Client
             SDK.TPolicySet tPolicySet = new SDK.TPolicySet();
             SDK.TPCMReturnCode tResult = SDK.PCM_GetPolicySet(m_oConnection.Handle, ref tPolicySet, nID);
             m_oConnection.HandleExceptions();
-            if (tResult == SDK.TPCMReturnCode.pcmOK)
+            if (tResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 PolicySet oPolicySet = new PolicySet(tPolicySet.nID,
                                                                     tPolicySet.nReposID,

@@ -326,9 +326,9 @@ namespace MeltaTra.Client
 
 				foreach (IssueView view in this)
 				{
-					// Only children of type pcmIssueView are descended into, and only the first
-					// matching one is followed. A miss below it returns null.
-					if(view.Name==strParent && view.ViewType == SDK.TPCMIssueViewType.pcmIssueView)
+					// Only folders (pcmIssueviewFolder) are descended into, as only folders hold children,
+					// and only the first matching one is followed. A miss below it returns null.
+					if(view.Name==strParent && view.ViewType == SDK.TPCMIssueViewType.pcmIssueviewFolder)
 					{
                         // recurse to each level in turn
 						return new IssueViews(m_oRepository, view.Id).ByPath(strRemainder);

@@ -133,7 +133,7 @@ namespace MeltaTra.Client
 					{
 						bValidUser = true;
 					}
-					else if(oValidUser.UserType == SDK.TPCMUserType.pcmuserNormal && oValidUser.IsGroup && !oUser.IsGroup)
+					else if(oValidUser.UserType == SDK.TPCMUserType.pcmuserReal && oValidUser.IsGroup && !oUser.IsGroup)
 					{
 						// a user is valid when it belongs to a valid group
 						foreach(UInt32 nGroupId in oUser.Groups)

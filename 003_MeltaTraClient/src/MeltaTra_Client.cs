@@ -40,7 +40,7 @@ namespace MeltaTra.Client {
 			// SDK errors are raised here first, so a non-OK code below is read only as the end of
 			// the results.
 			m_oProject.Repository.Connection.HandleExceptions();
-			if(tRetCode == SDK.TPCMReturnCode.pcmOK) {
+			if(tRetCode == SDK.TPCMReturnCode.pcmSuccess) {
 				// Setting the current item before the type check means the next call uses GetNext,
 				// even when this row is then skipped.
 				m_oCurrent = new Version(tNext, m_oProject);
@@ -102,7 +102,7 @@ namespace MeltaTra.Client {
 				tRetCode = SDK.PCM_GetNextStreamType(this.Connection.Handle, m_tQueryHandle, ref tNext);
 			}
 			this.Connection.HandleExceptions();
-			if(tRetCode == SDK.TPCMReturnCode.pcmOK) {
+			if(tRetCode == SDK.TPCMReturnCode.pcmSuccess) {
 				if(tNext.tType == SDK.TStreamDataType.pcmStreamTypeProject) {
 					m_oCurrent = new Project(tNext, m_oRepos);
 					return true;
@@ -158,7 +158,7 @@ namespace MeltaTra.Client {
 				tRetCode = SDK.PCM_GetNextStreamType(m_oVersion.Project.Repository.Connection.Handle, m_tQueryHandle, ref tNext);
 			}
 			m_oVersion.Project.Repository.Connection.HandleExceptions();
-			if(tRetCode == SDK.TPCMReturnCode.pcmOK) {
+			if(tRetCode == SDK.TPCMReturnCode.pcmSuccess) {
 				m_oCurrent = new Task(tNext, m_oVersion);
 				if(tNext.tType == SDK.TStreamDataType.pcmStreamTypeTask) {
 					return true;

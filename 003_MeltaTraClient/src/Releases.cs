@@ -43,7 +43,7 @@ namespace MeltaTra.Client
             // OK gives null.
             SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(m_oParent.Repository.Connection.Handle, GetQueryHandle(), ref tType);
             m_oParent.Repository.Connection.HandleExceptions();
-            if (nResult == SDK.TPCMReturnCode.pcmReturnOK)
+            if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 Release oNew = new Release(tType, m_oParent);
                 oNew.CreateStream();

@@ -117,7 +117,7 @@ namespace MeltaTra.Client
 
       SDK.TPCMReturnCode errCode = SDK.PCM_GetStreamTypeByID(Connection.Handle, m_nId, nItemID, ref sBaseInfo);
       this.Connection.HandleExceptions();
-      if (errCode == SDK.TPCMReturnCode.pcmOK)
+      if (errCode == SDK.TPCMReturnCode.pcmSuccess)
       {
         ProjectItem oParent = null;
         if (sBaseInfo.nProjectId > 0)
@@ -421,7 +421,7 @@ namespace MeltaTra.Client
         tRet = SDK.PCM_GetFirstStream(m_oConnection.Handle, Id, ref tContext, ref tStream);
         m_oConnection.HandleExceptions();
 
-        while (tRet == SDK.TPCMReturnCode.pcmOK)
+        while (tRet == SDK.TPCMReturnCode.pcmSuccess)
         {
           m_arrStreams.Add(new Stream(tStream.nId,
                                                     tStream.nParentId,
@@ -460,7 +460,7 @@ namespace MeltaTra.Client
 
         tRet = SDK.PCM_GetFirstWorkspace(m_oConnection.Handle, m_tHandle, ref nContext, ref tWorkspace);
         m_oConnection.HandleExceptions();
-        while (tRet == SDK.TPCMReturnCode.pcmOK)
+        while (tRet == SDK.TPCMReturnCode.pcmSuccess)
         {
           m_arrWorkspaces.Add(new Workspace(this, tWorkspace));
 
@@ -573,7 +573,7 @@ namespace MeltaTra.Client
     {
       SDK.TPCMReturnCode tResult = SDK.PCM_CreateRepository(m_oConnection.Handle, strName);
       m_oConnection.HandleExceptions();
-      if (tResult == SDK.TPCMReturnCode.pcmOK)
+      if (tResult == SDK.TPCMReturnCode.pcmSuccess)
       {
         m_oConnection.RefreshConnection();
         return m_oConnection.Repositories.ByName(strName);

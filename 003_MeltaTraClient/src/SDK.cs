@@ -85,6 +85,16 @@ namespace MeltaTra.Client
 		internal const int PCM_CONNOPT_USE_USERDB = 2;
 
 		/// <summary>
+		/// SDK option bits for nOptions, the default of every Connection constructor.
+		/// pcmsdkoptionMessageCB (4) has a bit of its own beside the PCM_CONNOPT_ bits and asks for
+		/// messages through the callback set with PCM_SetMessageCB.
+		/// </summary>
+		public enum TPCMSDKOptions
+		{
+			pcmsdkoptionMessageCB = 0x0004
+		}
+
+		/// <summary>
 		/// Filled by PCM_GetConnectionDetails. The field order and types must match the native
 		/// struct exactly, since it is passed by reference and written in place.
 		/// </summary>

@@ -182,7 +182,7 @@ namespace MeltaTra.Client
             }
             // HandleExceptions runs whatever the return code, before the result is tested.
             m_oFile.Stream.Repository.Connection.HandleExceptions();
-            if (nResult == SDK.TPCMReturnCode.pcmReturnOK)
+            if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 m_oCurrent = new StreamFileRev(m_oFile, tType);
             }
@@ -400,7 +400,7 @@ namespace MeltaTra.Client
 
             m_oStream.Repository.Connection.HandleExceptions();
 
-            if (nResult == SDK.TPCMReturnCode.pcmReturnOK)
+            if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 // The child path is the parent path, "/", then the name: "/src" and "lib" give
                 // "/src/lib". An empty parent path gives "/lib".
@@ -604,7 +604,7 @@ namespace MeltaTra.Client
             }
             m_oStream.Repository.Connection.HandleExceptions();
 
-            if (nResult == SDK.TPCMReturnCode.pcmReturnOK)
+            if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 // The full path is the folder path, "/", then the name: "/src" and "a.cs" give
                 // "/src/a.cs".

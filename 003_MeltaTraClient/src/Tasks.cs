@@ -66,7 +66,7 @@ namespace MeltaTra.Client
             // gives null.
             SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(Repository.Connection.Handle, GetQueryHandle(), ref tType);
             Repository.Connection.HandleExceptions();
-            if (nResult == SDK.TPCMReturnCode.pcmReturnOK)
+            if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 return new Task(tType, m_oParent);
             }

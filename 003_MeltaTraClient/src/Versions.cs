@@ -65,7 +65,7 @@ namespace MeltaTra.Client
             // null; otherwise the Version is built from tType as the call updated it.
             SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(m_oParent.Repository.Connection.Handle, GetQueryHandle(), ref tType);
             m_oParent.Repository.Connection.HandleExceptions();
-            if (nResult == SDK.TPCMReturnCode.pcmReturnOK)
+            if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 return new Version(tType, m_oParent);
             }

@@ -60,7 +60,7 @@ namespace MeltaTra.Client
             // folder.
             SDK.TPCMReturnCode nResult = SDK.PCM_GetWSFolderFile(m_tFolderInfo.ptHandle, strName, ref tInfo);
             m_oWorkspace.Repository.Connection.HandleExceptions();
-            if (nResult == SDK.TPCMReturnCode.pcmReturnOK)
+            if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
                 return new WSFile(m_oWorkspace, tInfo);
             }
