@@ -40,10 +40,6 @@ namespace MeltaTra.Client
         /// </summary>
         public override int Read(byte[] abyBuffer, int nOffset, int nCount)
         {
-            if (abyBuffer == null)
-                throw new ArgumentNullException("abyBuffer");
-            if (nOffset < 0 || nCount < 0 || nCount > abyBuffer.Length - nOffset)
-                throw new ArgumentOutOfRangeException("nCount");
             if (m_hStream == IntPtr.Zero || nCount == 0)
                 return 0;
 

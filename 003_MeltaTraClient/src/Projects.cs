@@ -3,7 +3,7 @@ using System;
 namespace MeltaTra.Client
 {
     /// <summary>
-    /// Interface to a project object in the src.PCM repository system
+    /// A project of a repository, at its top or in a project folder
     /// </summary>
     public class Project : ProjectItem
     {
