@@ -6,8 +6,8 @@ using System.Collections.Generic;
 namespace MeltaTra.Client
 {
     /// <summary>
-    /// Walks the results of an issue query. The query handle belongs to this enumerator and is
-    /// destroyed on Dispose or finalization.
+    /// Walks the results of an issue query. The query handle belongs to the Issues collection
+    /// that hands it over, which destroys it.
     /// </summary>
     public class IssueEnum : IEnumerator, IDisposable
     {
@@ -57,8 +57,8 @@ namespace MeltaTra.Client
                 return;
             }
 
-            // Locking the connection keeps the handle release from interleaving with other calls
-            // on the same connection.
+            // Locking the connection keeps the release from interleaving with other calls on the
+            // same connection.
             lock (m_oRepository.Connection)
             {
                 if (!m_bDisposed)
@@ -68,12 +68,6 @@ namespace MeltaTra.Client
                     if (bDisposing && m_oCurrent != null)
                     {
                         m_oCurrent.Dispose();
-                    }
-                    if (m_tIssueQueryHandle != IntPtr.Zero)
-                    {
-                        SDK.PCM_DestroyIssueQueryHandle(m_tIssueQueryHandle);
-                        // Zeroed so that a repeated call cannot destroy the handle twice.
-                        m_tIssueQueryHandle = IntPtr.Zero;
                     }
                     m_bDisposed = true;
                 }

@@ -268,6 +268,11 @@ namespace MeltaTra.Client
 			get {
 				Int32 nCount;
 				
+				if (m_oRepository == null)
+				{
+					return 0;
+				}
+
 				lock( m_oRepository.Connection )
 				{
 					UInt32 nTempCount = 0;
@@ -313,7 +318,7 @@ namespace MeltaTra.Client
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
-			return new IssueEnum(m_oRepository, IssueQueryHandle);
+			return m_oRepository == null ? new IssueEnum() : new IssueEnum(m_oRepository, IssueQueryHandle);
 		}
 
 		#endregion
