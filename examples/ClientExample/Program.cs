@@ -7,9 +7,9 @@ namespace MeltaTra.Examples
 	/// <summary>
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository]
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-i repository]
 	/// </summary>
-	class Program
+	partial class Program
 	{
 		static int Main(string[] astrArgs)
 		{
@@ -51,6 +51,11 @@ namespace MeltaTra.Examples
 			foreach (Repository oRepos in oConnection.Repositories)
 			{
 				Console.WriteLine("  " + oRepos.Id + " " + oRepos.Name);
+			}
+
+			if (mapArgs.ContainsKey("-i"))
+			{
+				IssueStep(oConnection, mapArgs["-i"]);
 			}
 
 			oConnection.Disconnect();
