@@ -107,6 +107,29 @@ struct TIssueValue
 	char* strFieldValue;
 };
 
+// As changesets.cpp of the stand-in declares it; PCM_GetIssueChangeset fills only the change id.
+struct TChangeset
+{
+	uint32_t nId;
+	char* strId;
+	uint32_t nClientId;
+	uint32_t nRefNo;
+	uint32_t nServerRefNo;
+	uint32_t nStreamId;
+	uint32_t nMappingId;
+	TDateTime oTimestamp;
+	char* strDescription;
+	char* strBriefDescription;
+	char* strClientName;
+	uint32_t nItemCount;
+	BOOL32 bDirtyChangeIntegs;
+	BOOL32 bPending;
+	BOOL32 bHasConflicts;
+	BOOL32 bIsOurChange;
+	BOOL32 bIsMergeChange;
+	BOOL32 bIsDefault;
+};
+
 // PCM_CreateIssueQueryHandle / PCM_CreateAllIssuesQueryHandle (view 0): the query and its cursor.
 struct IssueQuery
 {
@@ -497,6 +520,19 @@ extern "C" TRC PCM_GetIssueValueCount(void* hConnection, uint32_t nReposId, uint
 extern "C" TRC PCM_GetIssueValueById(void* hConnection, uint32_t nReposId, uint32_t nIssueId, TIssueValue* pt, uint16_t nFieldId)
 {
 	return One(hConnection, "SELECT " VALUE_COLS VALUE_QUERY " AND v.field = ?", { nReposId, nIssueId, nFieldId }, pt);
+}
+
+// The submitted changeset stored with the issue (issues.change); none fails.
+extern "C" TRC PCM_GetIssueChangeset(void* hConnection, uint32_t nReposId, uint32_t nIssueId, TChangeset* pt)
+{
+	if (!Live(Begin(hConnection)))
+		return pcmFailure;
+	Q q("SELECT change FROM issues WHERE repos = ? AND id = ? AND change <> 0");
+	if (!q.Bind(nReposId).Bind(nIssueId).Row())
+		return pcmFailure;
+	*pt = TChangeset();
+	pt->nId = (uint32_t)q.Int(0);
+	return pcmSuccess;
 }
 
 extern "C" void* PCM_StartIssueSave()

@@ -104,6 +104,7 @@ namespace MeltaTra.Tests
 				Assert.True(oIssue.PerformAction(oClose, null, "fixed", 0));
 				Assert.Equal("Closed", oRepos.Issues.ById(oIssue.Id).State.Name);
 				Assert.False(oRepos.Issues.ById(oIssue.Id).PerformAction(oClose, null, "again", 0));
+				Assert.Null(oIssue.Changeset());
 			}
 		}
 
