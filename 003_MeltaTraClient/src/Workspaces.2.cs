@@ -86,14 +86,14 @@ namespace MeltaTra.Client
 
 		public WSFile File(string strPath)
 		{
-			// The same full path is passed to both lookups. The folder's native handle scopes the
-			// file query, and a failed folder lookup gives null.
-			WSFolder oFolder = Folder(strPath); // this does most of the work...
+			// The file's folder is looked up first and its native handle scopes the query for the
+			// file name; a failed folder lookup gives null.
+			WSFolder oFolder = Folder(System.IO.Path.GetDirectoryName(strPath)); // this does most of the work...
 			if (oFolder == null)
 				return (null);
 
 			SDK.TWSFileInfo tFileInfo = new SDK.TWSFileInfo();
-			SDK.TPCMReturnCode tRetCode = SDK.PCM_GetWSFolderFile(oFolder.m_tFolderInfo.ptHandle, strPath, ref tFileInfo);
+			SDK.TPCMReturnCode tRetCode = SDK.PCM_GetWSFolderFile(oFolder.m_tFolderInfo.ptHandle, System.IO.Path.GetFileName(strPath), ref tFileInfo);
 			this.Repository.Connection.HandleExceptions();
 
 			if (tRetCode == SDK.TPCMReturnCode.pcmSuccess)

@@ -6,10 +6,11 @@ namespace MeltaTra.Examples
 {
 	/// <summary>
 	/// The library's example: connects (the default stored connection, or the server, port, user
-	/// and password given), lists the repositories and creates one when given a name.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository]
+	/// and password given), lists the repositories and creates one when given a name; given a
+	/// folder, makes a stream and a workspace there in the first repository and adds a file.
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder]
 	/// </summary>
-	class Program
+	partial class Program
 	{
 		static int Main(string[] astrArgs)
 		{
@@ -51,6 +52,13 @@ namespace MeltaTra.Examples
 			foreach (Repository oRepos in oConnection.Repositories)
 			{
 				Console.WriteLine("  " + oRepos.Id + " " + oRepos.Name);
+			}
+
+			foreach (Repository oRepos in oConnection.Repositories)
+			{
+				if (mapArgs.ContainsKey("-f"))
+					StreamStep(oRepos, mapArgs["-f"]);
+				break;
 			}
 
 			oConnection.Disconnect();

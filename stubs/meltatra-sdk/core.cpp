@@ -234,7 +234,7 @@ Conn* Begin(void* hConnection)
 	return pConn;
 }
 
-static std::string ClientName()
+std::string ClientName()
 {
 	char strName[256] = {};
 	FILE* pFile = fopen("/proc/self/comm", "r");

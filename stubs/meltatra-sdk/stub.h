@@ -6,6 +6,7 @@
 #include <sqlite3.h>
 #include <cstdint>
 #include <string>
+#include <vector>
 
 typedef int32_t TRC;
 typedef int32_t BOOL32;
@@ -99,6 +100,8 @@ void StoreError(const std::string& strMsg);
 // A refused call: the message goes to the connection's message callback, the code is returned.
 TRC Refuse(Conn* pConn, TRC tCode, const std::string& strMsg);
 void Message(Conn* pConn, int32_t tType, const std::string& strMsg);
+// The name of the client program (the server records it with connections and changes).
+std::string ClientName();
 
 // The repository handle of TRepository.tHandle; one per repository id, kept for the process.
 void* ReposHandle(uint32_t nReposId);
@@ -123,3 +126,31 @@ struct SysEvent
 	uint32_t nCustomActionID = 0, nProjectID = 0, nVersionID = 0, nProjectItemID = 0, nOldID = 0, nNewID = 0;
 };
 void PostEvent(Conn* pConn, const SysEvent& tEvent);
+
+// Streams and submitted changes (streams.cpp, workspaces.cpp), for the areas that make them too.
+// Paths are stream paths ("src/a.cs", "" is the root folder).
+struct ChangeFile
+{
+	int32_t tType;                   // SDK.TPCMChangeItemType: 0 add, 1 edit, 2 add folder, 3 delete, 4 delete folder
+	std::string strPath, strOldPath; // strOldPath: the path before a move, else empty
+	std::string strContent;          // the file's bytes for add and edit
+};
+struct StreamRev
+{
+	int64_t nFileId;
+	uint32_t nRev;
+	std::string strPath, strContent;
+};
+// Creates a stream under nParentId (0: top level) holding the files of nBaseStreamId (else of the
+// parent) at change nBaseChangeRef (0: latest), recorded as its creation change; posts the event.
+TRC CreateStream(Conn* pConn, uint32_t nReposId, uint32_t nParentId, const std::string& strName, const std::string& strDescription,
+	uint32_t nBaseStreamId, uint32_t nBaseChangeRef, uint32_t* pnStreamId);
+// Records a submitted changeset of the stream with new revisions of the files; returns its id and
+// posts eventChangeSubmitted (not for a creation change).
+int64_t RecordChangeset(Conn* pConn, uint32_t nStreamId, const std::string& strDescription, const std::string& strUser, int64_t nTime,
+	const std::vector<ChangeFile>& arrFiles, bool bCreation = false);
+// Submits a workspace's pending changes (only strOnlyPath's when not empty) as one changeset.
+TRC SubmitWorkspace(Conn* pConn, uint32_t nWsId, const std::string& strDescription, const std::string& strUser, int64_t nTime,
+	const std::string& strOnlyPath);
+// The stream's files as of its change nRef (0: latest), deleted ones left out.
+std::vector<StreamRev> FilesAtRef(uint32_t nStreamId, int64_t nRef);
