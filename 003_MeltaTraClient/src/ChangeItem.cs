@@ -153,7 +153,8 @@ namespace MeltaTra.Client
 
         /// <summary>
         /// A server revision of 0 means there is none. Otherwise the file is looked up by path in
-        /// the changeset's stream, and null comes back if no file has that path.
+        /// the changeset's stream (a workspace changeset's: the workspace's), and null comes back
+        /// if no file has that path.
         /// </summary>
         public StreamFileRev ServerBaseRevision
         {
@@ -162,7 +163,7 @@ namespace MeltaTra.Client
                 if (m_tItem.nServerBaseRevision == 0)
                     return null;
 
-                StreamFile oFile = Changeset.Stream.FileByPath(m_tItem.strPath);
+                StreamFile oFile = (Changeset.Stream ?? Changeset.Workspace.Stream).FileByPath(m_tItem.strPath);
                 if (oFile != null)
                 {
                     StreamFileRev oFileRev = oFile.Revisions.ByRevision(m_tItem.nServerBaseRevision);
@@ -181,7 +182,7 @@ namespace MeltaTra.Client
                 if (m_tItem.nServerNewRevision == 0)
                     return null;
 
-                StreamFile oFile = Changeset.Stream.FileByPath(m_tItem.strPath);
+                StreamFile oFile = (Changeset.Stream ?? Changeset.Workspace.Stream).FileByPath(m_tItem.strPath);
                 if (oFile != null)
                 {
                     StreamFileRev oFileRev = oFile.Revisions.ByRevision(m_tItem.nServerNewRevision);
@@ -219,7 +220,7 @@ namespace MeltaTra.Client
                 if (m_tItem.strMIMEType.Length == 0)
                     return null;
 
-                return Changeset.Stream.Repository.LookupFileType(m_tItem.strMIMEType);
+                return (Changeset.Stream ?? Changeset.Workspace.Stream).Repository.LookupFileType(m_tItem.strMIMEType);
             } 
         }
 

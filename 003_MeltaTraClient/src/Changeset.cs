@@ -84,26 +84,27 @@ namespace MeltaTra.Client
             Connection.HandleExceptions();
             if (t == SDK.TPCMReturnCode.pcmSuccess)
             {
-                // No workspace means a stream or repository query. If no stream was given, it is
-                // resolved from the repository by the row's stream id and may stay null if the
-                // repository has no such stream.
+                // No workspace means a stream or repository query. If no stream was given, each
+                // row's stream is resolved from the repository by its stream id and may stay null
+                // if the repository has no such stream.
                 if (m_oWorkspace == null)
                 {
-                    if (m_oStream == null)
+                    Stream oStream = m_oStream;
+                    if (oStream == null)
                     {
                         if (m_mapStreams.ContainsKey(tChange.nStreamId))
                         {
-                            m_oStream = m_mapStreams[tChange.nStreamId];
+                            oStream = m_mapStreams[tChange.nStreamId];
                         }
                         else if (m_oRepository != null)
                         {
-                            m_oStream = m_oRepository.Streams.ById(tChange.nStreamId);
-                            if (m_oStream != null)
-                                m_mapStreams.Add(tChange.nStreamId, m_oStream);
+                            oStream = m_oRepository.Streams.ById(tChange.nStreamId);
+                            if (oStream != null)
+                                m_mapStreams.Add(tChange.nStreamId, oStream);
                         }
                     }
 
-                    m_oCurrent = new SubmittedChangeset(tChange, m_oStream);
+                    m_oCurrent = new SubmittedChangeset(tChange, oStream);
                 }
                 else
                 {

@@ -147,7 +147,10 @@ namespace MeltaTra.Client
 
 		public bool CheckConsistency()
 		{
-			SDK.TPCMReturnCode tRetCode = SDK.PCM_CheckConsistency(Handle);
+			SDK.TPCMReturnCode tRetCode;
+			// The check runs on a transaction of this workspace.
+			using (WorkspaceTxn oTxn = BeginTransaction())
+				tRetCode = SDK.PCM_CheckConsistency(oTxn.Handle);
 			this.Repository.Connection.HandleExceptions();
 			if (tRetCode == SDK.TPCMReturnCode.pcmSuccess)
 				return (true);

@@ -7,8 +7,9 @@ namespace MeltaTra.Examples
 	/// <summary>
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name; given a
-	/// folder, makes a stream and a workspace there in the first repository and adds a file.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder]
+	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
+	/// it and lists the stream's changesets.
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description]]
 	/// </summary>
 	partial class Program
 	{
@@ -56,8 +57,9 @@ namespace MeltaTra.Examples
 
 			foreach (Repository oRepos in oConnection.Repositories)
 			{
-				if (mapArgs.ContainsKey("-f"))
-					StreamStep(oRepos, mapArgs["-f"]);
+				Workspace oWS = mapArgs.ContainsKey("-f") ? StreamStep(oRepos, mapArgs["-f"]) : null;
+				if (oWS != null)
+					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
 				break;
 			}
 

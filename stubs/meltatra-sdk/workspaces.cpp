@@ -58,9 +58,7 @@ std::string DiskPath(const WsInfo& t, const std::string& strStreamPath)
 	return strRel.empty() ? t.strRoot : t.strRoot + "/" + strRel;
 }
 
-// The stream path of a path given to a workspace call, absolute (inside the root) or relative to
-// the root; false outside the workspace.
-static bool StreamPath(const WsInfo& t, const std::string& strGiven, std::string& strPath)
+bool StreamPath(const WsInfo& t, const std::string& strGiven, std::string& strPath)
 {
 	std::string str = strGiven;
 	if (!str.empty() && str[0] == '/')
@@ -402,19 +400,6 @@ extern "C" TRC PCM_GetWSFileStatus(void* ptFolder, const char* strPath, uint32_t
 // ---- transactions
 
 enum { opAdd, opAddFolder, opCheckout, opUndoCheckout, opRevert, opDelete, opDeleteFolder, opMove, opMoveFolder, opCheckin };
-
-struct WsOp
-{
-	int nOp;
-	std::string strPath, strTo;      // stream paths
-	bool bMoveActual;
-};
-
-struct WsTxn
-{
-	Ws tWs;
-	std::vector<WsOp> arrOps;
-};
 
 struct Item
 {
