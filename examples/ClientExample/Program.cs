@@ -8,7 +8,7 @@ namespace MeltaTra.Examples
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name; given a
 	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
-	/// it and lists the stream's changesets.
+	/// it, lists the stream's changesets and walks the stream's folders and files.
 	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description]]
 	/// </summary>
 	partial class Program
@@ -59,7 +59,10 @@ namespace MeltaTra.Examples
 			{
 				Workspace oWS = mapArgs.ContainsKey("-f") ? StreamStep(oRepos, mapArgs["-f"]) : null;
 				if (oWS != null)
+				{
 					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
+					StreamFilesStep(oWS.Stream.RootFolder);
+				}
 				break;
 			}
 

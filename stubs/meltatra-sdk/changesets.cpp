@@ -272,7 +272,7 @@ static void FillLocalItem(const WsInfo& t, int64_t nId, TChangeItem* ptItem)
 	ptItem->nLocalBaseRevision = (uint32_t)q.Int(5);
 	ptItem->nLocalNewRevision = (ptItem->nType == 0 || ptItem->nType == 1) ? (uint32_t)q.Int(5) + 1 : 0;
 	ptItem->oTimestamp = ToDateTime(NowUnix());
-	ptItem->strMIMEType = Dup("");
+	ptItem->strMIMEType = Dup(q.Int(6) == 0 ? FileTypeFor(t.nReposId, q.Text(3)) : "");
 	ptItem->bFileType = q.Int(6) == 0;
 }
 

@@ -87,6 +87,7 @@ int64_t RecordChangeset(Conn* pConn, uint32_t nStreamId, const std::string& strD
 	for (const ChangeFile& tFile : arrFiles)
 	{
 		int64_t nFileId = 0, nFolderId = 0, nBase = 0, nNew = 0;
+		std::string strType;
 		if (tFile.tType == 2)
 			nFolderId = EnsureFolder(nStreamId, tFile.strPath);
 		else if (tFile.tType == 4)
@@ -112,15 +113,17 @@ int64_t RecordChangeset(Conn* pConn, uint32_t nStreamId, const std::string& strD
 			nNew = nBase + 1;
 			Q qUpd("UPDATE files SET path = ?, head_rev = ?, deleted = ? WHERE id = ?");
 			qUpd.Bind(tFile.strPath).Bind(nNew).Bind(tFile.tType == 3 ? 1 : 0).Bind(nFileId).Run();
-			Q qRev("INSERT INTO revisions(file_id, revision, change_id, path, content, time, client, item_type) VALUES(?,?,?,?,?,?,?,?)");
+			strType = FileTypeFor((uint32_t)qStream.Int(0), tFile.strPath);
+			Q qRev("INSERT INTO revisions(file_id, revision, change_id, path, content, file_type, time, client, item_type) VALUES(?,?,?,?,?,?,?,?,?)");
 			qRev.Bind(nFileId).Bind(nNew).Bind(nChange).Bind(tFile.strPath).BindBlob(tFile.strContent.data(), (int)tFile.strContent.size())
-				.Bind(nTime).Bind(strClient).Bind(tFile.tType).Run();
+				.Bind(strType).Bind(nTime).Bind(strClient).Bind(tFile.tType).Run();
 			if (tFile.tType == 3)
 				nNew = 0;
 		}
-		Q qItem("INSERT INTO change_items(change_id, item_no, type, path, rename_path, file_id, folder_id, base_rev, new_rev) VALUES(?,?,?,?,?,?,?,?,?)");
+		Q qItem("INSERT INTO change_items(change_id, item_no, type, path, rename_path, file_id, folder_id, base_rev, new_rev, file_type)"
+			" VALUES(?,?,?,?,?,?,?,?,?,?)");
 		qItem.Bind(nChange).Bind(++nItem).Bind(tFile.tType).Bind(tFile.strPath).Bind(tFile.strOldPath).Bind(nFileId).Bind(nFolderId)
-			.Bind(nBase).Bind(nNew).Run();
+			.Bind(nBase).Bind(nNew).Bind(strType).Run();
 	}
 	if (!bCreation)
 	{

@@ -37,3 +37,5 @@ bool ReadDisk(const std::string& strPath, std::string& strContent);
 // change that changed on the server is left alone and answers pcmHasConflicts.
 TRC SyncWorkspace(const WsInfo& t, int64_t nRef);
 std::string RevContent(int64_t nFileId, int64_t nRev);
+// The type of the file types table whose filter matches the file's name ("" for none), and its flags.
+std::string FileTypeFor(uint32_t nReposId, const std::string& strPath, std::string* pstrFlags = nullptr);

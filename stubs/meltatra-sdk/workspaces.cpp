@@ -501,8 +501,13 @@ static TRC Apply(const WsInfo& t, Conn* pConn, const WsOp& tOp)
 		Q("INSERT INTO ws_items(ws_id, path, is_folder, pending) VALUES(?, ?, 1, 2)").Bind(t.nId).Bind(tOp.strPath).Run();
 		return pcmSuccess;
 	case opCheckout:
-		Q("UPDATE ws_items SET pending = 1 WHERE id = ?").Bind(tItem.nId).Run();
+	{
+		std::string strFlags;
+		FileTypeFor(t.nReposId, tOp.strPath, &strFlags);
+		Q qCheckout("UPDATE ws_items SET pending = 1, exclusive = ? WHERE id = ?");
+		qCheckout.Bind(strFlags.find("exclusive") != std::string::npos ? 1 : 0).Bind(tItem.nId).Run();
 		return pcmSuccess;
+	}
 	case opUndoCheckout:
 		Q("UPDATE ws_items SET pending = -1, exclusive = 0 WHERE id = ?").Bind(tItem.nId).Run();
 		Restore(t, tOp.strPath, tItem);
