@@ -6,8 +6,10 @@ namespace MeltaTra.Examples
 {
 	/// <summary>
 	/// The library's example: connects (the default stored connection, or the server, port, user
-	/// and password given), lists the repositories and creates one when given a name.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-i repository]
+	/// and password given), lists the repositories and creates one when given a name; given a
+	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
+	/// it, lists the stream's changesets and walks the stream's folders and files.
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-i repository] [-f workspace folder [-m description]]
 	/// </summary>
 	partial class Program
 	{
@@ -56,6 +58,17 @@ namespace MeltaTra.Examples
 			if (mapArgs.ContainsKey("-i"))
 			{
 				IssueStep(oConnection, mapArgs["-i"]);
+			}
+
+			foreach (Repository oRepos in oConnection.Repositories)
+			{
+				Workspace oWS = mapArgs.ContainsKey("-f") ? StreamStep(oRepos, mapArgs["-f"]) : null;
+				if (oWS != null)
+				{
+					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
+					StreamFilesStep(oWS.Stream.RootFolder);
+				}
+				break;
 			}
 
 			oConnection.Disconnect();
