@@ -14,28 +14,6 @@ enum { qryStream, qryName, qryId, qryLocal, qryInteg };
 
 static const char* LOCAL_CHANGE = "default";
 
-struct TChangeset
-{
-	uint32_t nId;
-	char* strId;
-	uint32_t nClientId;
-	uint32_t nRefNo;
-	uint32_t nServerRefNo;
-	uint32_t nStreamId;
-	uint32_t nMappingId;
-	TDateTime oTimestamp;
-	char* strDescription;
-	char* strBriefDescription;
-	char* strClientName;
-	uint32_t nItemCount;
-	BOOL32 bDirtyChangeIntegs;
-	BOOL32 bPending;
-	BOOL32 bHasConflicts;
-	BOOL32 bIsOurChange;
-	BOOL32 bIsMergeChange;
-	BOOL32 bIsDefault;
-};
-
 struct TChangeItem
 {
 	uint32_t nChangeID;
@@ -121,7 +99,7 @@ static void FillLocal(Conn* pConn, uint32_t nWsId, TChangeset* ptChange)
 	ptChange->bIsDefault = 1;
 }
 
-static void FillSubmitted(Conn* pConn, int64_t nId, TChangeset* ptChange)
+void FillSubmitted(Conn* pConn, int64_t nId, TChangeset* ptChange)
 {
 	Q q("SELECT id, name, ref_no, stream_id, mapping_id, time, description, client, user, (SELECT COUNT(*) FROM change_items WHERE change_id = c.id)"
 		" FROM changesets c WHERE id = ?");

@@ -6,7 +6,7 @@
 // filter_states: the issue types and states the view lists, empty: any); id lists are
 // space-separated. The calls write issues (change: the submitted changeset of the issue),
 // issue_values and issue_history.
-#include "stub.h"
+#include "streams.h"
 #include <cctype>
 #include <cstdlib>
 #include <initializer_list>
@@ -105,29 +105,6 @@ struct TIssueValue
 {
 	uint32_t nFieldValueId;
 	char* strFieldValue;
-};
-
-// As changesets.cpp of the stand-in declares it; PCM_GetIssueChangeset fills only the change id.
-struct TChangeset
-{
-	uint32_t nId;
-	char* strId;
-	uint32_t nClientId;
-	uint32_t nRefNo;
-	uint32_t nServerRefNo;
-	uint32_t nStreamId;
-	uint32_t nMappingId;
-	TDateTime oTimestamp;
-	char* strDescription;
-	char* strBriefDescription;
-	char* strClientName;
-	uint32_t nItemCount;
-	BOOL32 bDirtyChangeIntegs;
-	BOOL32 bPending;
-	BOOL32 bHasConflicts;
-	BOOL32 bIsOurChange;
-	BOOL32 bIsMergeChange;
-	BOOL32 bIsDefault;
 };
 
 // PCM_CreateIssueQueryHandle / PCM_CreateAllIssuesQueryHandle (view 0): the query and its cursor.
@@ -525,13 +502,13 @@ extern "C" TRC PCM_GetIssueValueById(void* hConnection, uint32_t nReposId, uint3
 // The submitted changeset stored with the issue (issues.change); none fails.
 extern "C" TRC PCM_GetIssueChangeset(void* hConnection, uint32_t nReposId, uint32_t nIssueId, TChangeset* pt)
 {
-	if (!Live(Begin(hConnection)))
+	Conn* pConn = Begin(hConnection);
+	if (!Live(pConn))
 		return pcmFailure;
 	Q q("SELECT change FROM issues WHERE repos = ? AND id = ? AND change <> 0");
 	if (!q.Bind(nReposId).Bind(nIssueId).Row())
 		return pcmFailure;
-	*pt = TChangeset();
-	pt->nId = (uint32_t)q.Int(0);
+	FillSubmitted(pConn, q.Int(0), pt);
 	return pcmSuccess;
 }
 

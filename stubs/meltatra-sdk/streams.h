@@ -39,3 +39,27 @@ TRC SyncWorkspace(const WsInfo& t, int64_t nRef);
 std::string RevContent(int64_t nFileId, int64_t nRev);
 // The type of the file types table whose filter matches the file's name ("" for none), and its flags.
 std::string FileTypeFor(uint32_t nReposId, const std::string& strPath, std::string* pstrFlags = nullptr);
+
+// SDK.TChangeset, filled for a submitted change by FillSubmitted.
+struct TChangeset
+{
+	uint32_t nId;
+	char* strId;
+	uint32_t nClientId;
+	uint32_t nRefNo;
+	uint32_t nServerRefNo;
+	uint32_t nStreamId;
+	uint32_t nMappingId;
+	TDateTime oTimestamp;
+	char* strDescription;
+	char* strBriefDescription;
+	char* strClientName;
+	uint32_t nItemCount;
+	BOOL32 bDirtyChangeIntegs;
+	BOOL32 bPending;
+	BOOL32 bHasConflicts;
+	BOOL32 bIsOurChange;
+	BOOL32 bIsMergeChange;
+	BOOL32 bIsDefault;
+};
+void FillSubmitted(Conn* pConn, int64_t nId, TChangeset* ptChange);
