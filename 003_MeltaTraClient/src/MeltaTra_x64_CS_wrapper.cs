@@ -292,7 +292,8 @@ namespace MeltaTra.Client
             // id 0 in the record.
             set
             {
-                SDK.TPCMReturnCode ret = SDK.PCM_MoveStreamType(this.Repository.Connection.Handle, this.Repository.Id, ref m_tItem, ref value.m_tItem);
+                SDK.TStreamType tParent = (value != null) ? value.m_tItem : new SDK.TStreamType();
+                SDK.TPCMReturnCode ret = SDK.PCM_MoveStreamType(this.Repository.Connection.Handle, this.Repository.Id, ref m_tItem, ref tParent);
                 if (ret == SDK.TPCMReturnCode.pcmSuccess)
                 {
                     m_oParent = value;
