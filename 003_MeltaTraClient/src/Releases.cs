@@ -27,8 +27,8 @@ namespace MeltaTra.Client
         /// </summary>
         public Release AddRelease(string strName)
         {
-            // The release gets its own new stream, and that stream's parent is the same item the
-            // release sits under, because ParentId fills both nParentId and nStreamParentId.
+            // The release gets its own new stream, and that stream's parent is the stream of the
+            // item the release sits under.
             SDK.TStreamType tType = new SDK.TStreamType();
             tType.pszName = strName;
             tType.nParentId = base.ParentId;
@@ -36,7 +36,7 @@ namespace MeltaTra.Client
             tType.bIsActive = true;
             tType.bInheritOwnerFromParent = true;
             tType.bCreateNewStream = true;
-            tType.nStreamParentId = base.ParentId;
+            tType.nStreamParentId = m_oParent.StreamId;
 
             // tType is passed by ref, so the Release is built from the struct as this call left
             // it. HandleExceptions runs before the return code is tested, and any code other than

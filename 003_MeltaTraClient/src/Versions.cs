@@ -49,7 +49,7 @@ namespace MeltaTra.Client
         public Version AddVersion(string strName, Version oParentVersion)
         {
             // A new stream is created only when oParentVersion is given, with nStreamParentId set
-            // to that version's Id. With null, no stream is created and nStreamParentId stays
+            // to that version's stream. With null, no stream is created and nStreamParentId stays
             // unset.
             SDK.TStreamType tType = new SDK.TStreamType();
             tType.pszName = strName;
@@ -59,7 +59,7 @@ namespace MeltaTra.Client
             tType.bInheritOwnerFromParent = true;
             tType.bCreateNewStream = oParentVersion != null;
             if (oParentVersion != null)
-                tType.nStreamParentId = oParentVersion.Id;
+                tType.nStreamParentId = oParentVersion.StreamId;
 
             // HandleExceptions runs before the result is tested. Any code other than OK returns
             // null; otherwise the Version is built from tType as the call updated it.

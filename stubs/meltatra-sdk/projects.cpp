@@ -374,3 +374,86 @@ extern "C" TRC PCM_MoveStreamType(void* hConnection, uint32_t nReposId, TStreamT
 	PostItemEvent(pConn, eventProjectItemMoved, nReposId, ptChild->nId, (uint32_t)qOld.Int(0), ptParent->nId);
 	return pcmSuccess;
 }
+
+// The item's stream, made as PCM_CreateStream makes one: under the stream the item was given, else
+// under the stream of its nearest item above that has one.
+extern "C" TRC PCM_CreateStreamTypeStream(void* hConnection, uint32_t nReposId, TStreamType* ptItem)
+{
+	Conn* pConn = Begin(hConnection);
+	if (!Live(pConn))
+		return pcmFailure;
+	Q q("SELECT name, description, stream_parent, parent FROM project_items WHERE id = ? AND repos = ?");
+	q.Bind(ptItem->nId).Bind(nReposId);
+	if (!q.Row())
+		return Refuse(pConn, pcmFailure, "No project item " + std::to_string(ptItem->nId));
+	uint32_t nParentStream = (uint32_t)q.Int(2), nAbove = (uint32_t)q.Int(3);
+	while (nParentStream == 0 && nAbove != 0)
+	{
+		Q qAbove("SELECT stream, parent FROM project_items WHERE id = ?");
+		qAbove.Bind(nAbove);
+		if (!qAbove.Row())
+			break;
+		nParentStream = (uint32_t)qAbove.Int(0);
+		nAbove = (uint32_t)qAbove.Int(1);
+	}
+	uint32_t nStreamId = 0;
+	TRC tRet = CreateStream(pConn, nReposId, nParentStream, q.Text(0), q.Text(1), 0, 0, &nStreamId);
+	if (tRet != pcmSuccess)
+		return tRet;
+	Q qSet("UPDATE project_items SET stream = ?, updated = ? WHERE id = ?");
+	qSet.Bind(nStreamId).Bind(NowUnix()).Bind(ptItem->nId).Run();
+	ptItem->nStreamId = nStreamId;
+	return pcmSuccess;
+}
+
+// Links a submitted change (by its ref number in the repository) to a task.
+extern "C" TRC PCM_AddTaskChangeset(void* hConnection, uint32_t nReposId, uint32_t nTaskId, uint32_t nChangeRef)
+{
+	Conn* pConn = Begin(hConnection);
+	if (!Live(pConn))
+		return pcmFailure;
+	Q qTask("SELECT id FROM project_items WHERE id = ? AND repos = ?");
+	qTask.Bind(nTaskId).Bind(nReposId);
+	Q qChange("SELECT id FROM changesets WHERE repos_id = ? AND ref_no = ?");
+	qChange.Bind(nReposId).Bind(nChangeRef);
+	if (!qTask.Row() || !qChange.Row())
+		return Refuse(pConn, pcmFailure, "No task " + std::to_string(nTaskId) + " or change " + std::to_string(nChangeRef));
+	Q q("INSERT OR IGNORE INTO task_changesets(item, change_ref) VALUES(?, ?)");
+	if (!q.Bind(nTaskId).Bind(nChangeRef).Run())
+		return pcmFailure;
+	PostItemEvent(pConn, eventProjectItemUpdated, nReposId, nTaskId, 0, 0);
+	return pcmSuccess;
+}
+
+// Completes a feature: the head files of its stream that its parent stream lacks or holds otherwise
+// go into the parent stream as one submitted change, and the feature's item is completed.
+extern "C" TRC PCM_StreamClobber(void* hConnection, uint32_t nReposId, const char* strDescription, uint32_t nSrcStreamId,
+	const char* strSrcStreamPath, const char* strSrcChangeId, uint32_t nDstStreamId, const char* strDstStreamPath, BOOL32 bForce,
+	uint32_t nTaskId)
+{
+	Conn* pConn = Begin(hConnection);
+	if (!Live(pConn))
+		return pcmFailure;
+	Q qStreams("SELECT COUNT(*) FROM streams WHERE repos_id = ? AND id IN (?, ?)");
+	qStreams.Bind(nReposId).Bind(nSrcStreamId).Bind(nDstStreamId);
+	if (!qStreams.Row() || qStreams.Int(0) != 2)
+		return Refuse(pConn, pcmFailure, "No stream " + std::to_string(nSrcStreamId) + " or " + std::to_string(nDstStreamId));
+	std::vector<StreamRev> arrDst = FilesAtRef(nDstStreamId, 0);
+	std::vector<ChangeFile> arrFiles;
+	for (const StreamRev& tSrc : FilesAtRef(nSrcStreamId, 0))
+	{
+		int32_t tType = 0;
+		for (const StreamRev& tDst : arrDst)
+			if (tDst.strPath == tSrc.strPath)
+				tType = tDst.strContent == tSrc.strContent ? -1 : 1;
+		if (tType >= 0)
+			arrFiles.push_back(ChangeFile{ tType, tSrc.strPath, "", tSrc.strContent });
+	}
+	if (!arrFiles.empty())
+		RecordChangeset(pConn, nDstStreamId, strDescription ? strDescription : "", pConn->strUser, NowUnix(), arrFiles);
+	Q qDone("UPDATE project_items SET state = ?, updated = ? WHERE id = ? AND repos = ? AND state <> ?");
+	qDone.Bind(stateCompleted).Bind(NowUnix()).Bind(nTaskId).Bind(nReposId).Bind(stateCompleted).Run();
+	if (Q::Changes() > 0)
+		PostItemEvent(pConn, eventProjectItemChangedState, nReposId, nTaskId, stateOpen, stateCompleted);
+	return pcmSuccess;
+}

@@ -1,5 +1,7 @@
+using System.IO;
 using MeltaTra.Client;
 using Xunit;
+using Stream = MeltaTra.Client.Stream;
 
 namespace MeltaTra.Tests
 {
@@ -10,7 +12,7 @@ namespace MeltaTra.Tests
 		// closed task T2.
 		const string PLAN = "INSERT INTO project_items(id, repos, parent, project, version, type, state, name, owner, create_stream) VALUES" +
 			"(1, 1, 0, 0, 0, 5, 0, 'Team', 0, 0), (2, 1, 0, 0, 0, 0, 0, 'Alpha', 0, 0), (3, 1, 1, 0, 0, 0, 0, 'Beta', 0, 0)," +
-			"(4, 1, 2, 2, 0, 1, 0, 'V1', 0, 0), (5, 1, 2, 2, 0, 5, 0, 'Old', 0, 0), (6, 1, 4, 2, 4, 4, 0, 'R1', 0, 0)," +
+			"(4, 1, 2, 2, 0, 1, 0, 'V1', 0, 1), (5, 1, 2, 2, 0, 5, 0, 'Old', 0, 0), (6, 1, 4, 2, 4, 4, 0, 'R1', 0, 0)," +
 			"(7, 1, 4, 2, 4, 2, 0, 'F1', 0, 1), (8, 1, 2, 2, 0, 2, 0, 'TF', 0, 0), (9, 1, 7, 2, 4, 3, 0, 'T1', 1, 0)," +
 			"(10, 1, 8, 2, 0, 3, 2, 'T2', 0, 0);";
 
@@ -145,6 +147,34 @@ namespace MeltaTra.Tests
 				oT1.Parent = oTF;
 				Assert.Equal("F1", oT1.Parent.Name);
 				Assert.Equal(7u, oRepos.ProjectItemById(9).Parent.Id);
+			}
+		}
+
+		[Fact]
+		public void ItemStreamsAndMerge()
+		{
+			using (Store oStore = new Store())
+			{
+				Repository oRepos = Plan(oStore);
+				Stream oMain = oRepos.Streams.CreateNew(null, null, null, "Main", "");
+				oStore.Sql("UPDATE project_items SET stream = 1 WHERE id = 2;");
+				Project oAlpha = (Project)oRepos.ProjectItemById(2);
+				ProjectItem oV1 = oAlpha.Versions.ByName("V1");
+				Assert.Equal("Main/V1", oV1.CreateStream().StreamPath);
+				Assert.Equal("Main/V1/V2", oAlpha.Versions.AddVersion("V2", oV1.Version).CreateStream().StreamPath);
+				Assert.Equal("Main/R2", oAlpha.Releases.AddRelease("R2").Stream.StreamPath);
+
+				Feature oF2 = oAlpha.Features.AddFeature("F2");
+				Stream oF2Stream = oF2.CreateStream();
+				Assert.Equal(oF2.Id, oF2Stream.ProjectItem.Id);
+				string strPath = Path.Combine(oStore.Folder, "f2");
+				Assert.True(oF2Stream.CreateWorkspace("", strPath, "f2"));
+				StreamTests.AddAndSubmit(ConnectionFactory.WorkspaceForPath(strPath), "a.txt", "one");
+				Assert.Equal(SDK.TPCMReturnCode.pcmSuccess, oF2.CompleteAndMerge());
+				Assert.Equal(SDK.TStreamDataState.Completed, oRepos.ProjectItemById(oF2.Id).State);
+				strPath = Path.Combine(oStore.Folder, "main");
+				Assert.True(oMain.CreateWorkspace("", strPath, "main"));
+				Assert.Equal("one", File.ReadAllText(Path.Combine(strPath, "a.txt")));
 			}
 		}
 	}
