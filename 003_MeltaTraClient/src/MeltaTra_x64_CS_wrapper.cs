@@ -522,13 +522,13 @@ namespace MeltaTra.Client
         }
 
         /// <summary>
-        /// The repository is taken from the changeset's stream. Changesets without a stream leave
-        /// it null.
+        /// The repository is taken from the changeset's stream, or its workspace's stream for a
+        /// changeset without a stream.
         /// </summary>
         public ProjectItems(Changeset oChangeset)
         {
             m_oParent = null;
-            m_oRepository = null;
+            m_oRepository = oChangeset.Workspace != null ? oChangeset.Workspace.Stream.Repository : null;
             if (oChangeset.Stream != null)
                 m_oRepository = oChangeset.Stream.Repository;
 

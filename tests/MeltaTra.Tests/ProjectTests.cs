@@ -177,5 +177,22 @@ namespace MeltaTra.Tests
 				Assert.Equal("one", File.ReadAllText(Path.Combine(strPath, "a.txt")));
 			}
 		}
+
+		[Fact]
+		public void TaskLinksSubmittedChange()
+		{
+			using (Store oStore = new Store())
+			{
+				Connection oConnection = ConnectionFactory.Default;
+				Workspace oWS = StreamTests.NewWorkspace(oStore, oConnection, "ws");
+				StreamTests.AddAndSubmit(oWS, "a.txt", "one");
+				oStore.Sql(PLAN);
+				Task oT3 = oWS.Repository.ProjectItemById(8).Tasks.AddTask("T3", "");
+				SubmittedChangeset oChange = (SubmittedChangeset)oWS.Stream.SubmittedChangesets.GetLast();
+				Assert.True(oT3.AssociateChangeset(oChange));
+				Assert.Equal(oT3.Id, ((ProjectItem)Assert.Single(oChange.LinkedProjectItems)).Id);
+				Assert.Empty(oWS.LocalChangesets.Default.LinkedProjectItems);
+			}
+		}
 	}
 }
