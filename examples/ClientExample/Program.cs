@@ -9,7 +9,7 @@ namespace MeltaTra.Examples
 	/// and password given), lists the repositories and creates one when given a name.
 	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository]
 	/// </summary>
-	class Program
+	partial class Program
 	{
 		static int Main(string[] astrArgs)
 		{
@@ -51,6 +51,11 @@ namespace MeltaTra.Examples
 			foreach (Repository oRepos in oConnection.Repositories)
 			{
 				Console.WriteLine("  " + oRepos.Id + " " + oRepos.Name);
+			}
+
+			if (mapArgs.ContainsKey("-a"))
+			{
+				AddUserToGroup(oConnection, mapArgs["-a"]);
 			}
 
 			oConnection.Disconnect();
