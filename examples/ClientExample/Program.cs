@@ -8,8 +8,9 @@ namespace MeltaTra.Examples
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name; given a
 	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
-	/// it and lists the stream's changesets.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description]]
+	/// it and lists the stream's changesets; given a task name, adds it with a version to the first
+	/// project of the first repository.
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description]] [-t task]
 	/// </summary>
 	partial class Program
 	{
@@ -60,7 +61,14 @@ namespace MeltaTra.Examples
 				Workspace oWS = mapArgs.ContainsKey("-f") ? StreamStep(oRepos, mapArgs["-f"]) : null;
 				if (oWS != null)
 					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
+				if (mapArgs.ContainsKey("-t"))
+					ProjectStep(oRepos, mapArgs["-t"]);
 				break;
+			}
+
+			if (mapArgs.ContainsKey("-a"))
+			{
+				AddUserToGroup(oConnection, mapArgs["-a"]);
 			}
 
 			oConnection.Disconnect();
