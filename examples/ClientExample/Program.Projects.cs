@@ -16,8 +16,9 @@ namespace MeltaTra.Examples
 			{
 				ProjectItem oVersion = oProject.Versions.AddVersion(strTask + " version", null);
 				Task oTask = oVersion.Tasks.AddTask(strTask, "Added by the example");
+				UserOrGroup oUser = oRepos.Connection.User;
 				Console.WriteLine("Project " + oProject.Name + ": added version " + oVersion.Name + " and task " + oTask.Name +
-					", assigned to " + oRepos.Connection.Username + ": " + oTask.Assign(oRepos.Connection.User.Id));
+					", assigned to " + oUser.Name + ": " + oTask.Assign(oUser.Id));
 				Changeset oLast = oProject.Stream != null ? oProject.Stream.SubmittedChangesets.GetLast() : null;
 				if (oLast != null)
 					Console.WriteLine("Linked change " + oLast.IdString + ": " + oTask.AssociateChangeset((SubmittedChangeset)oLast));
