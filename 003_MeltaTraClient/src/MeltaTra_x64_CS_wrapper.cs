@@ -406,7 +406,7 @@ namespace MeltaTra.Client
             {
                 if (m_tItem.nOwnerId > 0)
                 {
-                    return this.Project.Repository.Connection.Users.ById(m_tItem.nOwnerId);
+                    return this.Repository.Connection.Users.ById(m_tItem.nOwnerId);
                 }
                 return null;
             }

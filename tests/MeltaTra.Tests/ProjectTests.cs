@@ -107,6 +107,9 @@ namespace MeltaTra.Tests
 				oT2.Url = "http://tracker/2";
 				Assert.True(oT2.Assign(1));
 				Assert.Equal(2, oRepos.MyTasks(false).Count);
+				ProjectItem oTeam = oRepos.ProjectItemById(1);
+				oTeam.Owner = oT2.Owner;
+				Assert.Equal("admin", oTeam.Owner.Name);
 				oT2.Owner = null;
 				Assert.Null(oT2.Owner);
 				ProjectItem oRead = oRepos.ProjectItemById(10);
