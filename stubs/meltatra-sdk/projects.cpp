@@ -17,7 +17,7 @@ enum { typeProject, typeVersion, typeFeature, typeTask, typeRelease, typeVersion
 enum { stateOpen, stateCompleted, stateClosed, stateRejected, stateUnknown };
 
 // SDK.TStreamDataGetOption: kind bits, state bits, owner bits.
-const uint32_t GET_KINDS = 0x803F, GET_STATES = 0x1FC0, GET_OWNERME = 0x2000;
+const uint32_t GET_KINDS = 0x803F, GET_STATES = 0x1FC0, GET_OWNERME = 0x2000, GET_OWNERGROUP = 0x4000;
 
 struct TStreamType
 {
@@ -73,7 +73,7 @@ static void Fill(Q& q, TStreamType* pt)
 }
 
 // The item's TStreamDataGetOption bits: its kind (a feature without a stream is a task folder),
-// its state and whether the caller owns it.
+// its state and whether the caller or one of the caller's groups owns it.
 static uint32_t Bits(Q& q, uint32_t nUserId)
 {
 	static const uint32_t s_anKind[] = { 0x20, 0x10, 0x02, 0x01, 0x08, 0x8000 };
@@ -85,19 +85,22 @@ static uint32_t Bits(Q& q, uint32_t nUserId)
 	nBits |= (tState >= 0 && tState <= stateUnknown) ? s_anState[tState] : 0;
 	if (q.Int(3) == nUserId)
 		nBits |= GET_OWNERME;
+	if (q.Int(6) != 0)
+		nBits |= GET_OWNERGROUP;
 	return nBits;
 }
 
 static bool Matches(uint32_t nBits, uint32_t nMask)
 {
 	return (nBits & nMask & GET_KINDS) != 0 && (nBits & nMask & GET_STATES) != 0 &&
-		((nMask & GET_OWNERME) == 0 || (nBits & GET_OWNERME) != 0);
+		((nMask & (GET_OWNERME | GET_OWNERGROUP)) == 0 || (nBits & nMask & (GET_OWNERME | GET_OWNERGROUP)) != 0);
 }
 
 static void Walk(ItemQuery* pQuery, uint32_t nParent)
 {
-	Q q("SELECT id, type, state, owner, stream, create_stream FROM project_items WHERE repos = ? AND parent = ? ORDER BY id");
-	q.Bind(pQuery->nRepos).Bind(nParent);
+	Q q("SELECT id, type, state, owner, stream, create_stream, owner IN (SELECT group_id FROM user_groups WHERE user_id = ?)"
+		" FROM project_items WHERE repos = ? AND parent = ? ORDER BY id");
+	q.Bind(pQuery->pConn->nUserId).Bind(pQuery->nRepos).Bind(nParent);
 	while (q.Row())
 	{
 		uint32_t nBits = Bits(q, pQuery->pConn->nUserId);

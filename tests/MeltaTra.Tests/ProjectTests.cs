@@ -49,7 +49,8 @@ namespace MeltaTra.Tests
 				Assert.Equal(2, oAlpha.TasksRecursive.Count);
 
 				Assert.Equal("T1", oRepos.MyTasks(false).ByName("T1").Name);
-				Assert.Single(oRepos.MyTasks(true));
+				oStore.Sql("INSERT INTO user_groups(user_id, group_id) VALUES(1, 10001); UPDATE project_items SET owner = 10001, state = 0 WHERE id = 10;");
+				Assert.Equal(2, oRepos.MyTasks(true).Count);
 				Assert.Single(oAlpha.MyTasks(false));
 
 				ProjectItem oT1 = oRepos.ProjectItemById(9);
