@@ -292,7 +292,8 @@ namespace MeltaTra.Client
             // id 0 in the record.
             set
             {
-                SDK.TPCMReturnCode ret = SDK.PCM_MoveStreamType(this.Repository.Connection.Handle, this.Repository.Id, ref m_tItem, ref value.m_tItem);
+                SDK.TStreamType tParent = (value != null) ? value.m_tItem : new SDK.TStreamType();
+                SDK.TPCMReturnCode ret = SDK.PCM_MoveStreamType(this.Repository.Connection.Handle, this.Repository.Id, ref m_tItem, ref tParent);
                 if (ret == SDK.TPCMReturnCode.pcmSuccess)
                 {
                     m_oParent = value;
@@ -405,7 +406,7 @@ namespace MeltaTra.Client
             {
                 if (m_tItem.nOwnerId > 0)
                 {
-                    return this.Project.Repository.Connection.Users.ById(m_tItem.nOwnerId);
+                    return this.Repository.Connection.Users.ById(m_tItem.nOwnerId);
                 }
                 return null;
             }
@@ -521,13 +522,13 @@ namespace MeltaTra.Client
         }
 
         /// <summary>
-        /// The repository is taken from the changeset's stream. Changesets without a stream leave
-        /// it null.
+        /// The repository is taken from the changeset's stream, or its workspace's stream for a
+        /// changeset without a stream.
         /// </summary>
         public ProjectItems(Changeset oChangeset)
         {
             m_oParent = null;
-            m_oRepository = null;
+            m_oRepository = oChangeset.Workspace != null ? oChangeset.Workspace.Stream.Repository : null;
             if (oChangeset.Stream != null)
                 m_oRepository = oChangeset.Stream.Repository;
 
