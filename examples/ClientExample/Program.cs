@@ -7,7 +7,7 @@ namespace MeltaTra.Examples
 	/// <summary>
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository]
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-i repository]
 	/// </summary>
 	partial class Program
 	{
@@ -56,6 +56,11 @@ namespace MeltaTra.Examples
 			if (mapArgs.ContainsKey("-a"))
 			{
 				AddUserToGroup(oConnection, mapArgs["-a"]);
+			}
+
+			if (mapArgs.ContainsKey("-i"))
+			{
+				IssueStep(oConnection, mapArgs["-i"]);
 			}
 
 			oConnection.Disconnect();
