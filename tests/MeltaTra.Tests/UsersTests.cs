@@ -49,5 +49,28 @@ namespace MeltaTra.Tests
 				Assert.Equal(0u, oConnection.User.Groups[0]);
 			}
 		}
+
+		[Fact]
+		public void GroupMembersMayActOnTheGroupsIssues()
+		{
+			using (Store oStore = new Store())
+			{
+				Connection oConnection = oStore.Connect();
+				UserOrGroup oGroup = oConnection.Groups.Add("devs", "");
+				oConnection.Users.Add("carol", "pw", "", "", "", "", true, false).MapUserGroup("devs", false);
+				oStore.Sql("INSERT INTO issue_types(id, name, ref_format, creation_action) VALUES(1, 'Bug', 'BUG', 1);" +
+					"INSERT INTO issue_states(id, type, name, valid_actions) VALUES(1, 1, 'Open', '2'), (2, 1, 'Closed', '');" +
+					"INSERT INTO issue_actions(id, type, name, end_state, valid_end_users, valid_operators) VALUES" +
+					"(1, 1, 'Create', 1, '" + oGroup.Id + "', ''), (2, 1, 'Close', 2, '', '" + oGroup.Id + "');");
+				Repository oRepos = oConnection.Repositories.CreateNew("Main");
+				IssueType oType = oConnection.IssueTypes.ByName("Bug");
+				Issue oIssue = oRepos.Issues.Add(oType, oRepos, oGroup, "found", 0);
+				UserOrGroup oCarol = oConnection.Users.ByName("carol");
+				Assert.True(oCarol.CanPerformAction(oType.Actions.ByName("Close")));
+				Assert.False(oConnection.User.CanPerformAction(oType.Actions.ByName("Close")));
+				Assert.True(oCarol.CanModifyIssue(oIssue));
+				Assert.False(oConnection.User.CanModifyIssue(oIssue));
+			}
+		}
 	}
 }
