@@ -6,10 +6,12 @@ namespace MeltaTra.Examples
 {
 	/// <summary>
 	/// The library's example: connects (the default stored connection, or the server, port, user
-	/// and password given), lists the repositories and creates one when given a name.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository]
+	/// and password given), lists the repositories and creates one when given a name; given a
+	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
+	/// it, lists the stream's changesets and walks the stream's folders and files.
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description]]
 	/// </summary>
-	class Program
+	partial class Program
 	{
 		static int Main(string[] astrArgs)
 		{
@@ -51,6 +53,17 @@ namespace MeltaTra.Examples
 			foreach (Repository oRepos in oConnection.Repositories)
 			{
 				Console.WriteLine("  " + oRepos.Id + " " + oRepos.Name);
+			}
+
+			foreach (Repository oRepos in oConnection.Repositories)
+			{
+				Workspace oWS = mapArgs.ContainsKey("-f") ? StreamStep(oRepos, mapArgs["-f"]) : null;
+				if (oWS != null)
+				{
+					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
+					StreamFilesStep(oWS.Stream.RootFolder);
+				}
+				break;
 			}
 
 			oConnection.Disconnect();
