@@ -5,7 +5,7 @@
 // stand-in's exports, on the same store. Settings of the user's choices: MELTATRA_UI_REPOS and
 // MELTATRA_UI_STREAM (where the add wizard without a connection puts the files),
 // MELTATRA_UI_DESCRIPTION (the submit dialog's description).
-#include "stub.h"
+#include "streams.h"
 #include <cstdarg>
 #include <cstdio>
 #include <cstdlib>
@@ -65,6 +65,7 @@ extern "C"
 	TRC PCM_DestroyWSTransaction(void* hTxn);
 	TRC PCM_CommitWSTransaction(void* hTxn);
 	TRC PCM_AddFile(void* hTxn, const char* strPath);
+	TRC PCM_RevertFile(void* hTxn, const char* strPath);
 	TRC PCM_CheckConsistency(void* hTxn);
 	TRC PCM_SubmitChanges(void* hWorkspace, const char* strChangeID, const char* strDescription);
 	TRC PCM_WSUpdateToLatest(void* hWorkspace);
@@ -253,7 +254,7 @@ extern "C" int32_t PCMUI_CheckConsistencyWiz(void* hConnection, const char* strP
 	if (hWorkspace == nullptr)
 		return uiFailure;
 	void* hTxn = PCM_CreateWSTransaction(hWorkspace);
-	bool bOk = hTxn != nullptr && PCM_CheckConsistency(hTxn) == pcmSuccess && PCM_CommitWSTransaction(hTxn) == pcmSuccess;
+	bool bOk = hTxn != nullptr && PCM_CheckConsistency(hTxn) == pcmSuccess;
 	PCM_DestroyWSTransaction(hTxn);
 	PCM_ReleaseWorkspace(hWorkspace);
 	return bOk ? uiSuccess : uiFailure;
@@ -271,7 +272,17 @@ extern "C" int32_t PCMUI_ResolveConflictsDialog(void* hConnection, const char* s
 	void* hWorkspace = FindWorkspace(hConnection, strPath);
 	if (hWorkspace == nullptr)
 		return uiFailure;
-	bool bOk = PCM_WSUpdateToLatest(hWorkspace) == pcmSuccess;
+	// A forced update: the files with local changes that changed in the stream are reverted, then
+	// the workspace is updated to latest.
+	WsInfo t;
+	LoadWs((Ws*)hWorkspace, t);
+	void* hTxn = PCM_CreateWSTransaction(hWorkspace);
+	Q q("SELECT i.path FROM ws_items i JOIN files f ON f.id = i.file_id WHERE i.ws_id = ? AND i.pending >= 0 AND i.base_rev < f.head_rev");
+	q.Bind(t.nId);
+	while (hTxn != nullptr && q.Row())
+		PCM_RevertFile(hTxn, DiskPath(t, q.Text(0)).c_str());
+	bool bOk = hTxn != nullptr && PCM_CommitWSTransaction(hTxn) == pcmSuccess && PCM_WSUpdateToLatest(hWorkspace) == pcmSuccess;
+	PCM_DestroyWSTransaction(hTxn);
 	PCM_ReleaseWorkspace(hWorkspace);
 	return bOk ? uiSuccess : uiFailure;
 }
@@ -313,7 +324,19 @@ extern "C" int32_t PCMUI_SubmitChangesetDialog(void* hConnection, const char* st
 	void* hWorkspace = FindWorkspace(hConnection, strPath);
 	if (hWorkspace == nullptr)
 		return uiFailure;
-	TRC tRet = PCM_SubmitChanges(hWorkspace, "", Setting("MELTATRA_UI_DESCRIPTION").c_str());
+	// No files listed: all the workspace's pending changes; else each listed file's change.
+	std::string strDescription = Setting("MELTATRA_UI_DESCRIPTION");
+	TRC tRet = arrFiles.empty() ? PCM_SubmitChanges(hWorkspace, "", strDescription.c_str()) : pcmEmptyChangeset;
+	Conn* pConn = ((Ws*)hWorkspace)->pConn;
+	WsInfo t;
+	LoadWs((Ws*)hWorkspace, t);
+	std::string strStreamPath;
+	for (const std::string& strFile : arrFiles)
+	{
+		TRC tFileRet = StreamPath(t, strFile, strStreamPath) ? SubmitWorkspace(pConn, t.nId, strDescription, pConn->strUser, NowUnix(), strStreamPath) : pcmNotControlled;
+		if (tRet == pcmEmptyChangeset || (tRet == pcmSuccess && tFileRet != pcmEmptyChangeset))
+			tRet = tFileRet;
+	}
 	PCM_ReleaseWorkspace(hWorkspace);
 	return tRet == pcmSuccess ? uiOK : tRet == pcmEmptyChangeset ? uiNoChanges : uiFailure;
 }
@@ -328,6 +351,25 @@ extern "C" int32_t PCMUI_SelectActiveReposDlg(void* hParentWnd)
 {
 	Log("SelectActiveReposDlg parent=%p", hParentWnd);
 	return uiSuccess;
+}
+
+// The user picks the first workspace that holds a solution file.
+extern "C" int32_t PCMUI_SelectSolutionFromMeltaTra(void* hParentWnd, uint32_t* pnWorkspace, char* strSolution)
+{
+	Begin(nullptr);
+	Q q("SELECT w.id, w.stream_folder, w.root, i.path FROM ws_items i JOIN workspaces w ON w.id = i.ws_id"
+		" WHERE i.is_folder = 0 AND i.path LIKE '%.sln' ORDER BY w.id, i.id LIMIT 1");
+	bool bFound = q.Row();
+	WsInfo t;
+	if (bFound)
+	{
+		t.strFolder = q.Text(1);
+		t.strRoot = q.Text(2);
+		*pnWorkspace = (uint32_t)q.Int(0);
+		snprintf(strSolution, 256, "%s", DiskPath(t, q.Text(3)).c_str());
+	}
+	Log("SelectSolutionFromMeltaTra parent=%p workspace=%u solution=%s", hParentWnd, *pnWorkspace, bFound ? strSolution : "");
+	return bFound ? uiSuccess : uiCancel;
 }
 
 extern "C" int32_t PCMUI_SetProgressCB(void* pfnCB, void* pvUserData)
@@ -454,4 +496,62 @@ extern "C" int32_t PCMUI_AttachProjectsWindow(void* hParentWnd, void** phHandle,
 extern "C" int32_t PCMUI_ResizeProjectsWindow(void* hView)
 {
 	return Resize("ProjectsWindow", hView);
+}
+
+// The rows of a query, one value each, as a list.
+static std::string List(Q& q)
+{
+	std::vector<std::string> arrRows;
+	while (q.Row())
+		arrRows.push_back(q.Text(0));
+	return Join(arrRows);
+}
+
+extern "C" int32_t PCMUI_RefreshLogTab(void* hView)
+{
+	Begin(nullptr);
+	Q q("SELECT user || ' ' || type || ' ' || repos || ' ' || stream || ' ' || change_id FROM sysevents ORDER BY id DESC LIMIT 20");
+	Log("RefreshLogTab handle=%p events=%s", hView, List(q).c_str());
+	return uiSuccess;
+}
+
+extern "C" int32_t PCMUI_RefreshProjectsWindow(void* hView, uint32_t nConnectionID, uint32_t nReposID)
+{
+	Begin(nullptr);
+	Q q("SELECT name FROM project_items WHERE repos = ? AND type = 0 ORDER BY id");
+	q.Bind(nReposID);
+	Log("RefreshProjectsWindow handle=%p connection=%u repository=%u projects=%s", hView, nConnectionID, nReposID, List(q).c_str());
+	return uiSuccess;
+}
+
+// The workspace's pending changes and its stream's changesets.
+extern "C" int32_t PCMUI_RefreshWorkspaceChangesetsTab(void* hConnection, const char* strPath, void* hView)
+{
+	void* hWorkspace = FindWorkspace(hConnection, strPath);
+	WsInfo t;
+	LoadWs((Ws*)hWorkspace, t);
+	PCM_ReleaseWorkspace(hWorkspace);
+	Begin(nullptr);
+	Q qLocal("SELECT path FROM ws_items WHERE ws_id = ? AND pending >= 0 ORDER BY path");
+	qLocal.Bind(t.nId);
+	Q qSubmitted("SELECT name || ' ' || description FROM changesets WHERE stream_id = ? ORDER BY ref_no DESC");
+	qSubmitted.Bind(t.nStreamId);
+	std::string strLocal = List(qLocal);
+	Log("RefreshWorkspaceChangesetsTab path=%s handle=%p pending=%s submitted=%s", Str(strPath), hView, strLocal.c_str(), List(qSubmitted).c_str());
+	return uiSuccess;
+}
+
+// The workspace's files, each with its pending change (SDK.TPCMChangeItemType, -1 none).
+extern "C" int32_t PCMUI_RefreshWorkspaceExplorerTab(void* hView)
+{
+	View* pView = (View*)hView;
+	void* hWorkspace = FindWorkspace(pView->hConnection, pView->strPath.c_str());
+	WsInfo t;
+	LoadWs((Ws*)hWorkspace, t);
+	PCM_ReleaseWorkspace(hWorkspace);
+	Begin(nullptr);
+	Q q("SELECT path || ' ' || pending FROM ws_items WHERE ws_id = ? ORDER BY path");
+	q.Bind(t.nId);
+	Log("RefreshWorkspaceExplorerTab path=%s handle=%p files=%s", pView->strPath.c_str(), hView, List(q).c_str());
+	return uiSuccess;
 }
