@@ -8,8 +8,9 @@ namespace MeltaTra.Examples
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name; given a
 	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
-	/// it, lists the stream's changesets and walks the stream's folders and files.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description]]
+	/// it, lists the stream's changesets and walks the stream's folders and files; given a file
+	/// name, adds that file through the UI controls' dialogs (under X).
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description] [-a file]]
 	/// </summary>
 	partial class Program
 	{
@@ -62,6 +63,8 @@ namespace MeltaTra.Examples
 				{
 					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
 					StreamFilesStep(oWS.Stream.RootFolder);
+					if (mapArgs.ContainsKey("-a"))
+						UIStep(oWS, mapArgs["-a"]);
 				}
 				break;
 			}
