@@ -49,7 +49,6 @@ struct TStream
 // The SDK stand-in's exports, as SDK.cs declares them.
 extern "C"
 {
-	TRC PCM_GetFirstConnection(uint32_t* pnConnectionID);
 	void* PCM_CreateConnectionByID(uint32_t nConnectionID, uint32_t nOptions);
 	void PCM_DestroyConnection(void* hConnection);
 	TRC PCM_GetFirstRepos(void* hConnection, intptr_t* pnPos, TRepository* ptRepos);
@@ -406,14 +405,13 @@ extern "C" int32_t PCMUI_OnDispose()
 
 struct View
 {
-	const char* strName;
 	void* hConnection;
 	std::string strPath;
 };
 
 static View* Attach(const char* strName, void* hConnection, const char* strPath, void* hParentWnd)
 {
-	View* pView = new View{ strName, hConnection, Str(strPath) };
+	View* pView = new View{ hConnection, Str(strPath) };
 	Log("Attach%s path=%s parent=%p handle=%p", strName, Str(strPath), hParentWnd, (void*)pView);
 	return pView;
 }
@@ -488,7 +486,7 @@ extern "C" int32_t PCMUI_ShouldEnableProjectsWindow()
 
 extern "C" int32_t PCMUI_AttachProjectsWindow(void* hParentWnd, void** phHandle, uint32_t nConnectionID, uint32_t nReposID)
 {
-	*phHandle = new View{ "ProjectsWindow", nullptr, "" };
+	*phHandle = new View{ nullptr, "" };
 	Log("AttachProjectsWindow parent=%p handle=%p connection=%u repository=%u", hParentWnd, *phHandle, nConnectionID, nReposID);
 	return uiSuccess;
 }
@@ -510,7 +508,7 @@ static std::string List(Q& q)
 extern "C" int32_t PCMUI_RefreshLogTab(void* hView)
 {
 	Begin(nullptr);
-	Q q("SELECT user || ' ' || type || ' ' || repos || ' ' || stream || ' ' || change_id FROM sysevents ORDER BY id DESC LIMIT 20");
+	Q q("SELECT TRIM(user || ' ' || type || ' ' || repos || ' ' || stream || ' ' || change_id) FROM sysevents ORDER BY id DESC LIMIT 20");
 	Log("RefreshLogTab handle=%p events=%s", hView, List(q).c_str());
 	return uiSuccess;
 }
