@@ -8,9 +8,10 @@ namespace MeltaTra.Examples
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name; given a
 	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
-	/// it, lists the stream's changesets and walks the stream's folders and files; given a task name,
-	/// adds it with a version to the first project of the first repository.
-	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-i repository] [-f workspace folder [-m description]] [-t task]
+	/// it, lists the stream's changesets and walks the stream's folders and files; given a file
+	/// name, adds that file through the UI controls' dialogs (under X); given a task name, adds it with a
+	/// version to the first project of the first repository; given user:group, adds and maps them.
+	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-i repository] [-f workspace folder [-m description] [-x file]] [-t task] [-a user:group]
 	/// </summary>
 	partial class Program
 	{
@@ -68,6 +69,8 @@ namespace MeltaTra.Examples
 				{
 					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
 					StreamFilesStep(oWS.Stream.RootFolder);
+					if (mapArgs.ContainsKey("-x"))
+						UIStep(oWS, mapArgs["-x"]);
 				}
 				if (mapArgs.ContainsKey("-t"))
 					ProjectStep(oRepos, mapArgs["-t"]);
