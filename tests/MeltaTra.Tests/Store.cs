@@ -20,6 +20,9 @@ namespace MeltaTra.Tests
 
 		public Store()
 		{
+			// Connections an earlier test left behind are finalized while its store is still named.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "meltatra-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Folder);
 			Path = System.IO.Path.Combine(Folder, "store.db");
@@ -32,20 +35,23 @@ namespace MeltaTra.Tests
 				"INSERT INTO connections(server, port, user, password, is_default) VALUES('localhost', 7777, 'admin', 'secret', 1);");
 		}
 
-		public void Sql(string strSql)
+		public string Sql(string strSql)
 		{
 			ProcessStartInfo oInfo = new ProcessStartInfo("sqlite3", "\"" + Path + "\"");
 			oInfo.UseShellExecute = false;
 			oInfo.RedirectStandardInput = true;
 			oInfo.RedirectStandardError = true;
+			oInfo.RedirectStandardOutput = true;
 			using (Process oProcess = Process.Start(oInfo))
 			{
 				oProcess.StandardInput.WriteLine(".timeout 10000");
 				oProcess.StandardInput.WriteLine(strSql);
 				oProcess.StandardInput.Close();
+				string strOutput = oProcess.StandardOutput.ReadToEnd();
 				string strError = oProcess.StandardError.ReadToEnd();
 				oProcess.WaitForExit();
 				Assert.True(oProcess.ExitCode == 0 && strError.Length == 0, strError);
+				return strOutput;
 			}
 		}
 
