@@ -17,15 +17,17 @@ namespace MeltaTra.Tests
 				List<string> arrSeen = new List<string>();
 				oWaiter.OnUserConnected = e => arrSeen.Add("connected from " + (e.Address == Environment.MachineName) + " " + (e.DateAndTime.Year > 2000));
 				oWaiter.OnReposCreated = e => arrSeen.Add("created " + e.RepositoryName);
-				oWaiter.OnAutoMergeFailed = e => arrSeen.Add("merge failed in " + e.Repository.Name);
-				Connection oOther = oStore.Connect();
-				oOther.Repositories.CreateNew("Main");
+				oWaiter.OnStreamCreated = e => arrSeen.Add("created " + e.Stream.StreamPath + " in " + e.Repository.Name);
+				oWaiter.OnChangeSubmitted = e => arrSeen.Add("submitted " + e.Changeset.Description + " to " + e.Stream.StreamPath + " in " + e.Repository.Name);
+				oWaiter.OnAutoMergeFailed = e => arrSeen.Add("merge of " + e.Changeset.Description + " from " + e.MergeStream.StreamPath + " failed");
+				Workspace oWS = StreamTests.NewWorkspace(oStore, oStore.Connect(), "ws");
+				StreamTests.AddAndSubmit(oWS, "a.txt", "one");
 				oWaiter.Repositories.CreateNew("Own");
-				oStore.Sql("INSERT INTO sysevents(type, time, repos, stream, merge_stream, change_id) VALUES(14, strftime('%s', 'now'), 'Main', 'dev', 'main', '1');");
+				oStore.Sql("INSERT INTO sysevents(type, time, repos, stream, merge_stream, change_id) VALUES(14, strftime('%s', 'now'), 'Main', 'Main', 'Main', 'Main@2');");
 				while (oWaiter.WaitForSysEvent())
 				{
 				}
-				Assert.Equal(new[] { "connected from True True", "created Main", "merge failed in Main" }, arrSeen);
+				Assert.Equal(new[] { "connected from True True", "created Main", "created Main in Main", "connected from True True", "submitted Checked in a.txt to Main in Main", "merge of Checked in a.txt from Main failed" }, arrSeen);
 			}
 		}
 
