@@ -64,7 +64,7 @@ extern "C" TRC PCM_WaitForSysEvent(void* hConnection, TSysEvent* ptEvent)
 	Conn* pConn = Begin(hConnection);
 	if (!Live(pConn))
 		return pcmFailure;
-	for (int nTry = 0; nTry < 10 && !pConn->bWake; nTry++)
+	for (int nTry = 0; nTry < 10; nTry++)
 	{
 		Q q((std::string(s_strColumns) + "WHERE id > ? AND session IS NOT ? ORDER BY id LIMIT 1").c_str());
 		q.Bind(pConn->nLastEvent).Bind(pConn->nSession);
@@ -94,6 +94,8 @@ extern "C" TRC PCM_WaitForSysEvent(void* hConnection, TSysEvent* ptEvent)
 			ptEvent->nEventID = (uint32_t)q.Int(0);
 			return pcmSuccess;
 		}
+		if (pConn->bWake)
+			break;
 		usleep(50000);
 	}
 	pConn->bWake = false;
