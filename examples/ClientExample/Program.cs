@@ -8,8 +8,7 @@ namespace MeltaTra.Examples
 	/// The library's example: connects (the default stored connection, or the server, port, user
 	/// and password given), lists the repositories and creates one when given a name; given a
 	/// folder, makes a stream and a workspace there in the first repository, adds a file, submits
-	/// it (a second, stored connection waiting for the submit's event), lists the stream's changesets
-	/// and walks the stream's folders and files.
+	/// it, lists the stream's changesets and walks the stream's folders and files.
 	/// Usage: ClientExample [-s server -p port -u user -w password] [-c repository] [-f workspace folder [-m description]]
 	/// </summary>
 	partial class Program
