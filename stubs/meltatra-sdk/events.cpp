@@ -58,7 +58,7 @@ static const char* s_strColumns = "SELECT id, type, time, user, client, address,
 	" new_id, description FROM sysevents ";
 
 // Waits about half a second for an event another session posted after the connection's cursor;
-// PCM_WakeUpSysEvents ends the wait early.
+// PCM_WakeUpSysEvents ends the wait early. nEventID is the event's row in the event log.
 extern "C" TRC PCM_WaitForSysEvent(void* hConnection, TSysEvent* ptEvent)
 {
 	Conn* pConn = Begin(hConnection);
