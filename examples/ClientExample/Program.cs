@@ -67,7 +67,7 @@ namespace MeltaTra.Examples
 				Workspace oWS = mapArgs.ContainsKey("-f") ? StreamStep(oRepos, mapArgs["-f"]) : null;
 				if (oWS != null)
 				{
-					SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example"));
+					ChangeSubmittedStep(oConnection, () => SubmitStep(oWS, Arg(mapArgs, "-m", "Submitted by the example")));
 					StreamFilesStep(oWS.Stream.RootFolder);
 					if (mapArgs.ContainsKey("-x"))
 						UIStep(oWS, mapArgs["-x"]);

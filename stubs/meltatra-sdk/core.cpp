@@ -266,8 +266,9 @@ static TRC DoConnect(Conn* pConn, uint32_t* pnPermissions)
 	pConn->nUserId = (uint32_t)q.Int(0);
 	if (pnPermissions != nullptr)
 		*pnPermissions = (uint32_t)q.Int(2);
+	// Events are handed on from the first connect; a reconnect keeps the connection's place.
 	Q qMax("SELECT COALESCE(MAX(id), 0) FROM sysevents");
-	if (qMax.Row())
+	if (pConn->nLastEvent == 0 && qMax.Row())
 		pConn->nLastEvent = qMax.Int(0);
 	Q qConn("INSERT INTO client_connections(user, client, address, connected) VALUES(?, ?, ?, ?)");
 	qConn.Bind(pConn->strUser).Bind(ClientName()).Bind(HostName()).Bind(NowUnix()).Run();
