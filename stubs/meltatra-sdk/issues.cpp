@@ -565,7 +565,13 @@ static TRC MayPerform(Conn* pConn, uint32_t nActionId, int64_t nTypeId, int64_t 
 	strName = q.Text(0);
 	nEndState = q.Int(1);
 	strMandatory = q.Text(3);
-	if (!q.Text(2).empty() && !Listed(q.Text(2), pConn->nUserId))
+	bool bMay = q.Text(2).empty() || Listed(q.Text(2), pConn->nUserId);
+	// A group the user is mapped into may be listed instead of the user.
+	Q qGroups("SELECT group_id FROM user_groups WHERE user_id = ?");
+	qGroups.Bind(pConn->nUserId);
+	while (!bMay && qGroups.Row())
+		bMay = Listed(q.Text(2), (uint32_t)qGroups.Int(0));
+	if (!bMay)
 		return Refuse(pConn, pcmAccessDenied, pConn->strUser + " may not perform " + strName);
 	if (nFromState != 0)
 	{
