@@ -672,7 +672,7 @@ namespace MeltaTra.VSSourceControl
                                             Workspace poWS = Cache.Workspace;
                                             UInt32 ulFileStat = 0;
                                             SDK.TPCMReturnCode ec = SDK.GetWSFileStatus(poWS.Handle, rgpszMkDocuments[n], ref ulFileStat);
-                                            if (ec == SDK.TPCMReturnCode.PCMR_Ok &&
+                                            if (ec == SDK.TPCMReturnCode.pcmSuccess &&
                                                  0 != (ulFileStat & 0x20))
                                             {
                                                 bCanCheckout = true;
@@ -906,8 +906,9 @@ namespace MeltaTra.VSSourceControl
 					}
 
 					// Dialog answers map as follows: 1 checks out and then saves (0), 3 cancels
-					// (2), 2 saves without checkout (3), and anything else, including the default
-					// 4, gives 1.
+					// (QSR_NoSave_Cancel), 2 saves without checkout, under another name since the
+					// file stays read-only (QSR_ForceSaveAs), and anything else, including the
+					// default 4, gives 1 (QSR_NoSave_Cancel).
 					switch (iAnswer)
 					{
 						case 1: // DCF_AUTOCHECKOUT					0x00000001
@@ -915,10 +916,10 @@ namespace MeltaTra.VSSourceControl
 							pdwQSResult = 0;
 							break;
 						case 3: // User is cancelling Save
-							pdwQSResult = 2;
+							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_NoSave_Cancel;
 							break;
 						case 2: // User has said to ignore and just save
-							pdwQSResult = 3;
+							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_ForceSaveAs;
 							break;
 						default: // DCF_NONE								0x00000004
 							pdwQSResult = 1;
@@ -1113,7 +1114,7 @@ namespace MeltaTra.VSSourceControl
 							{
 								if( poWSTxn != null)
 								{
-									// The loop stops at the first result other than PCMTX_Ok, and
+									// The loop stops at the first result other than Success, and
 									// then nothing is committed. With no workspace or no
 									// transaction, bSuccess stays true and the removal goes ahead.
 									for( int i = 0; bSuccess && i < ctrl.Count; i++)
@@ -1121,7 +1122,7 @@ namespace MeltaTra.VSSourceControl
 										TWSTxnResult eTxnResult = poWSTxn.DeleteFile( ctrl[ i]);
 										switch( eTxnResult)
                                         {
-                                            case TWSTxnResult.PCMTX_Ok:
+                                            case TWSTxnResult.Success:
                                                 continue;
 
                                             default:
@@ -1255,7 +1256,7 @@ namespace MeltaTra.VSSourceControl
                                 {
                                     // we want to MOVE the file, but not rename it, because that will have been done by the time we get here in the file system
                                     TWSTxnResult ec = poWSTxn.MoveFile(oldNames[i], newNames[i], false);
-                                    if (ec != TWSTxnResult.PCMTX_Ok)
+                                    if (ec != TWSTxnResult.Success)
                                         bSuccess = false;
                                 }
 
@@ -1458,7 +1459,7 @@ namespace MeltaTra.VSSourceControl
                                 TWSTxnResult eTxnResult = poWSTxn.AddFile(sFile);
                                 switch (eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_Ok:
+                                    case TWSTxnResult.Success:
                                         continue;
 
                                     default:
@@ -1512,7 +1513,7 @@ namespace MeltaTra.VSSourceControl
 								TWSTxnResult eTxnResult = poWSTxn.CheckinFile( strFile);
 								switch( eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_Ok:
+                                    case TWSTxnResult.Success:
                                         {
 									        poWSTxn.Commit();
 
@@ -1569,19 +1570,19 @@ namespace MeltaTra.VSSourceControl
                         {
                             foreach (string sFile in lFiles)
                             {
-                                // PCMTX_AlreadyCheckedOut counts as success, so checking out an
+                                // AlreadyCheckedOut counts as success, so checking out an
                                 // already checked-out file does not abort the batch. A locked file
                                 // or any other result aborts before commit, and nothing is
                                 // committed.
                                 TWSTxnResult eTxnResult = poWSTxn.CheckoutFile(sFile);
                                 switch( eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_FileLocked:
+                                    case TWSTxnResult.CheckedOutExclusive:
                                         DisplayWarning("Failed to check out file '" + sFile + "'.", "The file is locked by another user.");
                                         return false;
 
-                                    case TWSTxnResult.PCMTX_Ok:
-                                    case TWSTxnResult.PCMTX_AlreadyCheckedOut:
+                                    case TWSTxnResult.Success:
+                                    case TWSTxnResult.AlreadyCheckedOut:
                                         continue;
 
                                     default:
@@ -1652,7 +1653,7 @@ namespace MeltaTra.VSSourceControl
                                 TWSTxnResult eTxnResult = poWSTxn.RevertFile(sFile);
                                 switch( eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_Ok:
+                                    case TWSTxnResult.Success:
                                         continue;
 
                                     default:
@@ -1793,9 +1794,9 @@ namespace MeltaTra.VSSourceControl
                 {
                     SDK.TPCMReturnCode eULRC;
                     // The resolve window opens only when the update fails with
-                    // PCMR_CheckConsistencyFirst. The workspace refreshes after any update
+                    // pcmHasConflicts. The workspace refreshes after any update
                     // attempt.
-                    if (!poWS.UpdateToLatest(out eULRC) && eULRC == SDK.TPCMReturnCode.PCMR_CheckConsistencyFirst)
+                    if (!poWS.UpdateToLatest(out eULRC) && eULRC == SDK.TPCMReturnCode.pcmHasConflicts)
                     {
                         ResolveWindow dlg = new ResolveWindow();
                         dlg.ShowResolveWindow(poWS.Repository.Connection, poWS.Path, hWnd);
@@ -1838,12 +1839,12 @@ namespace MeltaTra.VSSourceControl
                     // Codes not listed here do nothing more.
                     switch (eSubmitRC)
                     {
-                        case UISDK.TPCMUIReturnCode.PCMUIR_OK:
-                        case UISDK.TPCMUIReturnCode.PCMUIR_USER_CANCEL:
+                        case UISDK.TPCMUIReturnCode.pcmOK:
+                        case UISDK.TPCMUIReturnCode.pcmCancel:
                             m_sccProvider.RefreshWorkspace();
                             break;
 
-                        case UISDK.TPCMUIReturnCode.PCMUIR_NOTHING_TO_SUBMIT:
+                        case UISDK.TPCMUIReturnCode.pcmNoChanges:
                             IVsUIShell uiShell = (IVsUIShell)m_sccProvider.GetService(typeof(SVsUIShell));
                             Guid guid = Guid.Empty;
                             int iAnswer = 0;
@@ -1959,7 +1960,7 @@ namespace MeltaTra.VSSourceControl
                                 // other file is kept for deletion straight from disk below. With
                                 // no workspace or no transaction, every file is deleted from disk.
                                 TWSTxnResult eTxnResult = poWSTxn.DeleteFile( sFile);
-                                if( eTxnResult == TWSTxnResult.PCMTX_Ok)
+                                if( eTxnResult == TWSTxnResult.Success)
                                 {
                                     bNeedCheckouts = true;
                                     continue;
