@@ -98,8 +98,9 @@ namespace MeltaTra.VSSourceControl
 						eStatus = SourceControlStatus.scsUncontrolled;
 					else
 					{
-						eStatus = oFile.IsCheckedOut ? SourceControlStatus.scsCheckedOut : SourceControlStatus.scsCheckedIn;
+						// A file being added is a local change as a checked-out one is
 						nBits = oFile.StatusFlags;
+						eStatus = oFile.IsCheckedOut || (nBits & (uint)SDK.TPCMFileStates.pcmFileAdding) != 0 ? SourceControlStatus.scsCheckedOut : SourceControlStatus.scsCheckedIn;
 					}
 				}
 			}

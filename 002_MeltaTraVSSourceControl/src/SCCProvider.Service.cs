@@ -254,10 +254,11 @@ namespace MeltaTra.VSSourceControl
 					}
 					else
 					{
-                        // The glyph depends only on the bits: 0x20 gives a checked-out glyph, made
-                        // exclusive when 0x40 is also set. Without 0x20, bit 0x2 gives the
+                        // The glyph depends only on the bits: a local change (0x1 checked out,
+                        // 0x10 being added, 0x20 being changed) gives a checked-out glyph, made
+                        // exclusive when 0x40 is also set. Without those, bit 0x2 gives the
                         // exclusive-by-other glyph, and anything else shows checked in.
-                        if( 0 != (statusBits & 0x20))
+                        if( 0 != (statusBits & 0x31))
 						{
 							if( 0 != (statusBits & 0x40))
 								rgsiGlyphs[i] = VsStateIcon.STATEICON_CHECKEDOUTEXCLUSIVE;
@@ -661,19 +662,19 @@ namespace MeltaTra.VSSourceControl
                                     else
                                     {
                                         // A file the cache calls checked out but that is still
-                                        // read-only on disk is asked about again through the SDK.
-                                        // Only when that call succeeds and bit 0x20 of the
-                                        // returned status is set does it go down the checkout
-                                        // path; a missing workspace or a failed call sends it to
-                                        // the read-only list for the dialog instead.
+                                        // read-only on disk is asked about again through the
+                                        // workspace (the SDK's status query takes the handle of
+                                        // the file's folder). Only when the workspace holds it and
+                                        // bit 0x1 (checked out) of its status is set does it go
+                                        // down the checkout path; a missing workspace or file
+                                        // sends it to the read-only list for the dialog instead.
                                         bool bCanCheckout = false;
                                         if( Cache.Workspace != null)
                                         {
                                             Workspace poWS = Cache.Workspace;
-                                            UInt32 ulFileStat = 0;
-                                            SDK.TPCMReturnCode ec = SDK.GetWSFileStatus(poWS.Handle, rgpszMkDocuments[n], ref ulFileStat);
-                                            if (ec == SDK.TPCMReturnCode.pcmSuccess &&
-                                                 0 != (ulFileStat & 0x20))
+                                            WSFile oFile = poWS.File(rgpszMkDocuments[n]);
+                                            if (oFile != null &&
+                                                 0 != (oFile.StatusFlags & 0x1))
                                             {
                                                 bCanCheckout = true;
                                             }

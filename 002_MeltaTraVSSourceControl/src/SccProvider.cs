@@ -428,7 +428,8 @@ namespace MeltaTra.VSSourceControl
 			if (pHier.GetProperty(nStartItemId, (int)__VSHPROPID.VSHPROPID_FirstChild, out oChild) != VSConstants.S_OK)
 				return lstFiles;
 
-			for (uint nChild = Convert.ToUInt32(oChild); nChild != VSConstants.VSITEMID_NIL; nChild = Convert.ToUInt32(oChild))
+			// Item ids come as int or uint
+			for (uint nChild = unchecked((uint)Convert.ToInt64(oChild)); nChild != VSConstants.VSITEMID_NIL; nChild = unchecked((uint)Convert.ToInt64(oChild)))
 			{
 				lstFiles.AddRange(GetProjectFiles(pscp2Project, nChild));
 				if (pHier.GetProperty(nChild, (int)__VSHPROPID.VSHPROPID_NextSibling, out oChild) != VSConstants.S_OK)
