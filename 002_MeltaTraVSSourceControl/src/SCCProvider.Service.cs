@@ -385,9 +385,9 @@ namespace MeltaTra.VSSourceControl
 			if (lstrFile.Count == 0)
 				return VSConstants.S_OK;
 
-			// Only the first file of the node decides the tip. For any other status, the
-			// pending-add text appears only when a controlled project contains the file; otherwise
-			// the tip stays empty.
+			// Only the first file of the node decides the tip. For a file the workspace does not
+			// hold yet, the pending-add text appears only when a project of the solution contains
+			// the file; otherwise, and outside a workspace, the tip stays empty.
 			switch( Cache.GetFileStatus(lstrFile[ 0]))
 			{
 				case SourceControlStatus.scsCheckedIn:
@@ -396,7 +396,7 @@ namespace MeltaTra.VSSourceControl
 				case SourceControlStatus.scsCheckedOut:
 					pbstrTooltipText = Properties.Resources.ResourceManager.GetString( "Status_CheckedOut");
 					break;
-				default:
+				case SourceControlStatus.scsUncontrolled:
 					if( GetControlledProjectsContainingFile( lstrFile[0]).Count > 0)
 						pbstrTooltipText = Properties.Resources.ResourceManager.GetString( "Status_PendingAdd");
 					break;

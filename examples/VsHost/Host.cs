@@ -22,7 +22,7 @@ namespace VsHost
 	/// rest), the solution's projects, and the events and commands of a user's actions. The public
 	/// methods named as interface members are what the Stand answers with.
 	/// </summary>
-	public class Host : IOleServiceProvider
+	public class Host : IOleServiceProvider, IDisposable
 	{
 		public SccProvider Provider;
 		public SccProviderService Service;
@@ -262,7 +262,8 @@ namespace VsHost
 			Print(string.Format("{0}: {1}{2}", strName, aGlyphs[0].ToString().Replace("STATEICON_", ""), string.IsNullOrEmpty(strTip) ? "" : " (" + strTip + ")"));
 		}
 
-		public void Close()
+		/// <summary>Closes the package as Visual Studio does when it shuts down</summary>
+		public void Dispose()
 		{
 			Provider.Close();
 		}

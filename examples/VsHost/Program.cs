@@ -31,7 +31,7 @@ namespace VsHost
 			oHost.OpenSolution(astrArgs[0]);
 			oHost.Run(astrArgs[1], astrArgs.Skip(2).ToList());
 			oHost.Report();
-			oHost.Close();
+			oHost.Dispose();
 			return 0;
 		}
 	}
