@@ -205,6 +205,8 @@ namespace MeltaTra.Tests
 					"ResolveConflictsDialog path=" + oWS.Path, "CheckConsistencyWiz path=" + oWS.Path, "WorkOnTaskDlg path=" + oWS.Path, "SelectActiveReposDlg" })
 					Assert.Contains(strDialog, strLog);
 
+				oHost.Run("getSolution", new string[0]);
+				Assert.Contains("open solution " + Path.Combine(oWS.Path, "App.sln"), oHost.Lines);
 				oHost.Run("disconnect", new string[0]);
 				Assert.False(oHost.Service.Cache.Workspace.Repository.Connection.IsConnected());
 				oHost.Run("connect", new string[0]);
