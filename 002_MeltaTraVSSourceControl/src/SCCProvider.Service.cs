@@ -254,10 +254,11 @@ namespace MeltaTra.VSSourceControl
 					}
 					else
 					{
-                        // The glyph depends only on the bits: 0x20 gives a checked-out glyph, made
-                        // exclusive when 0x40 is also set. Without 0x20, bit 0x2 gives the
+                        // The glyph depends only on the bits: a local change (0x1 checked out,
+                        // 0x10 being added, 0x20 being changed) gives a checked-out glyph, made
+                        // exclusive when 0x40 is also set. Without those, bit 0x2 gives the
                         // exclusive-by-other glyph, and anything else shows checked in.
-                        if( 0 != (statusBits & 0x20))
+                        if( 0 != (statusBits & 0x31))
 						{
 							if( 0 != (statusBits & 0x40))
 								rgsiGlyphs[i] = VsStateIcon.STATEICON_CHECKEDOUTEXCLUSIVE;
@@ -384,9 +385,9 @@ namespace MeltaTra.VSSourceControl
 			if (lstrFile.Count == 0)
 				return VSConstants.S_OK;
 
-			// Only the first file of the node decides the tip. For any other status, the
-			// pending-add text appears only when a controlled project contains the file; otherwise
-			// the tip stays empty.
+			// Only the first file of the node decides the tip. For a file the workspace does not
+			// hold yet, the pending-add text appears only when a project of the solution contains
+			// the file; otherwise, and outside a workspace, the tip stays empty.
 			switch( Cache.GetFileStatus(lstrFile[ 0]))
 			{
 				case SourceControlStatus.scsCheckedIn:
@@ -395,7 +396,7 @@ namespace MeltaTra.VSSourceControl
 				case SourceControlStatus.scsCheckedOut:
 					pbstrTooltipText = Properties.Resources.ResourceManager.GetString( "Status_CheckedOut");
 					break;
-				default:
+				case SourceControlStatus.scsUncontrolled:
 					if( GetControlledProjectsContainingFile( lstrFile[0]).Count > 0)
 						pbstrTooltipText = Properties.Resources.ResourceManager.GetString( "Status_PendingAdd");
 					break;
@@ -661,19 +662,19 @@ namespace MeltaTra.VSSourceControl
                                     else
                                     {
                                         // A file the cache calls checked out but that is still
-                                        // read-only on disk is asked about again through the SDK.
-                                        // Only when that call succeeds and bit 0x20 of the
-                                        // returned status is set does it go down the checkout
-                                        // path; a missing workspace or a failed call sends it to
-                                        // the read-only list for the dialog instead.
+                                        // read-only on disk is asked about again through the
+                                        // workspace (the SDK's status query takes the handle of
+                                        // the file's folder). Only when the workspace holds it and
+                                        // bit 0x1 (checked out) of its status is set does it go
+                                        // down the checkout path; a missing workspace or file
+                                        // sends it to the read-only list for the dialog instead.
                                         bool bCanCheckout = false;
                                         if( Cache.Workspace != null)
                                         {
                                             Workspace poWS = Cache.Workspace;
-                                            UInt32 ulFileStat = 0;
-                                            SDK.TPCMReturnCode ec = SDK.GetWSFileStatus(poWS.Handle, rgpszMkDocuments[n], ref ulFileStat);
-                                            if (ec == SDK.TPCMReturnCode.PCMR_Ok &&
-                                                 0 != (ulFileStat & 0x20))
+                                            WSFile oFile = poWS.File(rgpszMkDocuments[n]);
+                                            if (oFile != null &&
+                                                 0 != (oFile.StatusFlags & 0x1))
                                             {
                                                 bCanCheckout = true;
                                             }
@@ -906,8 +907,9 @@ namespace MeltaTra.VSSourceControl
 					}
 
 					// Dialog answers map as follows: 1 checks out and then saves (0), 3 cancels
-					// (2), 2 saves without checkout (3), and anything else, including the default
-					// 4, gives 1.
+					// (QSR_NoSave_Cancel), 2 saves without checkout, under another name since the
+					// file stays read-only (QSR_ForceSaveAs), and anything else, including the
+					// default 4, gives 1 (QSR_NoSave_Cancel).
 					switch (iAnswer)
 					{
 						case 1: // DCF_AUTOCHECKOUT					0x00000001
@@ -915,10 +917,10 @@ namespace MeltaTra.VSSourceControl
 							pdwQSResult = 0;
 							break;
 						case 3: // User is cancelling Save
-							pdwQSResult = 2;
+							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_NoSave_Cancel;
 							break;
 						case 2: // User has said to ignore and just save
-							pdwQSResult = 3;
+							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_ForceSaveAs;
 							break;
 						default: // DCF_NONE								0x00000004
 							pdwQSResult = 1;
@@ -1113,7 +1115,7 @@ namespace MeltaTra.VSSourceControl
 							{
 								if( poWSTxn != null)
 								{
-									// The loop stops at the first result other than PCMTX_Ok, and
+									// The loop stops at the first result other than Success, and
 									// then nothing is committed. With no workspace or no
 									// transaction, bSuccess stays true and the removal goes ahead.
 									for( int i = 0; bSuccess && i < ctrl.Count; i++)
@@ -1121,7 +1123,7 @@ namespace MeltaTra.VSSourceControl
 										TWSTxnResult eTxnResult = poWSTxn.DeleteFile( ctrl[ i]);
 										switch( eTxnResult)
                                         {
-                                            case TWSTxnResult.PCMTX_Ok:
+                                            case TWSTxnResult.Success:
                                                 continue;
 
                                             default:
@@ -1255,7 +1257,7 @@ namespace MeltaTra.VSSourceControl
                                 {
                                     // we want to MOVE the file, but not rename it, because that will have been done by the time we get here in the file system
                                     TWSTxnResult ec = poWSTxn.MoveFile(oldNames[i], newNames[i], false);
-                                    if (ec != TWSTxnResult.PCMTX_Ok)
+                                    if (ec != TWSTxnResult.Success)
                                         bSuccess = false;
                                 }
 
@@ -1458,7 +1460,7 @@ namespace MeltaTra.VSSourceControl
                                 TWSTxnResult eTxnResult = poWSTxn.AddFile(sFile);
                                 switch (eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_Ok:
+                                    case TWSTxnResult.Success:
                                         continue;
 
                                     default:
@@ -1512,7 +1514,7 @@ namespace MeltaTra.VSSourceControl
 								TWSTxnResult eTxnResult = poWSTxn.CheckinFile( strFile);
 								switch( eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_Ok:
+                                    case TWSTxnResult.Success:
                                         {
 									        poWSTxn.Commit();
 
@@ -1569,19 +1571,19 @@ namespace MeltaTra.VSSourceControl
                         {
                             foreach (string sFile in lFiles)
                             {
-                                // PCMTX_AlreadyCheckedOut counts as success, so checking out an
+                                // AlreadyCheckedOut counts as success, so checking out an
                                 // already checked-out file does not abort the batch. A locked file
                                 // or any other result aborts before commit, and nothing is
                                 // committed.
                                 TWSTxnResult eTxnResult = poWSTxn.CheckoutFile(sFile);
                                 switch( eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_FileLocked:
+                                    case TWSTxnResult.CheckedOutExclusive:
                                         DisplayWarning("Failed to check out file '" + sFile + "'.", "The file is locked by another user.");
                                         return false;
 
-                                    case TWSTxnResult.PCMTX_Ok:
-                                    case TWSTxnResult.PCMTX_AlreadyCheckedOut:
+                                    case TWSTxnResult.Success:
+                                    case TWSTxnResult.AlreadyCheckedOut:
                                         continue;
 
                                     default:
@@ -1652,7 +1654,7 @@ namespace MeltaTra.VSSourceControl
                                 TWSTxnResult eTxnResult = poWSTxn.RevertFile(sFile);
                                 switch( eTxnResult)
                                 {
-                                    case TWSTxnResult.PCMTX_Ok:
+                                    case TWSTxnResult.Success:
                                         continue;
 
                                     default:
@@ -1793,9 +1795,9 @@ namespace MeltaTra.VSSourceControl
                 {
                     SDK.TPCMReturnCode eULRC;
                     // The resolve window opens only when the update fails with
-                    // PCMR_CheckConsistencyFirst. The workspace refreshes after any update
+                    // pcmHasConflicts. The workspace refreshes after any update
                     // attempt.
-                    if (!poWS.UpdateToLatest(out eULRC) && eULRC == SDK.TPCMReturnCode.PCMR_CheckConsistencyFirst)
+                    if (!poWS.UpdateToLatest(out eULRC) && eULRC == SDK.TPCMReturnCode.pcmHasConflicts)
                     {
                         ResolveWindow dlg = new ResolveWindow();
                         dlg.ShowResolveWindow(poWS.Repository.Connection, poWS.Path, hWnd);
@@ -1838,12 +1840,12 @@ namespace MeltaTra.VSSourceControl
                     // Codes not listed here do nothing more.
                     switch (eSubmitRC)
                     {
-                        case UISDK.TPCMUIReturnCode.PCMUIR_OK:
-                        case UISDK.TPCMUIReturnCode.PCMUIR_USER_CANCEL:
+                        case UISDK.TPCMUIReturnCode.pcmOK:
+                        case UISDK.TPCMUIReturnCode.pcmCancel:
                             m_sccProvider.RefreshWorkspace();
                             break;
 
-                        case UISDK.TPCMUIReturnCode.PCMUIR_NOTHING_TO_SUBMIT:
+                        case UISDK.TPCMUIReturnCode.pcmNoChanges:
                             IVsUIShell uiShell = (IVsUIShell)m_sccProvider.GetService(typeof(SVsUIShell));
                             Guid guid = Guid.Empty;
                             int iAnswer = 0;
@@ -1959,7 +1961,7 @@ namespace MeltaTra.VSSourceControl
                                 // other file is kept for deletion straight from disk below. With
                                 // no workspace or no transaction, every file is deleted from disk.
                                 TWSTxnResult eTxnResult = poWSTxn.DeleteFile( sFile);
-                                if( eTxnResult == TWSTxnResult.PCMTX_Ok)
+                                if( eTxnResult == TWSTxnResult.Success)
                                 {
                                     bNeedCheckouts = true;
                                     continue;
