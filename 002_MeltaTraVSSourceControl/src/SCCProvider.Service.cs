@@ -254,11 +254,10 @@ namespace MeltaTra.VSSourceControl
 					}
 					else
 					{
-                        // The glyph depends only on the bits: a local change (0x1 checked out,
-                        // 0x10 being added, 0x20 being changed) gives a checked-out glyph, made
-                        // exclusive when 0x40 is also set. Without those, bit 0x2 gives the
+                        // The glyph depends only on the bits: 0x20 gives a checked-out glyph, made
+                        // exclusive when 0x40 is also set. Without 0x20, bit 0x2 gives the
                         // exclusive-by-other glyph, and anything else shows checked in.
-                        if( 0 != (statusBits & 0x31))
+                        if( 0 != (statusBits & 0x20))
 						{
 							if( 0 != (statusBits & 0x40))
 								rgsiGlyphs[i] = VsStateIcon.STATEICON_CHECKEDOUTEXCLUSIVE;
@@ -385,9 +384,9 @@ namespace MeltaTra.VSSourceControl
 			if (lstrFile.Count == 0)
 				return VSConstants.S_OK;
 
-			// Only the first file of the node decides the tip. For a file the workspace does not
-			// hold yet, the pending-add text appears only when a project of the solution contains
-			// the file; otherwise, and outside a workspace, the tip stays empty.
+			// Only the first file of the node decides the tip. For any other status, the
+			// pending-add text appears only when a controlled project contains the file; otherwise
+			// the tip stays empty.
 			switch( Cache.GetFileStatus(lstrFile[ 0]))
 			{
 				case SourceControlStatus.scsCheckedIn:
@@ -396,7 +395,7 @@ namespace MeltaTra.VSSourceControl
 				case SourceControlStatus.scsCheckedOut:
 					pbstrTooltipText = Properties.Resources.ResourceManager.GetString( "Status_CheckedOut");
 					break;
-				case SourceControlStatus.scsUncontrolled:
+				default:
 					if( GetControlledProjectsContainingFile( lstrFile[0]).Count > 0)
 						pbstrTooltipText = Properties.Resources.ResourceManager.GetString( "Status_PendingAdd");
 					break;
@@ -664,17 +663,18 @@ namespace MeltaTra.VSSourceControl
                                         // A file the cache calls checked out but that is still
                                         // read-only on disk is asked about again through the
                                         // workspace (the SDK's status query takes the handle of
-                                        // the file's folder). Only when the workspace holds it and
-                                        // bit 0x1 (checked out) of its status is set does it go
-                                        // down the checkout path; a missing workspace or file
-                                        // sends it to the read-only list for the dialog instead.
+                                        // the file's folder, not of the workspace). Only when the
+                                        // workspace holds it and bit 0x20 of its status is set
+                                        // does it go down the checkout path; a missing workspace
+                                        // or file sends it to the read-only list for the dialog
+                                        // instead.
                                         bool bCanCheckout = false;
                                         if( Cache.Workspace != null)
                                         {
                                             Workspace poWS = Cache.Workspace;
                                             WSFile oFile = poWS.File(rgpszMkDocuments[n]);
                                             if (oFile != null &&
-                                                 0 != (oFile.StatusFlags & 0x1))
+                                                 0 != (oFile.StatusFlags & 0x20))
                                             {
                                                 bCanCheckout = true;
                                             }

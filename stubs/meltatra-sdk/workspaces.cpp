@@ -326,7 +326,8 @@ static bool FileStatus(const WsInfo& t, const std::string& strPath, uint32_t* pn
 		nStatus |= 0x0001 | (q.Int(2) ? 0x0040 : 0);
 	if (q.Int(0) == 0)
 		nStatus |= 0x0010;
-	if (q.Int(0) == 3 || !q.Text(1).empty())
+	// Any change of this workspace's not submitted yet (add, checkout, delete, move): being changed.
+	if (q.Int(0) >= 0)
 		nStatus |= 0x0020;
 	Q qOthers("SELECT 1 FROM ws_items i JOIN workspaces w ON w.id = i.ws_id WHERE w.stream_id = ? AND i.path = ? AND i.ws_id <> ?"
 		" AND i.pending = 1 AND i.exclusive = 1");

@@ -84,7 +84,7 @@ namespace MeltaTra.Tests
 				{
 					Assert.Equal(TWSTxnResult.Success, oTxn.AddFile(strA));
 					oTxn.Commit();
-					Assert.Equal((uint)SDK.TPCMFileStates.pcmFileAdding, oWS.File(strA).StatusFlags);
+					Assert.Equal((uint)(SDK.TPCMFileStates.pcmFileAdding | SDK.TPCMFileStates.pcmFileBeingChanged), oWS.File(strA).StatusFlags);
 					Assert.Equal(TWSTxnResult.Success, oTxn.CheckinFile(strA));
 					oTxn.Commit();
 					Assert.Equal(0u, oWS.File(strA).StatusFlags);
@@ -93,7 +93,7 @@ namespace MeltaTra.Tests
 					oTxn.Commit();
 					Assert.True(oWS.File(strA).IsCheckedOut);
 					File.WriteAllText(strA, "two");
-					Assert.Equal(0x101u, oWS.File(strA).StatusFlags);
+					Assert.Equal(0x121u, oWS.File(strA).StatusFlags);
 					Assert.Equal(TWSTxnResult.Success, oTxn.RevertFile(strA));
 					oTxn.Commit();
 					Assert.Equal("one", File.ReadAllText(strA));

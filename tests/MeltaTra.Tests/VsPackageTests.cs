@@ -80,7 +80,7 @@ namespace MeltaTra.Tests
 				File.WriteAllText(Path.Combine(strFolder, "App.sln"), SOLUTION);
 				File.WriteAllText(Path.Combine(strFolder, "App/App.csproj"), "x");
 				oHost.OpenSolution(Path.Combine(strFolder, "App.sln"));
-				Assert.Equal(new string[] { "AnyItemsUnderSourceControl: 0", "App.sln: BLANK", "App/App.csproj: BLANK" }, Glyphs(oHost));
+				Assert.Equal(new string[] { "AnyItemsUnderSourceControl: 0", "App.sln: BLANK (Pending add)", "App/App.csproj: BLANK (Pending add)" }, Glyphs(oHost));
 			}
 		}
 
@@ -124,8 +124,8 @@ namespace MeltaTra.Tests
 				oHost.Run("addfile", new string[] { strD });
 				Assert.Contains("App/D.cs: BLANK (Pending add)", Glyphs(oHost));
 				oHost.Run("addtosourcecontrol", new string[] { strD });
-				Assert.Equal((uint)SDK.TPCMFileStates.pcmFileAdding, oWS.File(strC).StatusFlags);
-				Assert.Equal((uint)SDK.TPCMFileStates.pcmFileAdding, oWS.File(strD).StatusFlags);
+				Assert.Equal((uint)(SDK.TPCMFileStates.pcmFileAdding | SDK.TPCMFileStates.pcmFileBeingChanged), oWS.File(strC).StatusFlags);
+				Assert.Equal((uint)(SDK.TPCMFileStates.pcmFileAdding | SDK.TPCMFileStates.pcmFileBeingChanged), oWS.File(strD).StatusFlags);
 				Assert.Contains("App/D.cs: CHECKEDOUT (Checked out)", Glyphs(oHost));
 			}
 		}
