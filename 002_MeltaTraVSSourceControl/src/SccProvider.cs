@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using MeltaTra.UI;
@@ -36,6 +37,13 @@ namespace MeltaTra.VSSourceControl
 		private UISDK.TEditorDelegate	m_oEditorCB;
 		private UISDK.TErrorLogDelegate	m_oErrorLogCB;
 		private uint					m_nProgressCookie;
+
+		// The views the user opened, each kept with the tool window that shows it
+		private WorkspaceChangesetsTab	m_oChangesetsTab;
+		private WorkspaceExplorerTab	m_oExplorerTab;
+		private LogTab					m_oLogTab;
+		private ProjectsWindow			m_oProjectsWindow;
+		private Dictionary<Control, IVsWindowFrame>	m_dictViewFrames = new Dictionary<Control, IVsWindowFrame>();
 
 		#region IVsPackage
 
@@ -222,6 +230,40 @@ namespace MeltaTra.VSSourceControl
 				case CommandId.icmdRefreshWorkspace:
 					RefreshWorkspace();
 					break;
+				case CommandId.icmdViewChangesets:
+				case CommandId.icmdViewExplorer:
+				case CommandId.icmdViewProjects:
+					Workspace oWS = m_oService.Cache.Workspace;
+					if (oWS == null)
+						break;
+					if (nCmdID == CommandId.icmdViewChangesets)
+					{
+						if (m_oChangesetsTab == null)
+							m_oChangesetsTab = new WorkspaceChangesetsTab(oWS.Repository.Connection, oWS.Path);
+						ShowView(m_oChangesetsTab, Properties.Resources.WorkspaceChangesetsTabCaption);
+						RefreshWorkspaceChangesets();
+					}
+					else if (nCmdID == CommandId.icmdViewExplorer)
+					{
+						if (m_oExplorerTab == null)
+							m_oExplorerTab = new WorkspaceExplorerTab(oWS.Repository.Connection, oWS.Path);
+						ShowView(m_oExplorerTab, Properties.Resources.WorkspaceExplorerCaption);
+						RefreshWorkspaceExplorer();
+					}
+					else
+					{
+						if (m_oProjectsWindow == null)
+							m_oProjectsWindow = new ProjectsWindow(oWS.Repository.Connection.Id, oWS.Repository.Id);
+						ShowView(m_oProjectsWindow, Properties.Resources.ProjectsPaneCaption);
+						m_oProjectsWindow.RefreshWindow();
+					}
+					break;
+				case CommandId.icmdViewLog:
+					if (m_oLogTab == null)
+						m_oLogTab = new LogTab();
+					ShowView(m_oLogTab, Properties.Resources.LogCaption);
+					m_oLogTab.RefreshTab();
+					break;
 				case CommandId.icmdConnect:
 				case CommandId.icmdDisconnect:
 					Workspace poWS = m_oService.Cache.Workspace;
@@ -238,6 +280,22 @@ namespace MeltaTra.VSSourceControl
 			}
 
 			return VSConstants.S_OK;
+		}
+
+		/// <summary>Shows a view in its tool window, made through the shell on first use</summary>
+		private void ShowView(Control oView, string strCaption)
+		{
+			IVsWindowFrame oFrame;
+			if (!m_dictViewFrames.TryGetValue(oView, out oFrame))
+			{
+				IVsUIShell uiShell = (IVsUIShell)GetService(typeof(SVsUIShell));
+				Guid guidEmpty = Guid.Empty;
+				Guid guidSlot = oView.GetType().GUID;
+				ErrorHandler.ThrowOnFailure(uiShell.CreateToolWindow((uint)__VSCREATETOOLWIN.CTW_fInitNew, 0, new ViewPane(oView),
+					ref guidEmpty, ref guidSlot, ref guidEmpty, null, strCaption, null, out oFrame));
+				m_dictViewFrames[oView] = oFrame;
+			}
+			ErrorHandler.ThrowOnFailure(oFrame.Show());
 		}
 
 		/// <summary>The nodes selected in the shell (IVsMonitorSelection)</summary>
@@ -539,11 +597,15 @@ namespace MeltaTra.VSSourceControl
 		/// <summary>Refreshes the workspace changesets view when it is open</summary>
 		public void RefreshWorkspaceChangesets()
 		{
+			if (m_oChangesetsTab != null)
+				m_oChangesetsTab.RefreshTab();
 		}
 
 		/// <summary>Refreshes the workspace explorer view when it is open</summary>
 		public void RefreshWorkspaceExplorer()
 		{
+			if (m_oExplorerTab != null)
+				m_oExplorerTab.RefreshTab();
 		}
 
 		public void LaunchSubmitWindow(IList<string> lstFiles)

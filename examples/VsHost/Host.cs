@@ -37,6 +37,7 @@ namespace VsHost
 		private string m_strSolution;
 		private List<Project> m_lstProjects = new List<Project>();
 		private List<VSITEMSELECTION> m_lstSelection = new List<VSITEMSELECTION>();
+		private List<IVsWindowFrame> m_lstToolWindows = new List<IVsWindowFrame>();
 		private Timer m_oUser = new Timer();
 
 		private static readonly Type[] s_aServices =
@@ -265,6 +266,8 @@ namespace VsHost
 		/// <summary>Closes the package as Visual Studio does when it shuts down</summary>
 		public void Dispose()
 		{
+			foreach (IVsWindowFrame oFrame in m_lstToolWindows)
+				oFrame.CloseFrame(0);
 			Provider.Close();
 		}
 
@@ -377,6 +380,15 @@ namespace VsHost
 			return VSConstants.S_OK;
 		}
 
+		public int CreateToolWindow(uint grfCTW, uint dwToolWindowId, object punkTool, ref Guid rclsidTool, ref Guid rguidPersistenceSlot, ref Guid rguidAutoActivate,
+			IOleServiceProvider psp, string pszCaption, int[] pfDefaultPosition, out IVsWindowFrame ppWindowFrame)
+		{
+			Print("tool window: " + pszCaption);
+			ppWindowFrame = (IVsWindowFrame)Stand.Make(new ToolWindow((IVsWindowPane)punkTool, pszCaption), typeof(IVsWindowFrame));
+			m_lstToolWindows.Add(ppWindowFrame);
+			return VSConstants.S_OK;
+		}
+
 		public int PostExecCommand(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, ref object pvaIn)
 		{
 			return VSConstants.S_OK;
@@ -464,6 +476,36 @@ namespace VsHost
 		public int GetGuidProperty(uint itemid, int propid, out Guid pguid)
 		{
 			pguid = Type;
+			return VSConstants.S_OK;
+		}
+	}
+
+	/// <summary>A tool window's frame: a window of its own that shows the pane</summary>
+	public class ToolWindow
+	{
+		private IVsWindowPane m_oPane;
+		private Form m_oForm = new Form();
+
+		public ToolWindow(IVsWindowPane oPane, string strCaption)
+		{
+			m_oPane = oPane;
+			m_oForm.Text = strCaption;
+		}
+
+		/// <summary>The first show makes the pane's window in the frame's</summary>
+		public int Show()
+		{
+			IntPtr hwnd;
+			if (!m_oForm.IsHandleCreated)
+				m_oPane.CreatePaneWindow(m_oForm.Handle, 0, 0, m_oForm.ClientSize.Width, m_oForm.ClientSize.Height, out hwnd);
+			m_oForm.Show();
+			return VSConstants.S_OK;
+		}
+
+		public int CloseFrame(uint grfSaveOptions)
+		{
+			m_oPane.ClosePane();
+			m_oForm.Close();
 			return VSConstants.S_OK;
 		}
 	}

@@ -215,6 +215,22 @@ namespace MeltaTra.Tests
 		}
 
 		[Fact]
+		public void OpenChangesetsViewIsRefreshedAfterAChange()
+		{
+			Workspace oWS;
+			using (Store oStore = new Store())
+			using (Host oHost = Open(oStore, out oWS))
+			{
+				oHost.Run("viewChangesets", new string[0]);
+				Assert.Contains("tool window: Workspace Changesets", oHost.Lines);
+				Assert.Contains("pending=[] submitted=", UiLog(oStore));
+				oHost.Run("checkout", new string[] { Path.Combine(oWS.Path, "App/A.cs") });
+				string strLast = Array.FindLast(UiLog(oStore).Split('\n'), s => s.StartsWith("RefreshWorkspaceChangesetsTab path=" + oWS.Path));
+				Assert.Contains("pending=[App/A.cs] submitted=", strLast);
+			}
+		}
+
+		[Fact]
 		public void RemoveRenameDeleteOldAndClose()
 		{
 			Workspace oWS;
