@@ -570,9 +570,12 @@ namespace MeltaTra.VSSourceControl
 			return hashProjects;
 		}
 
-		/// <summary>Reads the workspace again: the cache, the glyphs, then the views</summary>
+		/// <summary>Reads the workspace again: the workspace lists, the cache, the glyphs, then the views</summary>
 		public void RefreshWorkspace()
 		{
+			foreach (Connection oConnection in ConnectionFactory.All)
+				foreach (Repository oRepos in oConnection.Repositories)
+					oRepos.RefreshWorkspaces();
 			m_oService.Cache.CloseWorkspace(false);
 			RefreshAllGlyphs();
 			RefreshWorkspaceChangesets();

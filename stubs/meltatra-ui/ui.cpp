@@ -179,7 +179,7 @@ static bool AddFiles(void* hWorkspace, const std::vector<std::string>& arrFiles)
 
 // The user's choice in the add wizard without a connection: the default stored connection, the
 // repository and stream the settings name, a new workspace at the first file's folder.
-static bool AddToNewWorkspace(const std::vector<std::string>& arrFiles)
+static bool AddToNewWorkspace(const char* strName, const std::vector<std::string>& arrFiles)
 {
 	Begin(nullptr);
 	Q q("SELECT id FROM connections ORDER BY is_default DESC, id LIMIT 1");
@@ -189,7 +189,10 @@ static bool AddToNewWorkspace(const std::vector<std::string>& arrFiles)
 	if (hConnection == nullptr)
 		return false;
 	std::string strRepos = Setting("MELTATRA_UI_REPOS"), strStream = Setting("MELTATRA_UI_STREAM");
-	std::string strFolder = arrFiles[0].substr(0, arrFiles[0].find_last_of('/'));
+	// The workspace holds every listed file: it is made at the folder of the solution the dialog is
+	// named with, or at the first file's folder when the name holds no folder.
+	std::string strBase = (strName != nullptr && strchr(strName, '/') != nullptr) ? strName : arrFiles[0];
+	std::string strFolder = strBase.substr(0, strBase.find_last_of('/'));
 	uint32_t nReposId = 0, nStreamId = 0;
 	intptr_t nPos = 0;
 	TRepository tRepos = {};
@@ -239,7 +242,7 @@ extern "C" int32_t PCMUI_AddToMeltaTraWiz(void* hConnection, const char* strPath
 	if (arrFiles.empty())
 		return uiNoChanges;
 	if (hConnection == nullptr)
-		return AddToNewWorkspace(arrFiles) ? uiSuccess : uiFailure;
+		return AddToNewWorkspace(strName, arrFiles) ? uiSuccess : uiFailure;
 	void* hWorkspace = FindWorkspace(hConnection, strPath);
 	bool bOk = hWorkspace != nullptr && AddFiles(hWorkspace, arrFiles);
 	PCM_ReleaseWorkspace(hWorkspace);

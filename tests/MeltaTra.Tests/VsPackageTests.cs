@@ -144,6 +144,24 @@ namespace MeltaTra.Tests
 				oHost.Run("addtosourcecontrol", new string[0]);
 				Assert.Equal(2, oWS.LocalChangesets.Default.Items.Count);
 				Assert.Equal(new string[] { "AnyItemsUnderSourceControl: 1", "App.sln: CHECKEDOUT (Checked out)", "App/App.csproj: CHECKEDOUT (Checked out)" }, Glyphs(oHost));
+
+				// A solution outside every workspace goes to a new workspace of the repository and stream the user picks.
+				ConnectionFactory.Default.Repositories.CreateNew("Other").Streams.CreateNew(null, null, null, "Dev", "");
+				Environment.SetEnvironmentVariable("MELTATRA_UI_REPOS", "Other");
+				Environment.SetEnvironmentVariable("MELTATRA_UI_STREAM", "Dev");
+				string strFolder = Path.Combine(oStore.Folder, "plain");
+				Directory.CreateDirectory(Path.Combine(strFolder, "Lib"));
+				File.WriteAllText(Path.Combine(strFolder, "Lib.sln"), SOLUTION.Replace("App", "Lib"));
+				File.WriteAllText(Path.Combine(strFolder, "Lib/Lib.csproj"), "x");
+				File.WriteAllText(Path.Combine(strFolder, "Lib/Z.cs"), "x");
+				oHost.CloseSolution();
+				oHost.OpenSolution(Path.Combine(strFolder, "Lib.sln"));
+				oHost.Run("addtosourcecontrol", new string[0]);
+				Workspace oNew = ConnectionFactory.WorkspaceForPath(strFolder);
+				Assert.Equal("Dev", oNew.Stream.Name);
+				Assert.Equal(3, oNew.LocalChangesets.Default.Items.Count);
+				Assert.Equal(new string[] { "AnyItemsUnderSourceControl: 1", "Lib.sln: CHECKEDOUT (Checked out)", "Lib/Lib.csproj: CHECKEDOUT (Checked out)",
+					"Lib/Z.cs: CHECKEDOUT (Checked out)" }, Glyphs(oHost));
 			}
 		}
 
