@@ -406,7 +406,7 @@ namespace MeltaTra.Client
             {
                 if (m_tItem.nOwnerId > 0)
                 {
-                    return this.Repository.Connection.Users.ById(m_tItem.nOwnerId);
+                    return new UserOrGroup(m_tItem.nOwnerId, this.Repository.Connection);
                 }
                 return null;
             }

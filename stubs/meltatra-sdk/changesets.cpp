@@ -352,7 +352,7 @@ static TRC Submit(void* hWorkspace, const char* strDescription, const std::strin
 	WsInfo t;
 	if (!LoadWs(pWs, t) || !Live(pWs->pConn))
 		return pcmFailure;
-	return SubmitWorkspace(pWs->pConn, t.nId, strDescription ? strDescription : "", strUser, nTime, "");
+	return SubmitWorkspace(pWs->pConn, t.nId, strDescription ? strDescription : "", strUser, nTime, {});
 }
 
 extern "C" TRC PCM_SubmitChanges(void* hWorkspace, const char* strChangeID, const char* strDescription)

@@ -659,6 +659,16 @@ extern "C" TRC PCM_PerformIssueAction(void* hConnection, uint32_t nReposId, uint
 	TRC tRet = MayPerform(pConn, nActionId, qIssue.Int(0), qIssue.Int(1), strAction, nState, strMandatory);
 	if (tRet != pcmSuccess)
 		return tRet;
+	// The action's mandatory fields must hold a value on the issue, as a creation action's must be given.
+	uint32_t anMandatory[64];
+	Ids(strMandatory, anMandatory, 64, 0);
+	for (int i = 0; i < 64 && anMandatory[i] != 0; i++)
+	{
+		Q qValue("SELECT f.name, COALESCE(v.value, '') FROM issue_fields f LEFT JOIN issue_values v ON v.field = f.id AND v.issue = ? WHERE f.id = ?");
+		qValue.Bind(nIssueId).Bind(anMandatory[i]).Row();
+		if (qValue.Text(1).empty())
+			return Refuse(pConn, pcmFailure, "Field " + qValue.Text(0) + " is mandatory for " + strAction);
+	}
 	Q("UPDATE issues SET state = ?, user = ? WHERE id = ?").Bind(nState).Bind(nEndUserId).Bind(nIssueId).Run();
 	Performed(pConn, nReposId, nIssueId, nActionId, strAction, nEndUserId, qIssue.Int(1), nState, strDescription, nTime);
 	return pcmSuccess;

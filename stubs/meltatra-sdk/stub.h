@@ -5,6 +5,7 @@
 #pragma once
 #include <sqlite3.h>
 #include <cstdint>
+#include <set>
 #include <string>
 #include <vector>
 
@@ -149,8 +150,8 @@ TRC CreateStream(Conn* pConn, uint32_t nReposId, uint32_t nParentId, const std::
 // posts eventChangeSubmitted (not for a creation change).
 int64_t RecordChangeset(Conn* pConn, uint32_t nStreamId, const std::string& strDescription, const std::string& strUser, int64_t nTime,
 	const std::vector<ChangeFile>& arrFiles, bool bCreation = false);
-// Submits a workspace's pending changes (only strOnlyPath's when not empty) as one changeset.
+// Submits a workspace's pending changes (only those of setOnlyPaths when not empty) as one changeset.
 TRC SubmitWorkspace(Conn* pConn, uint32_t nWsId, const std::string& strDescription, const std::string& strUser, int64_t nTime,
-	const std::string& strOnlyPath);
+	const std::set<std::string>& setOnlyPaths);
 // The stream's files as of its change nRef (0: latest), deleted ones left out.
 std::vector<StreamRev> FilesAtRef(uint32_t nStreamId, int64_t nRef);

@@ -144,7 +144,7 @@ TRC SyncWorkspace(const WsInfo& t, int64_t nRef)
 }
 
 TRC SubmitWorkspace(Conn* pConn, uint32_t nWsId, const std::string& strDescription, const std::string& strUser, int64_t nTime,
-	const std::string& strOnlyPath)
+	const std::set<std::string>& setOnlyPaths)
 {
 	Ws tWs = { pConn, nWsId };
 	WsInfo t;
@@ -154,10 +154,12 @@ TRC SubmitWorkspace(Conn* pConn, uint32_t nWsId, const std::string& strDescripti
 	std::vector<int64_t> arrIds;
 	bool bConflicts = false;
 	Q q("SELECT i.id, i.path, i.is_folder, i.pending, i.old_path, i.base_rev, COALESCE(f.head_rev, 0) FROM ws_items i"
-		" LEFT JOIN files f ON f.id = i.file_id WHERE i.ws_id = ? AND i.pending >= 0 AND (? = '' OR i.path = ?) ORDER BY i.id");
-	q.Bind(t.nId).Bind(strOnlyPath).Bind(strOnlyPath);
+		" LEFT JOIN files f ON f.id = i.file_id WHERE i.ws_id = ? AND i.pending >= 0 ORDER BY i.id");
+	q.Bind(t.nId);
 	while (q.Row())
 	{
+		if (!setOnlyPaths.empty() && setOnlyPaths.count(q.Text(1)) == 0)
+			continue;
 		int32_t tType = (int32_t)q.Int(3);
 		if ((tType == 1 || tType == 3) && q.Int(5) < q.Int(6))
 			bConflicts = true;
@@ -562,7 +564,7 @@ static TRC Apply(const WsInfo& t, Conn* pConn, const WsOp& tOp)
 		return pcmSuccess;
 	}
 	case opCheckin:
-		return SubmitWorkspace(pConn, t.nId, "Checked in " + tOp.strPath, pConn ? pConn->strUser : "", NowUnix(), tOp.strPath);
+		return SubmitWorkspace(pConn, t.nId, "Checked in " + tOp.strPath, pConn ? pConn->strUser : "", NowUnix(), { tOp.strPath });
 	}
 	return pcmFailure;
 }

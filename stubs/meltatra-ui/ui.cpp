@@ -326,19 +326,18 @@ extern "C" int32_t PCMUI_SubmitChangesetDialog(void* hConnection, const char* st
 	void* hWorkspace = FindWorkspace(hConnection, strPath);
 	if (hWorkspace == nullptr)
 		return uiFailure;
-	// No files listed: all the workspace's pending changes; else each listed file's change.
+	// No files listed: all the workspace's pending changes; else the listed files' changes, in one changeset.
 	std::string strDescription = Setting("MELTATRA_UI_DESCRIPTION");
-	TRC tRet = arrFiles.empty() ? PCM_SubmitChanges(hWorkspace, "", strDescription.c_str()) : pcmEmptyChangeset;
 	Conn* pConn = ((Ws*)hWorkspace)->pConn;
 	WsInfo t;
 	LoadWs((Ws*)hWorkspace, t);
 	std::string strStreamPath;
+	std::set<std::string> setPaths;
 	for (const std::string& strFile : arrFiles)
-	{
-		TRC tFileRet = StreamPath(t, strFile, strStreamPath) ? SubmitWorkspace(pConn, t.nId, strDescription, pConn->strUser, NowUnix(), strStreamPath) : pcmNotControlled;
-		if (tRet == pcmEmptyChangeset || (tRet == pcmSuccess && tFileRet != pcmEmptyChangeset))
-			tRet = tFileRet;
-	}
+		if (StreamPath(t, strFile, strStreamPath))
+			setPaths.insert(strStreamPath);
+	TRC tRet = arrFiles.empty() ? PCM_SubmitChanges(hWorkspace, "", strDescription.c_str())
+		: setPaths.size() < arrFiles.size() ? pcmNotControlled : SubmitWorkspace(pConn, t.nId, strDescription, pConn->strUser, NowUnix(), setPaths);
 	PCM_ReleaseWorkspace(hWorkspace);
 	return tRet == pcmSuccess ? uiOK : tRet == pcmEmptyChangeset ? uiNoChanges : uiFailure;
 }

@@ -101,6 +101,12 @@ namespace MeltaTra.Tests
 				Assert.Equal("Crash on start", oIssue.Values[1].Value);
 				Assert.Equal("4", oIssue.Values[2].Value);
 				IssueAction oClose = oIssue.Type.Actions.ByName("Close");
+				// Close with an empty mandatory Resolution is refused.
+				oStore.Sql("INSERT INTO issue_fields(id, type, name, value_type) VALUES(3, 1, 'Resolution', 0); UPDATE issue_actions SET mandatory_fields = '3' WHERE id = 2;");
+				Assert.False(oIssue.PerformAction(oClose, null, "fixed", 0));
+				Assert.Equal("Open", oRepos.Issues.ById(oIssue.Id).State.Name);
+				oIssue.AddIssueValueForUpdate(new IssueValue(3, "Fixed"));
+				Assert.True(oIssue.UpdateIssueValues());
 				Assert.True(oIssue.PerformAction(oClose, null, "fixed", 0));
 				Assert.Equal("Closed", oRepos.Issues.ById(oIssue.Id).State.Name);
 				Assert.False(oRepos.Issues.ById(oIssue.Id).PerformAction(oClose, null, "again", 0));

@@ -113,6 +113,8 @@ namespace MeltaTra.Tests
 				Assert.Equal("admin", oTeam.Owner.Name);
 				oT2.Owner = null;
 				Assert.Null(oT2.Owner);
+				oTeam.Owner = oRepos.Connection.Groups.Add("devs", "");
+				Assert.Equal("devs", oRepos.ProjectItemById(1).Owner.Name);
 				ProjectItem oRead = oRepos.ProjectItemById(10);
 				Assert.Equal("T2b", oRead.Name);
 				Assert.Equal("second", oRead.Description);

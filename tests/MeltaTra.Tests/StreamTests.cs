@@ -66,7 +66,7 @@ namespace MeltaTra.Tests
 				Assert.True(oWS.ManagesPath(Path.Combine(strPath, "sub", "b.txt")));
 				Assert.False(oWS.ManagesPath(oStore.Folder));
 				Assert.True(oWS.Delete(true, false));
-				oRepos.Refresh();
+				Assert.Null(ConnectionFactory.WorkspaceForPath(strPath));
 				Assert.Equal(1, oRepos.Workspaces.Count);
 				Assert.False(Directory.Exists(strPath));
 			}

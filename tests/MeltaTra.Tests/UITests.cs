@@ -118,12 +118,14 @@ namespace MeltaTra.Tests
 				Environment.SetEnvironmentVariable("MELTATRA_UI_DESCRIPTION", "from the dialog");
 				Workspace oWS = StreamTests.NewWorkspace(oStore, ConnectionFactory.Default, "ws");
 				Connection oConnection = oWS.Repository.Connection;
-				string strSln = Path.Combine(oWS.Path, "app.sln"), strB = Path.Combine(oWS.Path, "b.txt");
+				string strSln = Path.Combine(oWS.Path, "app.sln"), strB = Path.Combine(oWS.Path, "b.txt"), strC = Path.Combine(oWS.Path, "c.txt");
 				StreamTests.AddAndSubmit(oWS, "app.sln", "solution");
 				File.WriteAllText(strB, "two");
+				File.WriteAllText(strC, "three");
 				using (WorkspaceTxn oTxn = oWS.BeginTransaction())
 				{
 					oTxn.AddFile(strB);
+					oTxn.AddFile(strC);
 					oTxn.Commit();
 				}
 				IntPtr hWnd = oForm.Handle;
@@ -132,8 +134,9 @@ namespace MeltaTra.Tests
 				new HistoryWindow().LoadFileHistory(oConnection, strSln, hWnd);
 				new WorkOnTaskDlg().ShowWorkOnTaskDlg(oConnection, oWS.Path, hWnd);
 				new SelectActiveReposDlg().ShowSelectActiveReposDlg(hWnd);
-				Assert.Equal(UISDK.TPCMUIReturnCode.pcmOK, new SubmitWindow().ShowSubmitWindow(oConnection, oWS.Path, hWnd, new string[] { strB }));
+				Assert.Equal(UISDK.TPCMUIReturnCode.pcmOK, new SubmitWindow().ShowSubmitWindow(oConnection, oWS.Path, hWnd, new string[] { strB, strC }));
 				Assert.Equal("from the dialog", oWS.Stream.SubmittedChangesets.GetLast().Description);
+				Assert.Equal(2, oWS.Stream.SubmittedChangesets.GetLast().Items.Count);
 				uint nWorkspace = 0;
 				StringBuilder oSolution = new StringBuilder(256);
 				Assert.True(new WorkspacePropSheet().SelectSolutionFromMeltaTra(ref nWorkspace, oSolution, hWnd));
@@ -145,7 +148,7 @@ namespace MeltaTra.Tests
 				Assert.Contains("ShowHistoryDialog path=" + strSln + " parent=" + Hex(hWnd), astrLines);
 				Assert.Contains("WorkOnTaskDlg path=" + oWS.Path + " parent=" + Hex(hWnd), astrLines);
 				Assert.Contains("SelectActiveReposDlg parent=" + Hex(hWnd), astrLines);
-				Assert.Contains("SubmitChangesetDialog path=" + oWS.Path + " parent=" + Hex(hWnd) + " files=[" + strB + "]", astrLines);
+				Assert.Contains("SubmitChangesetDialog path=" + oWS.Path + " parent=" + Hex(hWnd) + " files=[" + strB + ", " + strC + "]", astrLines);
 				Assert.Contains("SelectSolutionFromMeltaTra parent=" + Hex(hWnd) + " workspace=" + nWorkspace + " solution=" + strSln, astrLines);
 			}
 		}
