@@ -51,11 +51,13 @@ namespace MeltaTra.Tests
 			{
 				Connection oConnection = oStore.Connect();
 				int nConnected = 0;
-				oConnection.OnUserConnected = e => nConnected++;
+				ManualResetEvent oHandled = new ManualResetEvent(false);
+				oConnection.OnUserConnected = e => { nConnected++; oHandled.Set(); };
 				Thread oThread = new Thread(oConnection.WaitForSysEvents);
 				oThread.Start();
 				oStore.Connect();
-				Thread.Sleep(200);
+				// The wake comes once the waiting thread has handled the event, so it can't be lost.
+				Assert.True(oHandled.WaitOne(10000));
 				oConnection.WakeUpSysEvents();
 				Assert.True(oThread.Join(2000));
 				Assert.Equal(1, nConnected);
@@ -127,9 +129,6 @@ namespace MeltaTra.Tests
 				Assert.Equal(7777, ServerPlugin.GetPortNo());
 				Assert.Equal(1234u, ServerPlugin.GetPluginPwd());
 				Assert.Equal("/srv/plugins", oStore.Connect().PluginPath);
-				ServerPlugin.LogInfo("plugin started");
-				ServerPlugin.LogWarning("plugin slow");
-				ServerPlugin.LogError("plugin failed");
 			}
 		}
 

@@ -35,7 +35,8 @@ namespace MeltaTra.Tests
 				"INSERT INTO connections(server, port, user, password, is_default) VALUES('localhost', 7777, 'admin', 'secret', 1);");
 		}
 
-		public string Sql(string strSql)
+		/// <summary>Runs the SQL; the values are bound to its parameters ?1, ?2, …</summary>
+		public string Sql(string strSql, params uint[] anValues)
 		{
 			ProcessStartInfo oInfo = new ProcessStartInfo("sqlite3", "\"" + Path + "\"");
 			oInfo.UseShellExecute = false;
@@ -45,6 +46,8 @@ namespace MeltaTra.Tests
 			using (Process oProcess = Process.Start(oInfo))
 			{
 				oProcess.StandardInput.WriteLine(".timeout 10000");
+				for (int i = 0; i < anValues.Length; i++)
+					oProcess.StandardInput.WriteLine(".parameter set ?" + (i + 1) + " " + anValues[i]);
 				oProcess.StandardInput.WriteLine(strSql);
 				oProcess.StandardInput.Close();
 				string strOutput = oProcess.StandardOutput.ReadToEnd();

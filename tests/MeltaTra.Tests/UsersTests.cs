@@ -61,7 +61,7 @@ namespace MeltaTra.Tests
 				oStore.Sql("INSERT INTO issue_types(id, name, ref_format, creation_action) VALUES(1, 'Bug', 'BUG', 1);" +
 					"INSERT INTO issue_states(id, type, name, valid_actions) VALUES(1, 1, 'Open', '2'), (2, 1, 'Closed', '');" +
 					"INSERT INTO issue_actions(id, type, name, end_state, valid_end_users, valid_operators) VALUES" +
-					"(1, 1, 'Create', 1, '" + oGroup.Id + "', ''), (2, 1, 'Close', 2, '', '" + oGroup.Id + "');");
+					"(1, 1, 'Create', 1, ?1, ''), (2, 1, 'Close', 2, '', ?1);", oGroup.Id);
 				Repository oRepos = oConnection.Repositories.CreateNew("Main");
 				IssueType oType = oConnection.IssueTypes.ByName("Bug");
 				Issue oIssue = oRepos.Issues.Add(oType, oRepos, oGroup, "found", 0);
