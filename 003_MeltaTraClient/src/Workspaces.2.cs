@@ -163,9 +163,10 @@ namespace MeltaTra.Client
 			SDK.TPCMReturnCode tRetCode = SDK.PCM_WSDelete(Handle, bDeleteFiles, bDeleteParentFolders);
 			this.Repository.Connection.HandleExceptions();
 			if (tRetCode == SDK.TPCMReturnCode.pcmSuccess)
+			{
 				m_oRepository.RefreshWorkspaces();
-			if (tRetCode == SDK.TPCMReturnCode.pcmSuccess)
 				return (true);
+			}
 			else
 				return (false);
 		}

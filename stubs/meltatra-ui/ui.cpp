@@ -178,7 +178,7 @@ static bool AddFiles(void* hWorkspace, const std::vector<std::string>& arrFiles)
 }
 
 // The user's choice in the add wizard without a connection: the default stored connection, the
-// repository and stream the settings name, a new workspace at the first file's folder.
+// repository and stream the settings name, a new workspace that holds every listed file.
 static bool AddToNewWorkspace(const char* strName, const std::vector<std::string>& arrFiles)
 {
 	Begin(nullptr);
@@ -189,8 +189,7 @@ static bool AddToNewWorkspace(const char* strName, const std::vector<std::string
 	if (hConnection == nullptr)
 		return false;
 	std::string strRepos = Setting("MELTATRA_UI_REPOS"), strStream = Setting("MELTATRA_UI_STREAM");
-	// The workspace holds every listed file: it is made at the folder of the solution the dialog is
-	// named with, or at the first file's folder when the name holds no folder.
+	// At the folder of the solution the dialog is named with, or the first file's when the name has none.
 	std::string strBase = (strName != nullptr && strchr(strName, '/') != nullptr) ? strName : arrFiles[0];
 	std::string strFolder = strBase.substr(0, strBase.find_last_of('/'));
 	uint32_t nReposId = 0, nStreamId = 0;
