@@ -77,7 +77,11 @@ namespace MeltaTra.VSSourceControl
 
         protected virtual void Dispose(bool bDisposing)
         {
-            // The workspace is closed with true on both the Dispose and the finalizer path.
+            // Only Dispose closes the workspace and unadvises; the finalizer thread touches no
+            // managed object or host service.
+            if (!bDisposing)
+                return;
+
             Cache.CloseWorkspace(true);
 
             if (m_vsSolutionEventsCookie != 0)
@@ -757,8 +761,8 @@ namespace MeltaTra.VSSourceControl
 					}
 
 					// Answer 1 with read-only files present also clears their read-only flag after
-					// the add. bError keeps any failure from AddFiles above, so the checkout step
-					// below is still skipped.
+					// the add. bError keeps any failure from AddFiles above, so its failure bit stays
+					// and the checkout step below is still skipped.
 					if (dlg.Answer == 2 || (dlg.Answer == 1 && readonlyFiles.Count > 0))
 					{
 						if (dlg.Answer == 2)
@@ -772,7 +776,8 @@ namespace MeltaTra.VSSourceControl
 						foreach (string strFile in readonlyFiles)
 							System.IO.File.SetAttributes(strFile, System.IO.FileAttributes.Normal);
 
-						pfEditVerdict = 0;                // unset failure bit
+						if (!bError)
+							pfEditVerdict = 0;                // unset failure bit
 						bEditSetByGUI = true;
 					}
 
@@ -906,15 +911,15 @@ namespace MeltaTra.VSSourceControl
 						iAnswer = ShouldCheckoutReadonlyFilesForSave(checkedInFiles);
 					}
 
-					// Dialog answers map as follows: 1 checks out and then saves (0), 3 cancels
-					// (QSR_NoSave_Cancel), 2 saves without checkout, under another name since the
-					// file stays read-only (QSR_ForceSaveAs), and anything else, including the
-					// default 4, gives 1 (QSR_NoSave_Cancel).
+					// Dialog answers map as follows: 1 checks out and then saves (0; a failed
+					// checkout gives 1, QSR_NoSave_Cancel), 3 cancels (QSR_NoSave_Cancel), 2 saves
+					// without checkout, under another name since the file stays read-only
+					// (QSR_ForceSaveAs), and anything else, including the default 4, gives 1
+					// (QSR_NoSave_Cancel).
 					switch (iAnswer)
 					{
 						case 1: // DCF_AUTOCHECKOUT					0x00000001
-							CheckoutFiles(checkedInFiles, true);
-							pdwQSResult = 0;
+							pdwQSResult = CheckoutFiles(checkedInFiles, true) ? 0u : 1u;
 							break;
 						case 3: // User is cancelling Save
 							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_NoSave_Cancel;
@@ -967,11 +972,14 @@ namespace MeltaTra.VSSourceControl
 			// Determine silent option from the registry
 			int answer = 0; 
 			// SilentAddFiles decides everything below: 0 asks, 1 adds without asking, and 2 or
-			// more skips both the add and the glyph refresh.
+			// more skips both the add and the glyph refresh. A missing key asks.
 			RegistryKey poKey = Registry.CurrentUser;
 			poKey = poKey.OpenSubKey("Software\\MeltaTra Client\\Options");
-			answer = (int)poKey.GetValue("SilentAddFiles", 0);
-			poKey.Close();
+			if (poKey != null)
+			{
+				answer = (int)poKey.GetValue("SilentAddFiles", 0);
+				poKey.Close();
+			}
 
 			// Ask the user to add the uncontrolled files (if any)
 			if (answer < 2)
@@ -2016,10 +2024,13 @@ namespace MeltaTra.VSSourceControl
 			// Determine silent option from the registry
 			RegistryKey poKey = Registry.CurrentUser;
 			poKey = poKey.OpenSubKey("Software\\MeltaTra Client\\Options");
-			// Only the value 1 checks out without asking. Any other value shows the dialog.
-			int nReg = (int)poKey.GetValue("SilentEditCheckedIn", 0);
-			silent_edit = (nReg == 1);
-			poKey.Close();
+			// Only the value 1 checks out without asking. Any other value, or no key, shows the dialog.
+			if (poKey != null)
+			{
+				int nReg = (int)poKey.GetValue("SilentEditCheckedIn", 0);
+				silent_edit = (nReg == 1);
+				poKey.Close();
+			}
 
 			if (silent_edit)
 			{
@@ -2057,9 +2068,12 @@ namespace MeltaTra.VSSourceControl
             RegistryKey poKey = Registry.CurrentUser;
             poKey = poKey.OpenSubKey("Software\\MeltaTra Client\\Options");
             // Only the value 1 skips the dialog, and it answers 1, which means check out and save.
-            int nReg = (int)poKey.GetValue("SilentEditAndSave", 0);
-            silent_edit_and_save = nReg == 1;
-            poKey.Close();
+            if (poKey != null)
+            {
+                int nReg = (int)poKey.GetValue("SilentEditAndSave", 0);
+                silent_edit_and_save = nReg == 1;
+                poKey.Close();
+            }
 
             // Ask the user to checkout with source control
 			if( silent_edit_and_save)

@@ -92,6 +92,15 @@ namespace MeltaTra.Tests
 			using (Host oHost = Open(oStore, out oWS))
 			{
 				string strA = Path.Combine(oWS.Path, "App/A.cs"), strB = Path.Combine(oWS.Path, "App/B.cs");
+				// Without the options key each question is asked.
+				Registry.CurrentUser.DeleteSubKeyTree("Software\\MeltaTra Client\\Options", false);
+				oHost.Answer = "Cancel";
+				oHost.Run("addfile", new string[] { Path.Combine(oWS.Path, "App/C.cs") });
+				oHost.Run("edit", new string[] { strA });
+				oHost.Run("save", new string[] { strB });
+				Assert.Contains("dialog: Do you want to add these files to MeltaTra? [C.cs] -> closed", oHost.Lines);
+				Assert.Contains("dialog: These files are checked in. Do you want to check them out to edit them? [A.cs] -> Cancel", oHost.Lines);
+				Assert.Contains("dialog: These files are checked in. Do you want to check them out before saving? [B.cs] -> Cancel", oHost.Lines);
 				Option("SilentEditCheckedIn", 1);
 				oHost.Run("edit", new string[] { strA });
 				Assert.Contains("edit: QER_EditOK, 0x1", oHost.Lines);
