@@ -127,8 +127,8 @@ namespace MeltaTra.Client
         {
         }
 
-        public bool IsSynchronized { get { return true; } }
-        public object SyncRoot { get { return null; } }
+        public bool IsSynchronized { get { return false; } }
+        public object SyncRoot { get { return this; } }
 
         public IEnumerator GetEnumerator()
         {

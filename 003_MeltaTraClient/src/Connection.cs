@@ -300,10 +300,11 @@ namespace MeltaTra.Client
 			lock ( this )
 			{
 				m_arrRepositories.Clear();
+				// Cleared before the call, so the next Repositories access enumerates the server
+				// again even when the refresh throws.
+				m_bLoadedRepositories = false;
 				SDK.PCM_RefreshConnection( Handle );
 				HandleExceptions();
-				// With the flag cleared, the next Repositories access enumerates the server again.
-				m_bLoadedRepositories = false;
 			}
 		}
 
@@ -1091,6 +1092,8 @@ namespace MeltaTra.Client
 					return;
 				}
 
+				// A load that threw part way starts again from an empty list.
+				m_arrRepositories.Clear();
 				SDK.TRepository tPCMRepository	= new SDK.TRepository();
 				IntPtr			pvIter			= IntPtr.Zero;
 				SDK.TPCMReturnCode tRet			= SDK.PCM_GetFirstRepos( Handle, ref pvIter, ref tPCMRepository );

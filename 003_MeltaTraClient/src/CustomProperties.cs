@@ -110,8 +110,8 @@ namespace MeltaTra.Client
 		{
 		}
 
-		public bool IsSynchronized { get { return true; } }
-		public object SyncRoot { get { return null; } }
+		public bool IsSynchronized { get { return false; } }
+		public object SyncRoot { get { return this; } }
 
 		/// <summary>
 		/// Asks the server for one property by name. Returns null when there is none.

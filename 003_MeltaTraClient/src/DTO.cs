@@ -39,12 +39,12 @@ namespace MeltaTra.Client
 
         public bool IsSynchronized
         {
-            get { return true; }
+            get { return false; }
         }
 
         public object SyncRoot
         {
-            get { return null; }
+            get { return this; }
         }
 
         /// <summary>
@@ -354,6 +354,8 @@ namespace MeltaTra.Client
             SDK.TPCMReturnCode tRet;
             uint nContext = 0;
 
+            // A load that threw part way starts again from an empty list.
+            m_arrPolicies.Clear();
             tRet = SDK.PCM_GetFirstPolicy(m_oConnection.Handle, ID, ref tPolicy, ref nContext);
             m_oConnection.HandleExceptions();
 
@@ -402,12 +404,12 @@ namespace MeltaTra.Client
 
         public bool IsSynchronized
         {
-            get { return true; }
+            get { return false; }
         }
 
         public object SyncRoot
         {
-            get { return null; }
+            get { return this; }
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                return true;
+                return false;
             }
         }
 
@@ -57,7 +57,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                return null;
+                return this;
             }
         }
 

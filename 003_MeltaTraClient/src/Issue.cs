@@ -274,9 +274,10 @@ namespace MeltaTra.Client
         private IntPtr StartValueSave()
         {
             // Set before the native call, so a throw from HandleExceptions still leaves the update
-            // marked as started.
+            // marked as started, with its handle kept for AbortUpdate or Dispose to destroy.
             m_bStartedUpdate = true;
             IntPtr hIssueUpdate = SDK.PCM_StartIssueSave();
+            ValuesForSave = hIssueUpdate;
             m_oRepository.Connection.HandleExceptions();
             return hIssueUpdate;
         }

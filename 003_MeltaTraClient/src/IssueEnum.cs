@@ -7,10 +7,11 @@ namespace MeltaTra.Client
 {
     /// <summary>
     /// Walks the results of an issue query. The query handle belongs to the Issues collection
-    /// that hands it over, which destroys it.
+    /// that hands it over, which destroys it; the enumerator keeps that collection alive.
     /// </summary>
     public class IssueEnum : IEnumerator, IDisposable
     {
+        Issues m_oIssues;
         Repository m_oRepository;
         Issue m_oCurrent;
         IntPtr m_tIssueQueryHandle;
@@ -26,8 +27,9 @@ namespace MeltaTra.Client
         }
 
         //---------------------------------------------------------------
-        public IssueEnum(Repository oRepository, IntPtr tIssueQueryHandle)
+        public IssueEnum(Repository oRepository, IntPtr tIssueQueryHandle, Issues oIssues = null)
         {
+            m_oIssues = oIssues;
             m_oRepository = oRepository;
             m_oCurrent = null;
             m_tIssueQueryHandle = tIssueQueryHandle;

@@ -320,12 +320,12 @@ namespace MeltaTra.Client
 
         public bool IsSynchronized
         {
-            get { return true; }
+            get { return false; }
         }
 
         public object SyncRoot
         {
-            get { return null; }
+            get { return this; }
         }
 
 		public IEnumerator GetEnumerator()

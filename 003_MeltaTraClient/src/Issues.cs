@@ -300,7 +300,7 @@ namespace MeltaTra.Client
 		{
 			get
 			{
-				return true;
+				return false;
 			}
 		}
 
@@ -308,17 +308,17 @@ namespace MeltaTra.Client
         {
             get
             {
-            	return null;
+            	return this;
             }
         }
 
 		/// <summary>
-		/// The enumerator shares this list's query handle, so disposing the list destroys the
-		/// handle it reads from.
+		/// The enumerator shares this list's query handle and keeps the list alive, so only
+		/// disposing the list destroys the handle it reads from.
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
-			return m_oRepository == null ? new IssueEnum() : new IssueEnum(m_oRepository, IssueQueryHandle);
+			return m_oRepository == null ? new IssueEnum() : new IssueEnum(m_oRepository, IssueQueryHandle, this);
 		}
 
 		#endregion

@@ -752,7 +752,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                return true;
+                return false;
             }
         }
 
@@ -760,7 +760,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                return null;
+                return this;
             }
         }
 
@@ -1036,7 +1036,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                return true;
+                return false;
             }
         }
 
@@ -1044,7 +1044,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                return null;
+                return this;
             }
         }
 

@@ -482,19 +482,21 @@ namespace MeltaTra.Client
     {
       if (m_mapFileType == null)
       {
-        m_mapFileType = new Dictionary<String, FileType>();
+        // Filled before it is published, so another thread never reads a half-filled map.
+        Dictionary<String, FileType> mapFileType = new Dictionary<String, FileType>();
         foreach (FileType type in this.Connection.FileTypes)
         {
-          m_mapFileType.Add(type.Type, type);
+          mapFileType.Add(type.Type, type);
         }
 
         foreach (FileType type in this.FileTypes)
         {
           // Dictionary.Add throws on an existing key, so the connection-wide entry is removed
           // before the repository entry is added.
-          m_mapFileType.Remove(type.Type);
-          m_mapFileType.Add(type.Type, type);
+          mapFileType.Remove(type.Type);
+          mapFileType.Add(type.Type, type);
         }
+        m_mapFileType = mapFileType;
       }
 
       FileType foundType;

@@ -189,15 +189,13 @@ namespace MeltaTra.Client
             get
             {
                 // The repository list can be out of date when this event arrives, so a missing
-                // name triggers one refresh and reconnect before a second lookup.
+                // name triggers one refresh before a second lookup.
                 Repository oRepo = Connection.Repositories[RepositoryName];
                 if (oRepo == null)
                 {
                     Connection.RefreshConnection();
-                    Connection.Disconnect();
-                    // Reconnecting may rebuild the repository collection, so the lookup is
-                    // repeated afterwards; a name still not found yields null.
-                    Connection.Connect();
+                    // The refresh rebuilds the repository collection, so the lookup is repeated
+                    // afterwards; a name still not found yields null.
                     oRepo = Connection.Repositories[RepositoryName];
                 }
                 return oRepo;
@@ -224,7 +222,7 @@ namespace MeltaTra.Client
                     }
                     return oStream;
                 }
-                // Null when the repository cannot be found even after reconnecting.
+                // Null when the repository cannot be found even after the refresh.
                 return null;
             }
         }

@@ -320,7 +320,7 @@ namespace MeltaTra.Client
 		{
 			get
 			{
-				return (true);
+				return (false);
 			}
 		}
 
@@ -328,7 +328,7 @@ namespace MeltaTra.Client
 		{
 			get
 			{
-				return (null);
+				return (this);
 			}
 		}
 

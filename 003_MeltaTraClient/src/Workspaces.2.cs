@@ -87,13 +87,14 @@ namespace MeltaTra.Client
 		public WSFile File(string strPath)
 		{
 			// The file's folder is looked up first and its native handle scopes the query for the
-			// file name; a failed folder lookup gives null.
+			// file name, then is released; a failed folder lookup gives null.
 			WSFolder oFolder = Folder(System.IO.Path.GetDirectoryName(strPath)); // this does most of the work...
 			if (oFolder == null)
 				return (null);
 
 			SDK.TWSFileInfo tFileInfo = new SDK.TWSFileInfo();
 			SDK.TPCMReturnCode tRetCode = SDK.PCM_GetWSFolderFile(oFolder.m_tFolderInfo.ptHandle, System.IO.Path.GetFileName(strPath), ref tFileInfo);
+			oFolder.Dispose();
 			this.Repository.Connection.HandleExceptions();
 
 			if (tRetCode == SDK.TPCMReturnCode.pcmSuccess)

@@ -19,6 +19,10 @@ namespace MeltaTra.Tests
 				License oLicense = oConnection.Licenses.Cast<License>().Single();
 				Assert.Equal(new[] { "Server", "K-1", "10", "Valid" }, new[] { oLicense.Name, oLicense.Key, oLicense.Users, oLicense.State });
 				Assert.Equal(1900000000u, oLicense.Expires);
+				// The list claims no thread safety, and its SyncRoot can be locked as ICollection allows.
+				Assert.False(oConnection.Licenses.IsSynchronized);
+				lock (oConnection.Licenses.SyncRoot)
+					Assert.Equal(1, oConnection.Licenses.Count);
 				Assert.Equal("Default", oConnection.PolicySets.Cast<PolicySet>().Single().Name);
 				PolicySet oSet = oConnection.PolicySets[3];
 				Assert.Equal(1, oSet.Policies.Count);

@@ -16,6 +16,7 @@ namespace MeltaTra.Tests
 				Connection oWaiter = oStore.Connect();
 				List<string> arrSeen = new List<string>();
 				oWaiter.OnUserConnected = e => arrSeen.Add("connected from " + (e.Address == Environment.MachineName) + " " + (e.DateAndTime.Year > 2000));
+				oWaiter.OnUserDisconnected = e => arrSeen.Add("disconnected");
 				oWaiter.OnReposCreated = e => arrSeen.Add("created " + e.RepositoryName);
 				oWaiter.OnStreamCreated = e => arrSeen.Add("created " + e.Stream.StreamPath + " in " + e.Repository.Name);
 				oWaiter.OnChangeSubmitted = e => arrSeen.Add("submitted " + e.Changeset.Description + " to " + e.Stream.StreamPath + " in " + e.Repository.Name);
@@ -28,6 +29,14 @@ namespace MeltaTra.Tests
 				{
 				}
 				Assert.Equal(new[] { "connected from True True", "created Main", "created Main in Main", "connected from True True", "submitted Checked in a.txt to Main in Main", "merge of Checked in a.txt from Main failed" }, arrSeen);
+
+				// A stream of a repository that the waiter's list doesn't hold yet is found without a reconnect.
+				arrSeen.Clear();
+				oWS.Repository.Connection.Repositories.CreateNew("Late").Streams.CreateNew(null, null, null, "Dev", "");
+				while (oWaiter.WaitForSysEvent())
+				{
+				}
+				Assert.Equal(new[] { "created Late", "created Dev in Late" }, arrSeen);
 			}
 		}
 

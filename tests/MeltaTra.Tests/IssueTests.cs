@@ -132,6 +132,15 @@ namespace MeltaTra.Tests
 					Assert.Equal("BUG2", oOpen.Ref);
 				}
 				Assert.Equal(1, oIssues.Count);
+				// A list walked with no other reference to it stays alive until the walk ends.
+				int nAll = 0;
+				foreach (Issue oAny in oRepos.Issues.All())
+				{
+					GC.Collect();
+					GC.WaitForPendingFinalizers();
+					nAll++;
+				}
+				Assert.Equal(2, nAll);
 				Assert.Equal(1, oRepos.Issues.ByView("Open bugs").Count);
 				Issues oNone = oRepos.Issues.ByView("Nothing");
 				Assert.Equal(0, oNone.Count);

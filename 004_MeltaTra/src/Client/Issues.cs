@@ -360,8 +360,8 @@ namespace MeltaTra.Client
         public IEnumerator GetEnumerator()
         {
             // The enumerator gets this set's own query handle, which is destroyed when this set is
-            // disposed.
-            IssueEnum oIter = new IssueEnum(m_oRepository, IssueQueryHandle);
+            // disposed, and keeps this set alive.
+            IssueEnum oIter = new IssueEnum(m_oRepository, IssueQueryHandle, this);
             return oIter;
         }
 

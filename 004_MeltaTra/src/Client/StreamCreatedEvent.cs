@@ -23,11 +23,8 @@ namespace MeltaTra.Client
         Repository tRepos = this.Connection.Repositories[this.RepositoryName];
         if(tRepos == null)
         {
-          // Refreshes, then disconnects and reconnects so the repository list is reloaded; any
-          // state held on the connection is reset as a side effect.
+          // Refreshes so the repository list is reloaded, without reconnecting.
           this.Connection.RefreshConnection();
-          this.Connection.Disconnect();
-          this.Connection.Connect();
           tRepos = this.Connection.Repositories[RepositoryName];
         }
 
@@ -54,7 +51,7 @@ namespace MeltaTra.Client
           return oStream;
         }
 
-        // Null when the repository still cannot be found after the reconnect.
+        // Null when the repository still cannot be found after the refresh.
         return null;
       }
     }
