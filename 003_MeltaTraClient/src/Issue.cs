@@ -326,7 +326,7 @@ namespace MeltaTra.Client
             lock (m_oRepository.Connection)
             {
                 // A null owner becomes the action's first valid end user. If the action lists
-                // none, a new owner must be passed, since oNewOwner.Id is read below.
+                // none, the issue keeps its current owner.
                 if (oNewOwner == null)
                 {
                     if (oAction.ValidEndUsers.Count > 0)
@@ -337,7 +337,7 @@ namespace MeltaTra.Client
 
 
                 SDK.TPCMReturnCode tPCMReturnCode = SDK.PCM_PerformIssueAction(m_oRepository.Connection.Handle, m_oRepository.Id, m_nId, oAction.Id,
-                    oNewOwner.Id, strActionDescription, nActionTime);
+                    oNewOwner != null ? oNewOwner.Id : m_nUserId, strActionDescription, nActionTime);
                 m_oRepository.Connection.HandleExceptions();
 
                 // m_nStateId and m_nUserId are not refreshed, so State and Owner keep the values

@@ -1044,18 +1044,21 @@ namespace MeltaTra.Client
         {
             get
             {
-                return this;
+                return s_arrConnections;
             }
         }
 
         /// <summary>
-        /// The enumerator walks the shared list outside the lock. Calling Shutdown or Refresh
-        /// during that loop changes the list, and List&lt;T&gt; then throws on the next step.
+        /// The enumerator walks a copy of the shared list taken under the lock, so a Shutdown or
+        /// Refresh during that loop does not change what it walks.
         /// </summary>
         public IEnumerator GetEnumerator()
         {
             LoadConnections();
-            return s_arrConnections.GetEnumerator();
+            lock (s_arrConnections)
+            {
+                return new List<Connection>(s_arrConnections).GetEnumerator();
+            }
         }
 
         public static ConnectionFactory All

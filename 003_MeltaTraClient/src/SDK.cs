@@ -197,11 +197,10 @@ namespace MeltaTra.Client
 
 		[DllImport(SDK.DLLNAME)] internal static extern TPCMReturnCode PCM_WSUpdateToLatest (IntPtr ptWorkspace);
 		/// <summary>
-		/// This import sets CharSet.Ansi and turns best-fit off but does not set
-		/// ThrowOnUnmappableChar. An unmappable character in strChangeID is replaced rather than
-		/// raising, so it behaves differently from the string imports around it.
+		/// An unmappable character in strChangeID raises rather than being replaced, like the
+		/// string imports around it.
 		/// </summary>
-		[DllImport(SDK.DLLNAME, CharSet = CharSet.Ansi, BestFitMapping = false)] internal static extern TPCMReturnCode PCM_WSSynchronise (IntPtr ptWorkspace, String strChangeID);
+		[DllImport(SDK.DLLNAME, CharSet = CharSet.Ansi, BestFitMapping = false, ThrowOnUnmappableChar = true)] internal static extern TPCMReturnCode PCM_WSSynchronise (IntPtr ptWorkspace, String strChangeID);
 		/// <summary>
 		/// MarshalAs Bool sends each flag as a 4-byte Win32 BOOL (0 or 1), matching the native
 		/// signature.
@@ -630,10 +629,10 @@ namespace MeltaTra.Client
 		internal static extern void PCMSERVER_GetPluginPath(IntPtr ptConnection, ref String strPath);
 
 		/// <summary>
-		/// Both names are zero, so passing either one asks for no recursion.
+		/// Passed as nRecursiveOptions: no recursion, or recursion into every kind of child.
 		/// </summary>
 		public const UInt32 StreamDataRecurseNone = 0x0;
-		public const UInt32 StreamDataRecurse = StreamDataRecurseNone;
+		public const UInt32 StreamDataRecurse = (UInt32)TStreamDataGetOption.pcmRecurseAll;
 
 		/// <summary>
 		/// The members take implicit values 0 to 19 in this order, and tType in TSysEvent is read

@@ -168,11 +168,12 @@ namespace MeltaTra.Client
 				{
 					// The new stream's path is built by hand, e.g. parent "main/dev" plus name
 					// "fix" gives "main/dev/fix". The refresh must come first because ByPath only
-					// searches the cached stream list.
+					// searches the cached stream list; the path is from the root, so it is looked
+					// up in the repository's unfiltered view.
 					string childpath = (parent != null ? parent.StreamPath + "/" : String.Empty) + name;
 
 					m_oRepository.RefreshStreams();
-					return (ByPath(childpath)); 
+					return (m_oRepository.Streams.ByPath(childpath)); 
 				}
 				else
 				{

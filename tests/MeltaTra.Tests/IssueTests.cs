@@ -111,6 +111,15 @@ namespace MeltaTra.Tests
 				Assert.Equal("Closed", oRepos.Issues.ById(oIssue.Id).State.Name);
 				Assert.False(oRepos.Issues.ById(oIssue.Id).PerformAction(oClose, null, "again", 0));
 				Assert.Null(oIssue.Changeset());
+
+				// An action that lists no valid end users keeps the issue's owner.
+				oStore.Sql("UPDATE issue_actions SET valid_end_users = '' WHERE id = 2;");
+				AddBug(oRepos, "Hang");
+				Issue oHang = oRepos.Issues.ByRef("BUG2");
+				oHang.AddIssueValueForUpdate(new IssueValue(3, "Fixed"));
+				Assert.True(oHang.UpdateIssueValues());
+				Assert.True(oHang.PerformAction(oHang.Type.Actions.ByName("Close"), null, "fixed", 0));
+				Assert.Equal("admin", oRepos.Issues.ById(oHang.Id).Owner.Name);
 			}
 		}
 

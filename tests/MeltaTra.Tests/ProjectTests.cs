@@ -38,6 +38,7 @@ namespace MeltaTra.Tests
 
 				Project oAlpha = (Project)oRepos.Projects.ByName("Alpha");
 				Assert.Equal(3, oAlpha.Children(0x9FFF, 0).Count);
+				Assert.Equal(7, oAlpha.Children(0x9FFF, SDK.StreamDataRecurse).Count);
 				ProjectItem oV1 = oAlpha.Versions.ByName("V1");
 				Assert.Equal("Old", oAlpha.VersionFolders.ByName("Old").Name);
 				Assert.Equal("TF", oAlpha.TaskFolders.ByName("TF").Name);

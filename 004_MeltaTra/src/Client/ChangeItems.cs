@@ -105,7 +105,7 @@ namespace MeltaTra.Client
 		{
 			get
 			{
-				return true;
+				return false;
 			}
 		}
 		
@@ -113,7 +113,7 @@ namespace MeltaTra.Client
 		{
 			get
 			{
-				return null;
+				return this;
 			}
 		}
 

@@ -193,7 +193,7 @@ namespace MeltaTra.Client
 		{
 			get
 			{
-				return true;
+				return false;
 			}
 		}
 		
@@ -201,7 +201,7 @@ namespace MeltaTra.Client
 		{
 			get
 			{
-				return null;
+				return this;
 			}
 		}
 

@@ -153,12 +153,12 @@ namespace MeltaTra.Client
 
     public bool IsSynchronized
     {
-      get {return true;}
+      get {return false;}
     }
 
     public object SyncRoot
     {
-      get {return null;}
+      get {return this;}
     }
 
     /// <summary>

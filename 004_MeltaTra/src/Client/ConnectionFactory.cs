@@ -36,18 +36,19 @@ namespace MeltaTra.Client
 		/// <summary>
 		/// Return whether this is synchronized
 		/// </summary>
-		public bool IsSynchronized { get { return true; } }
+		public bool IsSynchronized { get { return false; } }
 
 		/// <summary>
 		/// Returns the sync object
 		/// </summary>
-		public object SyncRoot { get { return null; } }
+		public object SyncRoot { get { return s_arrConnections; } }
 
 		/// <summary>
-		/// Returns the connection enumerator
+		/// Returns the connection enumerator, over a copy taken under the lock, so a Refresh or
+		/// Shutdown on another thread does not break the walk
 		/// </summary>
 		/// <returns>The enumerator</returns>
-		public IEnumerator GetEnumerator() { LoadConnections(); return s_arrConnections.GetEnumerator(); }
+		public IEnumerator GetEnumerator() { LoadConnections(); lock (s_arrConnections) { return new List<Connection>(s_arrConnections).GetEnumerator(); } }
 
 		/// <summary>
 		/// The connection factory for all connections in the system

@@ -476,7 +476,7 @@ namespace MeltaTra.Client
             if (oNewOwner == null && oAction.ValidEndUsers.Count > 0)
             {
                 // With no owner given, the first valid end user of the action becomes the new
-                // owner.
+                // owner; an action with none keeps the current owner.
                 oNewOwner = oAction.ValidEndUsers[0];
             }
 
@@ -484,7 +484,7 @@ namespace MeltaTra.Client
                                                                 m_oRepository.Id,
                                                                 m_nId,
                                                                 oAction.Id,
-                                                                oNewOwner.Id,
+                                                                oNewOwner != null ? oNewOwner.Id : m_nUserId,
                                                                 strActionDescription,
                                                                 nActionTime);
             m_oRepository.Connection.HandleExceptions(); 

@@ -268,7 +268,7 @@ namespace MeltaTra.Client
                 IssueView oView = oViews.GetByName(strViewName);
 
                 // A view id of 0 counts as not found.
-                if (oView.Id > 0)
+                if (oView != null && oView.Id > 0)
                 {
                     return new Issues(m_oRepository, oView.Id);
                 }
@@ -316,6 +316,10 @@ namespace MeltaTra.Client
             get
             {
                 uint nCount = 0;
+                // The empty set from ByView has no repository and no issues.
+                if (m_oRepository == null)
+                    return 0;
+
                 // The return code is ignored; the count comes back through the ref argument, which
                 // starts at 0.
                 SDK.PCM_GetIssueCount(m_oRepository.Connection.Handle, IssueQueryHandle, ref nCount);
@@ -340,7 +344,7 @@ namespace MeltaTra.Client
         /// </summary>
         public bool IsSynchronized
         {
-            get { return true; }
+            get { return false; }
         }
 
         /// <summary>
@@ -350,7 +354,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                return null;
+                return this;
             }
         }
 
@@ -361,7 +365,7 @@ namespace MeltaTra.Client
         {
             // The enumerator gets this set's own query handle, which is destroyed when this set is
             // disposed, and keeps this set alive.
-            IssueEnum oIter = new IssueEnum(m_oRepository, IssueQueryHandle, this);
+            IssueEnum oIter = m_oRepository == null ? new IssueEnum() : new IssueEnum(m_oRepository, IssueQueryHandle, this);
             return oIter;
         }
 

@@ -17,11 +17,8 @@ namespace MeltaTra.Client
         /// <summary>Do not recurse when fetching child streams</summary>
         public const uint StreamDataRecurseNone = (uint)0;
         
-        /// <summary>
-        /// Equals pcmRecurseNone, which is 0, so this has the same value as StreamDataRecurseNone;
-        /// both mean no recursion when passed as nRecursiveOptions.
-        /// </summary>
-        public const uint StreamDataRecurse = (uint)TStreamDataGetOption.pcmRecurseNone;
+        /// <summary>Recurse into every kind of child stream when fetching child streams</summary>
+        public const uint StreamDataRecurse = (uint)TStreamDataGetOption.pcmRecurseAll;
 
         // for PCM_CreateConnection - nOptions parameter
         internal const int PCM_CONNOPT_ALLOC_USING_COM = 1;
@@ -256,7 +253,7 @@ namespace MeltaTra.Client
         /// <summary>Sync the WS to a particular changeset</summary>
         /// <param name="ptWorkspace">The workspace object</param>
         /// <param name="strChangeID">The ID of the changeset to sync to</param>
-        [DllImport(DLLNAME, CharSet = CharSet.Ansi, BestFitMapping = false, ThrowOnUnmappableChar = false)]
+        [DllImport(DLLNAME, CharSet = CharSet.Ansi, BestFitMapping = false, ThrowOnUnmappableChar = true)]
         internal static extern TPCMReturnCode PCM_WSSynchronise(IntPtr ptWorkspace,
                                                               [MarshalAs(UnmanagedType.LPStr)] string strChangeID);
 
@@ -1966,9 +1963,11 @@ namespace MeltaTra.Client
             internal TStreamDataState tState;
 
             // UTF-8 encoded name of abstract stream
+            [MarshalAs(UnmanagedType.LPUTF8Str)]
             internal string pszName;
 
             // UTF-8 encoded descripton of abstract stream or null pointer if OK with default
+            [MarshalAs(UnmanagedType.LPUTF8Str)]
             internal string pszDescription;
 
             // True if owner is derived from the first parent abstract stream with an owner
@@ -1996,6 +1995,7 @@ namespace MeltaTra.Client
             internal bool bIsActive;
 
             // UTF-8 encoded URL of abstract stream or null pointer if OK with default
+            [MarshalAs(UnmanagedType.LPUTF8Str)]
             internal string strUrl;
         }
 

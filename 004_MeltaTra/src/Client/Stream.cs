@@ -333,10 +333,11 @@ public class Streams : System.Collections.IEnumerable
 				strAbsolutePath = (parent != null ? parent.StreamPath + "/" : string.Empty) + name;
 
 				// The stream list is reloaded before the lookup. Without the reload, the new
-				// stream would not be in StreamArray and ByPath would return null.
+				// stream would not be in StreamArray and ByPath would return null. The path is
+				// from the root, so it is looked up in the repository's unfiltered view.
 				m_oRepository.RefreshStreams();
 
-				return this.ByPath(strAbsolutePath);
+				return m_oRepository.Streams.ByPath(strAbsolutePath);
 			}
 			else
 				return null;

@@ -123,9 +123,9 @@ namespace MeltaTra.UI
         }
 
         /// <summary>
-        /// Walks from this control up through its parents. The first control without a site ends
-        /// the walk with false. The first sited control whose site is in design mode gives true. If
-        /// every control is sited but none is in design mode, the result is false.
+        /// Walks from this control up through its parents, passing over controls without a site.
+        /// The first sited control whose site is in design mode gives true. If none is in design
+        /// mode, the result is false.
         /// </summary>
         private bool IsDesignerHosted
         {
@@ -133,10 +133,7 @@ namespace MeltaTra.UI
             {
                 for (Control ctrl = this; ctrl != null; ctrl = ctrl.Parent)
                 {
-                    if (ctrl.Site == null)
-                        return false;
-
-                    if (ctrl.Site.DesignMode)
+                    if (ctrl.Site != null && ctrl.Site.DesignMode)
                         return true;
                 }
                 return false;

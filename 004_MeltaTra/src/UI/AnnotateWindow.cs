@@ -75,8 +75,8 @@ namespace MeltaTra.UI
         }
 
         /// <summary>
-        /// The first unsited control in the parent chain gives false. The first control whose site
-        /// is in design mode gives true.
+        /// The first control in the parent chain whose site is in design mode gives true; unsited
+        /// controls are passed over.
         /// </summary>
         private bool IsDesignerHosted
         {
@@ -84,10 +84,7 @@ namespace MeltaTra.UI
             {
                 for (Control ctrl = this; ctrl != null; ctrl = ctrl.Parent)
                 {
-                    if (ctrl.Site == null)
-                        return false;
-
-                    if (ctrl.Site.DesignMode)
+                    if (ctrl.Site != null && ctrl.Site.DesignMode)
                         return true;
                 }
                 return false;
@@ -127,6 +124,8 @@ namespace MeltaTra.UI
             //
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Load += new System.EventHandler(this.AnnotateWindow_Load);
+            this.Resize += new System.EventHandler(this.AnnotateWindow_Resize);
          }
         #endregion
 

@@ -72,8 +72,8 @@ namespace MeltaTra.UI
         }
 
         /// <summary>
-        /// The first unsited control in the parent chain gives false. The first control whose site
-        /// is in design mode gives true.
+        /// The first control in the parent chain whose site is in design mode gives true; unsited
+        /// controls are passed over.
         /// </summary>
         private bool IsDesignerHosted
         {
@@ -81,10 +81,7 @@ namespace MeltaTra.UI
             {
                 for (Control ctrl = this; ctrl != null; ctrl = ctrl.Parent)
                 {
-                    if (ctrl.Site == null)
-                        return false;
-
-                    if (ctrl.Site.DesignMode)
+                    if (ctrl.Site != null && ctrl.Site.DesignMode)
                         return true;
                 }
                 return false;

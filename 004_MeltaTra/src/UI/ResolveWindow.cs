@@ -90,13 +90,9 @@ namespace MeltaTra.UI
                 Control parentControl = this;
                 while (parentControl != null)
                 {
-                    // An unsited ancestor ends the walk: the control is then not on a design
-                    // surface.
-                    if (parentControl.Site == null)
-                        return false;
-                    // Checking each parent catches a control nested inside a designed form, where
-                    // its own site may not report design mode.
-                    if (parentControl.Site.DesignMode)
+                    // Checking each parent, sited or not, catches a control nested inside a
+                    // designed form, where its own site may not report design mode.
+                    if (parentControl.Site != null && parentControl.Site.DesignMode)
                         return true;
                     parentControl = parentControl.Parent;
                 }
