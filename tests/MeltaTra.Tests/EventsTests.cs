@@ -16,7 +16,6 @@ namespace MeltaTra.Tests
 				Connection oWaiter = oStore.Connect();
 				List<string> arrSeen = new List<string>();
 				oWaiter.OnUserConnected = e => arrSeen.Add("connected from " + (e.Address == Environment.MachineName) + " " + (e.DateAndTime.Year > 2000));
-				oWaiter.OnUserDisconnected = e => arrSeen.Add("disconnected");
 				oWaiter.OnReposCreated = e => arrSeen.Add("created " + e.RepositoryName);
 				oWaiter.OnStreamCreated = e => arrSeen.Add("created " + e.Stream.StreamPath + " in " + e.Repository.Name);
 				oWaiter.OnChangeSubmitted = e => arrSeen.Add("submitted " + e.Changeset.Description + " to " + e.Stream.StreamPath + " in " + e.Repository.Name);
@@ -32,11 +31,13 @@ namespace MeltaTra.Tests
 
 				// A stream of a repository that the waiter's list doesn't hold yet is found without a reconnect.
 				arrSeen.Clear();
+				string strSessions = oStore.Sql("SELECT COUNT(*) FROM client_connections;");
 				oWS.Repository.Connection.Repositories.CreateNew("Late").Streams.CreateNew(null, null, null, "Dev", "");
 				while (oWaiter.WaitForSysEvent())
 				{
 				}
 				Assert.Equal(new[] { "created Late", "created Dev in Late" }, arrSeen);
+				Assert.Equal(strSessions, oStore.Sql("SELECT COUNT(*) FROM client_connections;"));
 			}
 		}
 
