@@ -63,7 +63,11 @@ namespace MeltaTra.Client
         }
     }
 
-    public class ClientConnection
+    /// <summary>
+    /// Another version's form of a client connection. ClientConnectionEnum builds the
+    /// ClientConnection of ClientConnection.2.cs, so this one keeps a name of its own.
+    /// </summary>
+    public class ClientConnectionInfo
     {
         /// <summary>
         /// The disconnection time of the client.
@@ -105,7 +109,7 @@ namespace MeltaTra.Client
             get; set;
         }
 
-        internal ClientConnection(String Name, String Client, String IP, SDK.TDateTime DiscTime, uint Count)
+        internal ClientConnectionInfo(String Name, String Client, String IP, SDK.TDateTime DiscTime, uint Count)
         {
             this.Name = Name;
             this.Client = Client;
