@@ -12,11 +12,11 @@ namespace MeltaTra.VSSourceControl {
         public const int imnuToolWindowToolbarMenu = 0x0201;
         
         // Scc Provider commands
-        public const int icmdConnect = 0x0100;
         /// <summary>
         /// Command IDs run consecutively from 0x0100 and pair with GuidSCCProviderCmdSet.
         /// Renumbering one means changing every place that maps a command to this GUID.
         /// </summary>
+        public const int icmdConnect = 0x0100;
         public const int icmdDisconnect = 0x0101;
         public const int icmdSelectRepos = 0x0102;
         public const int icmdGetSolution = 0x0103;
@@ -49,11 +49,11 @@ namespace MeltaTra.VSSourceControl {
         public const int ibmpToolWindowsImages = 501;
 
         // Icons ids in imglstToolWindows
-        public const int iconWorkspaceChangesetsTab = 0;
         /// <summary>
         /// These are zero-based positions in the 501 image strip. Reordering the bitmap without
         /// changing these values gives tool windows the wrong icons.
         /// </summary>
+        public const int iconWorkspaceChangesetsTab = 0;
         public const int iconWorkspaceExplorer = 1;
         public const int iconLog = 2;
         public const int iconProjectsPane = 3;
