@@ -65,7 +65,7 @@ namespace MeltaTra.Client
 
     /// <summary>
     /// Another version's form of a client connection. ClientConnectionEnum builds the
-    /// ClientConnection of ClientConnection.2.cs, so this one keeps a name of its own.
+    /// ClientConnection of ClientConnection.cs, so this one keeps a name of its own.
     /// </summary>
     public class ClientConnectionInfo
     {
