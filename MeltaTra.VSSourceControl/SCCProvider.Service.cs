@@ -9,9 +9,7 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using MeltaTra.UI;
 using MeltaTra.Client;
-using StringCollection = System.Collections.Specialized.StringCollection;
 using CultureInfo = System.Globalization.CultureInfo;
-using CollectionsGeneric = System.Collections.Generic;
 
 namespace MeltaTra.VSSourceControl
 {
@@ -258,17 +256,18 @@ namespace MeltaTra.VSSourceControl
 					}
 					else
 					{
-                        // The glyph depends only on the bits: 0x20 gives a checked-out glyph, made
-                        // exclusive when 0x40 is also set. Without 0x20, bit 0x2 gives the
-                        // exclusive-by-other glyph, and anything else shows checked in.
-                        if( 0 != (statusBits & 0x20))
+                        // The glyph depends only on the bits: being changed gives a checked-out
+                        // glyph, made exclusive when locked by me is also set. Otherwise locked by
+                        // others gives the exclusive-by-other glyph, and anything else shows
+                        // checked in.
+                        if( 0 != (statusBits & (uint)SDK.TPCMFileStates.pcmFileBeingChanged))
 						{
-							if( 0 != (statusBits & 0x40))
+							if( 0 != (statusBits & (uint)SDK.TPCMFileStates.pcmFileLockedByMe))
 								rgsiGlyphs[i] = VsStateIcon.STATEICON_CHECKEDOUTEXCLUSIVE;
 							else
 								rgsiGlyphs[i] = VsStateIcon.STATEICON_CHECKEDOUT;
 						}
-                        else if (0 != (statusBits & 0x2))
+                        else if (0 != (statusBits & (uint)SDK.TPCMFileStates.pcmFileLockedByOthers))
 							rgsiGlyphs[i] = VsStateIcon.STATEICON_CHECKEDOUTEXCLUSIVEOTHER;
 						else
 							rgsiGlyphs[i] = VsStateIcon.STATEICON_CHECKEDIN;
@@ -363,7 +362,7 @@ namespace MeltaTra.VSSourceControl
 			{
                 TraceMessage(string.Format(CultureInfo.CurrentUICulture, "Project {0} is unregistering with source control.", m_sccProvider.GetProjectFileName(pscp2Project)));
                 
-                IVsHierarchy pHier = (IVsHierarchy)((IVsHierarchy)pscp2Project);
+                IVsHierarchy pHier = (IVsHierarchy)pscp2Project;
 			}
 
 			return VSConstants.S_OK;
@@ -644,10 +643,10 @@ namespace MeltaTra.VSSourceControl
                             {
                                 case SourceControlStatus.scsCheckedIn:
                                     // if we are only querying, then we can stop querying
-                                    if ((rgfQueryEdit & 0x10) != 0)
+                                    if ((rgfQueryEdit & (uint)tagVSQueryEditFlags.QEF_ReportOnly) != 0)
                                     {
-                                        pfEditVerdict |= 1;
-                                        prgfMoreInfo |= 0x140;
+                                        pfEditVerdict |= (uint)tagVSQueryEditResult.QER_EditNotOK;
+                                        prgfMoreInfo |= (uint)(tagVSQueryEditResultFlags.QER_EditNotPossible | tagVSQueryEditResultFlags.QER_ReadOnlyUnderScc);
                                     }
                                     else
                                     {
@@ -657,10 +656,10 @@ namespace MeltaTra.VSSourceControl
 
                                 case SourceControlStatus.scsCheckedOut:
                                     // if we are only querying, then we can stop querying
-                                    if ((rgfQueryEdit & 0x10) != 0)
+                                    if ((rgfQueryEdit & (uint)tagVSQueryEditFlags.QEF_ReportOnly) != 0)
                                     {
-                                        pfEditVerdict |= 1;
-                                        prgfMoreInfo |= 0x140;
+                                        pfEditVerdict |= (uint)tagVSQueryEditResult.QER_EditNotOK;
+                                        prgfMoreInfo |= (uint)(tagVSQueryEditResultFlags.QER_EditNotPossible | tagVSQueryEditResultFlags.QER_ReadOnlyUnderScc);
                                     }
                                     else
                                     {
@@ -668,7 +667,7 @@ namespace MeltaTra.VSSourceControl
                                         // read-only on disk is asked about again through the
                                         // workspace (the SDK's status query takes the handle of
                                         // the file's folder, not of the workspace). Only when the
-                                        // workspace holds it and bit 0x20 of its status is set
+                                        // workspace holds it and its status says being changed
                                         // does it go down the checkout path; a missing workspace
                                         // or file sends it to the read-only list for the dialog
                                         // instead.
@@ -678,7 +677,7 @@ namespace MeltaTra.VSSourceControl
                                             Workspace poWS = Cache.Workspace;
                                             WSFile oFile = poWS.File(rgpszMkDocuments[n]);
                                             if (oFile != null &&
-                                                 0 != (oFile.StatusFlags & 0x20))
+                                                 0 != (oFile.StatusFlags & (uint)SDK.TPCMFileStates.pcmFileBeingChanged))
                                             {
                                                 bCanCheckout = true;
                                             }
@@ -694,10 +693,10 @@ namespace MeltaTra.VSSourceControl
                                 case SourceControlStatus.scsNoWorkspace:
                                 case SourceControlStatus.scsUncontrolled:
                                     // but if we are only querying, then we can allow editing
-                                    if ((rgfQueryEdit & 0x10) != 0)
+                                    if ((rgfQueryEdit & (uint)tagVSQueryEditFlags.QEF_ReportOnly) != 0)
                                     {
-                                        pfEditVerdict |= 1;
-                                        prgfMoreInfo |= 0xC0;
+                                        pfEditVerdict |= (uint)tagVSQueryEditResult.QER_EditNotOK;
+                                        prgfMoreInfo |= (uint)(tagVSQueryEditResultFlags.QER_EditNotPossible | tagVSQueryEditResultFlags.QER_ReadOnlyNotUnderScc);
                                     }
                                     else
                                     {
@@ -733,9 +732,9 @@ namespace MeltaTra.VSSourceControl
                                                                                                                 ? false
                                                                                                                 : bAllControlled);
 
-					// With flag 0x4 set, no dialog is shown and answer 2 is taken, so read-only
+					// In silent mode no dialog is shown and answer 2 is taken, so read-only
 					// flags are cleared without asking.
-					if ((rgfQueryEdit & 0x4) != 0)
+					if ((rgfQueryEdit & (uint)tagVSQueryEditFlags.QEF_SilentMode) != 0)
 						dlg.Answer = 2;
 					else
 						dlg.ShowDialog();
@@ -747,12 +746,12 @@ namespace MeltaTra.VSSourceControl
 						if (AddFiles(uncontrolledFiles))
 						{
 							pfEditVerdict |= 0;               // unset failure bit
-							prgfMoreInfo |= 0x1;
+							prgfMoreInfo |= (uint)tagVSQueryEditResultFlags.QER_MaybeCheckedout;
 						}
 						else
 						{
-							pfEditVerdict |= 1; // also set failure bit in case adding the file to source control failed
-							prgfMoreInfo |= 0x120;
+							pfEditVerdict |= (uint)tagVSQueryEditResult.QER_EditNotOK; // also set failure bit in case adding the file to source control failed
+							prgfMoreInfo |= (uint)(tagVSQueryEditResultFlags.QER_CheckoutCanceledOrFailed | tagVSQueryEditResultFlags.QER_ReadOnlyUnderScc);
 
 							bError = true;
 						}
@@ -784,8 +783,8 @@ namespace MeltaTra.VSSourceControl
 					// Any answer other than 1 or 2, such as closing the dialog, denies the edit.
 					if (!bEditSetByGUI)
 					{
-						pfEditVerdict |= 1;               // also set failure bit in case edit was not set
-						prgfMoreInfo |= 0x120;
+						pfEditVerdict |= (uint)tagVSQueryEditResult.QER_EditNotOK;               // also set failure bit in case edit was not set
+						prgfMoreInfo |= (uint)(tagVSQueryEditResultFlags.QER_CheckoutCanceledOrFailed | tagVSQueryEditResultFlags.QER_ReadOnlyUnderScc);
 
 						bError = true;
 					}
@@ -796,7 +795,7 @@ namespace MeltaTra.VSSourceControl
                 {
 					// In silent mode check out without asking
 					bool bCheckout = false;
-					if ((rgfQueryEdit & 0x4) != 0)
+					if ((rgfQueryEdit & (uint)tagVSQueryEditFlags.QEF_SilentMode) != 0)
                     {
 						bCheckout = true;     
 					}
@@ -811,19 +810,19 @@ namespace MeltaTra.VSSourceControl
 						if( CheckoutFiles( checkedInFiles, true))
 						{
 							pfEditVerdict |= 0;               // unset failure bit
-							prgfMoreInfo |= 0x1;
+							prgfMoreInfo |= (uint)tagVSQueryEditResultFlags.QER_MaybeCheckedout;
 						}
 						else // Checkout failed
 						{
-							pfEditVerdict |= 1;               // also set failure bit in case checkout failed
-							prgfMoreInfo |= 0x120;
+							pfEditVerdict |= (uint)tagVSQueryEditResult.QER_EditNotOK;               // also set failure bit in case checkout failed
+							prgfMoreInfo |= (uint)(tagVSQueryEditResultFlags.QER_CheckoutCanceledOrFailed | tagVSQueryEditResultFlags.QER_ReadOnlyUnderScc);
 							bError = true;
 						}
 					}
 					else // check out was declined
 					{
-						pfEditVerdict |= 1;               // also set failure bit in case checkout was declined
-						prgfMoreInfo |= 0x120;
+						pfEditVerdict |= (uint)tagVSQueryEditResult.QER_EditNotOK;               // also set failure bit in case checkout was declined
+						prgfMoreInfo |= (uint)(tagVSQueryEditResultFlags.QER_CheckoutCanceledOrFailed | tagVSQueryEditResultFlags.QER_ReadOnlyUnderScc);
 					}
 				}
 			}
@@ -832,8 +831,8 @@ namespace MeltaTra.VSSourceControl
 				// Both outputs are assigned here, not ORed, so bits set before the exception are
 				// dropped.
 				ReportException(e, "In QueryEditFiles");
-				pfEditVerdict = 1; // Deny edit if something unexpected went wrong
-				prgfMoreInfo = 0x40;
+				pfEditVerdict = (uint)tagVSQueryEditResult.QER_EditNotOK; // Deny edit if something unexpected went wrong
+				prgfMoreInfo = (uint)tagVSQueryEditResultFlags.QER_EditNotPossible;
 			}
 
 			return VSConstants.S_OK;
@@ -911,15 +910,15 @@ namespace MeltaTra.VSSourceControl
 						iAnswer = ShouldCheckoutReadonlyFilesForSave(checkedInFiles);
 					}
 
-					// Dialog answers map as follows: 1 checks out and then saves (0; a failed
-					// checkout gives 1, QSR_NoSave_Cancel), 3 cancels (QSR_NoSave_Cancel), 2 saves
-					// without checkout, under another name since the file stays read-only
-					// (QSR_ForceSaveAs), and anything else, including the default 4, gives 1
-					// (QSR_NoSave_Cancel).
+					// Dialog answers map as follows: 1 checks out and then saves (QSR_SaveOK; a
+					// failed checkout gives QSR_NoSave_Cancel), 3 cancels (QSR_NoSave_Cancel), 2
+					// saves without checkout, under another name since the file stays read-only
+					// (QSR_ForceSaveAs), and anything else, including the default 4, gives
+					// QSR_NoSave_Cancel.
 					switch (iAnswer)
 					{
 						case 1: // DCF_AUTOCHECKOUT					0x00000001
-							pdwQSResult = CheckoutFiles(checkedInFiles, true) ? 0u : 1u;
+							pdwQSResult = CheckoutFiles(checkedInFiles, true) ? (uint)tagVSQuerySaveResult.QSR_SaveOK : (uint)tagVSQuerySaveResult.QSR_NoSave_Cancel;
 							break;
 						case 3: // User is cancelling Save
 							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_NoSave_Cancel;
@@ -928,7 +927,7 @@ namespace MeltaTra.VSSourceControl
 							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_ForceSaveAs;
 							break;
 						default: // DCF_NONE								0x00000004
-							pdwQSResult = 1;
+							pdwQSResult = (uint)tagVSQuerySaveResult.QSR_NoSave_Cancel;
 							break;
 					}
 				}
@@ -937,7 +936,7 @@ namespace MeltaTra.VSSourceControl
 			{
 				ReportException(e, "In QuerySaveFiles");
 
-				pdwQSResult = 1;
+				pdwQSResult = (uint)tagVSQuerySaveResult.QSR_NoSave_Cancel;
 			}
 
 			return VSConstants.S_OK;
@@ -1104,16 +1103,16 @@ namespace MeltaTra.VSSourceControl
 					else
 						msgBoxMsg = "Do you want to delete these files from your MeltaTra workspace?";
 
-					// A failed message box or answer 2 blocks the removal. Answer 6 deletes the
-					// files in the workspace. Any other answer leaves bSuccess true, so the
+					// A failed message box or Cancel blocks the removal. Yes deletes the files
+					// in the workspace. Any other answer leaves bSuccess true, so the
 					// project removes the files while the workspace keeps them.
 					if (uiShell.ShowMessageBox(0, ref guid, msgBoxTitle, msgBoxMsg, string.Empty, 0, OLEMSGBUTTON.OLEMSGBUTTON_YESNOCANCEL, OLEMSGDEFBUTTON.OLEMSGDEFBUTTON_FIRST, OLEMSGICON.OLEMSGICON_QUERY, 0, out iAnswer)
-						!= VSConstants.S_OK || iAnswer == 2)
+						!= VSConstants.S_OK || iAnswer == (int)VSConstants.MessageBoxResult.IDCANCEL)
 					{
 						// the user has selected CANCEL, and we do nothing else
 						bSuccess = false;
 					}
-					else if (iAnswer == 6)
+					else if (iAnswer == (int)VSConstants.MessageBoxResult.IDYES)
 					{
 						// the response was YES, and we can delete all files now
 						Workspace poWS = Cache.Workspace;
@@ -1763,8 +1762,8 @@ namespace MeltaTra.VSSourceControl
                 Workspace poWS = Cache.Workspace;
                 if (poWS != null)
                 {
-                    HistoryWindow dlgDiff = new HistoryWindow();
-                    dlgDiff.LoadFileHistory(poWS.Repository.Connection, strFile, hParentWnd);
+                    HistoryWindow dlgHistory = new HistoryWindow();
+                    dlgHistory.LoadFileHistory(poWS.Repository.Connection, strFile, hParentWnd);
                 }
             }
             catch (Exception e)
@@ -1782,8 +1781,8 @@ namespace MeltaTra.VSSourceControl
                 Workspace poWS = Cache.Workspace;
                 if (poWS != null)
                 {
-                    AnnotateWindow dlgDiff = new AnnotateWindow();
-                    dlgDiff.ShowFileHistory(poWS.Repository.Connection, strFile, IntPtr.Zero);
+                    AnnotateWindow dlgAnnotate = new AnnotateWindow();
+                    dlgAnnotate.ShowFileHistory(poWS.Repository.Connection, strFile, IntPtr.Zero);
                 }
             }
             catch (Exception e)

@@ -541,8 +541,7 @@ namespace MeltaTra.VSSourceControl
 		/// <summary>The solution folders of the solution, as keys</summary>
 		public Hashtable GetSolutionFoldersEnum()
 		{
-			Guid guidType = s_guidSolutionFolderProject;
-			return GetProjectsEnum((uint)(__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION | __VSENUMPROJFLAGS.EPF_MATCHTYPE), guidType, false);
+			return GetProjectsEnum((uint)(__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION | __VSENUMPROJFLAGS.EPF_MATCHTYPE), s_guidSolutionFolderProject, false);
 		}
 
 		/// <summary>The loaded projects that can be controlled and the solution's own hierarchy, as keys</summary>
