@@ -32,25 +32,25 @@ namespace MeltaTra.Client
 
         public bool MoveNext()
         {
-            SDK.TClientConnection tUser = new SDK.TClientConnection();
-            SDK.TPCMReturnCode t;
+            SDK.TClientConnection tConn = new SDK.TClientConnection();
+            SDK.TPCMReturnCode tRetCode;
 
             // Same first/next rule as the other enumerators: Reset or an empty first fetch makes
             // the next call start over.
             if (m_oCurrent == null)
-                t = SDK.PCM_GetFirstClientConnection(m_oConnection.Handle, ref tUser);
+                tRetCode = SDK.PCM_GetFirstClientConnection(m_oConnection.Handle, ref tConn);
             else
-                t = SDK.PCM_GetNextClientConnection(m_oConnection.Handle, ref tUser);
+                tRetCode = SDK.PCM_GetNextClientConnection(m_oConnection.Handle, ref tConn);
 
             m_oConnection.HandleExceptions();
-            if (t == SDK.TPCMReturnCode.pcmSuccess)
+            if (tRetCode == SDK.TPCMReturnCode.pcmSuccess)
             {
                 m_oCurrent = new ClientConnection(
-                    tUser.strName.ToString(),
-                    tUser.strClient.ToString(),
-                    tUser.strIPAddress.ToString(),
-                    tUser.tDiscTime,
-                    tUser.nConnCount
+                    tConn.strName.ToString(),
+                    tConn.strClient.ToString(),
+                    tConn.strIPAddress.ToString(),
+                    tConn.tDiscTime,
+                    tConn.nConnCount
                     );
 
                 return true;

@@ -608,9 +608,7 @@ namespace MeltaTra.Client
 				Users oUsers = new Users( this );
 				// Looks the user up by the stored login name through a fresh Users collection on
 				// every access.
-				UserOrGroup oUser = oUsers.ByName( m_strUsername );
-
-				return oUser;
+				return oUsers.ByName( m_strUsername );
 			}
 		}
 
@@ -656,7 +654,7 @@ namespace MeltaTra.Client
 		public bool WaitForSysEvent()
 		{
 			SDK.TSysEvent poEvent = new SDK.TSysEvent();
-			SDK.TPCMReturnCode tEvt = SDK.PCM_WaitForSysEvent( Handle, ref poEvent );
+			SDK.TPCMReturnCode tRet = SDK.PCM_WaitForSysEvent( Handle, ref poEvent );
 
 			// SDK error status is checked before the return code, so a disconnect the SDK reports
 			// as an exception surfaces as that exception rather than through the return-code
@@ -665,7 +663,7 @@ namespace MeltaTra.Client
 
 			// No pending event is not an error: OnIdle runs and false is returned. Any other
 			// non-success code ends the wait with EServerDisconnected.
-			if ( tEvt == SDK.TPCMReturnCode.pcmNoMore )
+			if ( tRet == SDK.TPCMReturnCode.pcmNoMore )
 			{
 				if ( OnIdle != null )
 				{
@@ -673,7 +671,7 @@ namespace MeltaTra.Client
 				}
 				return false;
 			}
-			else if ( tEvt != SDK.TPCMReturnCode.pcmSuccess )
+			else if ( tRet != SDK.TPCMReturnCode.pcmSuccess )
 			{
 				throw new EServerDisconnected();
 			}
@@ -695,7 +693,7 @@ namespace MeltaTra.Client
 						// DateTime with year 0 throws ArgumentOutOfRangeException.
 						if ( poEvent.oTimestamp.nYear > 0 )
 						{
-							tConnectedEvt.DateAndTime		= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+							tConnectedEvt.DateAndTime		= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 						}
 
 						OnUserConnected( tConnectedEvt );
@@ -712,7 +710,7 @@ namespace MeltaTra.Client
 						tDisconnectedEvt.UserName				= poEvent.strUser;
 						tDisconnectedEvt.ClientName				= poEvent.strClient;
 						tDisconnectedEvt.Address				= poEvent.strAddress;
-						tDisconnectedEvt.DateAndTime			= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tDisconnectedEvt.DateAndTime			= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnUserDisconnected( tDisconnectedEvt );
 					}
@@ -726,7 +724,7 @@ namespace MeltaTra.Client
 						ReposCreatedEvent tReposEvt	= new ReposCreatedEvent();
 						tReposEvt.Connection		= this;
 						tReposEvt.RepositoryName	= poEvent.strRepos;
-						tReposEvt.DateAndTime		= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tReposEvt.DateAndTime		= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnReposCreated( tReposEvt );
 					}
@@ -740,7 +738,7 @@ namespace MeltaTra.Client
 						ReposDeletedEvent tReposEvt = new ReposDeletedEvent();
 						tReposEvt.Connection		= this;
 						tReposEvt.Repos				= poEvent.strRepos;
-						tReposEvt.DateAndTime		= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tReposEvt.DateAndTime		= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnReposDeleted( tReposEvt );
 					}
@@ -755,7 +753,7 @@ namespace MeltaTra.Client
 						tStreamEvt.Connection			= this;
 						tStreamEvt.RepositoryName		= poEvent.strRepos;
 						tStreamEvt.StreamName			= poEvent.strStream;
-						tStreamEvt.DateAndTime			= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tStreamEvt.DateAndTime			= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnStreamCreated( tStreamEvt );
 					}
@@ -770,7 +768,7 @@ namespace MeltaTra.Client
 						tStreamEvt.Connection			= this;
 						tStreamEvt.RepositoryName		= poEvent.strRepos;
 						tStreamEvt.StreamName			= poEvent.strStream;
-						tStreamEvt.DateAndTime			= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tStreamEvt.DateAndTime			= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnStreamDeleted( tStreamEvt );
 					}
@@ -786,7 +784,7 @@ namespace MeltaTra.Client
 						tChangeSubmittedEvt.RepositoryName					= poEvent.strRepos;
 						tChangeSubmittedEvt.StreamName						= poEvent.strStream;
 						tChangeSubmittedEvt.ChangeID						= poEvent.strChangeID;
-						tChangeSubmittedEvt.DateAndTime						= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tChangeSubmittedEvt.DateAndTime						= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnChangeSubmitted( tChangeSubmittedEvt );
 					}
@@ -802,7 +800,7 @@ namespace MeltaTra.Client
 						tReviewAssignedEvt.RepositoryName		= poEvent.strRepos;
 						tReviewAssignedEvt.PreChangeID			= poEvent.strPreChangeID;
 						tReviewAssignedEvt.UserName				= poEvent.strUser;
-						tReviewAssignedEvt.DateAndTime			= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tReviewAssignedEvt.DateAndTime			= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnReviewAssigned( tReviewAssignedEvt );
 					}
@@ -818,7 +816,7 @@ namespace MeltaTra.Client
 						tReviewAcceptedEvt.RepositoryName		= poEvent.strRepos;
 						tReviewAcceptedEvt.PreChangeID			= poEvent.strPreChangeID;
 						tReviewAcceptedEvt.UserName				= poEvent.strUser;
-						tReviewAcceptedEvt.DateAndTime			= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tReviewAcceptedEvt.DateAndTime			= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnReviewAccepted( tReviewAcceptedEvt );
 					}
@@ -834,7 +832,7 @@ namespace MeltaTra.Client
 						tReviewRejectedEvt.RepositoryName		= poEvent.strRepos;
 						tReviewRejectedEvt.PreChangeID			= poEvent.strPreChangeID;
 						tReviewRejectedEvt.UserName				= poEvent.strUser;
-						tReviewRejectedEvt.DateAndTime			= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tReviewRejectedEvt.DateAndTime			= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnReviewRejected( tReviewRejectedEvt );
 					}
@@ -850,7 +848,7 @@ namespace MeltaTra.Client
 						tReviewFailedEvt.RepositoryName		= poEvent.strRepos;
 						tReviewFailedEvt.PreChangeID		= poEvent.strPreChangeID;
 						tReviewFailedEvt.UserName			= poEvent.strUser;
-						tReviewFailedEvt.DateAndTime		= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tReviewFailedEvt.DateAndTime		= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnReviewFailed( tReviewFailedEvt );
 					}
@@ -868,7 +866,7 @@ namespace MeltaTra.Client
 						tIssueActionEvt.IssueTypeName		= poEvent.strIssueType;
 						tIssueActionEvt.IssueActionName     = poEvent.strIssueAction;
 						tIssueActionEvt.UserName			= poEvent.strUser;
-						tIssueActionEvt.DateAndTime			= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tIssueActionEvt.DateAndTime			= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnIssueAction( tIssueActionEvt );
 					}
@@ -900,7 +898,7 @@ namespace MeltaTra.Client
 						tCustomActionEvent.ChangeID          = poEvent.strChangeID;
 						tCustomActionEvent.Action            = poEvent.strCustomAction;
 						tCustomActionEvent.UserName          = poEvent.strUser;
-						tCustomActionEvent.DateAndTime       = new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tCustomActionEvent.DateAndTime       = new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 						tCustomActionEvent.CustomActionID    = poEvent.nCustomActionID;
 
 						OnCustomAction( ref tCustomActionEvent );
@@ -932,7 +930,7 @@ namespace MeltaTra.Client
 						tMergeEvent.ChangeID				= poEvent.strChangeID;
 						tMergeEvent.StreamName				= poEvent.strStream;
 						tMergeEvent.MergeStreamName			= poEvent.strMergeStream;
-						tMergeEvent.DateAndTime				= new DateTime( (int)poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
+						tMergeEvent.DateAndTime				= new DateTime( poEvent.oTimestamp.nYear, poEvent.oTimestamp.nMonth, poEvent.oTimestamp.nDay, poEvent.oTimestamp.nHour, poEvent.oTimestamp.nMinute, poEvent.oTimestamp.nSecond );
 
 						OnAutoMergeFailed( tMergeEvent );
 					}

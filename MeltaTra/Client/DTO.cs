@@ -345,7 +345,7 @@ namespace MeltaTra.Client
         /// <summary>
         /// Reads every policy of this set through the SDK's first/next cursor, with nContext
         /// carrying the position between calls. The loop stops at the first result that is not
-        /// pcmOK, and errors are checked only after the first call and after the loop.
+        /// pcmSuccess, and errors are checked only after the first call and after the loop.
         /// </summary>
         void LoadPolicies()
         {
@@ -413,7 +413,7 @@ namespace MeltaTra.Client
         }
 
         /// <summary>
-        /// Returns null when the SDK result is not pcmOK. Each call makes a new PolicySet, so each
+        /// Returns null when the SDK result is not pcmSuccess. Each call makes a new PolicySet, so each
         /// instance loads its own policies.
         /// </summary>
         public PolicySet GetPolicySet(uint nID)
@@ -423,7 +423,7 @@ namespace MeltaTra.Client
             m_oConnection.HandleExceptions();
             if (tResult == SDK.TPCMReturnCode.pcmSuccess)
             {
-                PolicySet oPolicySet = new PolicySet(tPolicySet.nID,
+                return new PolicySet(tPolicySet.nID,
                                                                     tPolicySet.nReposID,
                                                                     tPolicySet.nStreamID,
                                                                     tPolicySet.nUserID,
@@ -431,7 +431,6 @@ namespace MeltaTra.Client
                                                                     tPolicySet.strName,
                                                                     tPolicySet.strDescription,
                                                                     m_oConnection);
-                return oPolicySet;
             }
 
             return null;

@@ -110,8 +110,7 @@ namespace MeltaTra.Client
         {
             get 
             {
-                IssueFields oFields = new IssueFields(m_oRepository.Connection, m_nTypeId);
-                return oFields;
+                return new IssueFields(m_oRepository.Connection, m_nTypeId);
             }
         }
 
@@ -153,8 +152,7 @@ namespace MeltaTra.Client
                 {
                     throw new ObjectDisposedException( ToString() );
                 }
-                IssueValues oValues = new IssueValues(this);
-                return oValues;
+                return new IssueValues(this);
             }
         }
 
@@ -179,9 +177,8 @@ namespace MeltaTra.Client
         {
             get 
             {
-                // Built from the stored owner id without looking the user up.
-                UserOrGroup oUser = new UserOrGroup(m_nUserId, m_oRepository.Connection);
-                return oUser;
+                // Looks the stored owner id up, as a user first, then as a group.
+                return new UserOrGroup(m_nUserId, m_oRepository.Connection);
             }
         }
 
@@ -287,7 +284,7 @@ namespace MeltaTra.Client
         {
             SDK.PCM_DestroyIssueValuesHandle(ValuesForSave);
             // Zeroed so that Dispose, which tests for zero, does not release the handle again.
-            ValuesForSave = (IntPtr)0;
+            ValuesForSave = IntPtr.Zero;
         }
 
         //---------------------------------------------------------------

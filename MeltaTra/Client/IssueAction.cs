@@ -109,7 +109,7 @@ namespace MeltaTra.Client
         {
             get 
             {
-                List<UserOrGroup> Users = new List<UserOrGroup>();
+                List<UserOrGroup> aoUsers = new List<UserOrGroup>();
                 UserEnum oUsers = new UserEnum(m_oConnection);
                 GroupEnum oGroups = new GroupEnum(m_oConnection);
 
@@ -124,10 +124,10 @@ namespace MeltaTra.Client
                         oUserOrGroup = oGroups.GetById(m_anValidEndUsers[i]);
 
                     if (oUserOrGroup != null)
-                        Users.Add(oUserOrGroup);
+                        aoUsers.Add(oUserOrGroup);
                 }
 
-                return Users;
+                return aoUsers;
             }
         }
       
@@ -139,7 +139,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                List<UserOrGroup> Users = new List<UserOrGroup>();
+                List<UserOrGroup> aoUsers = new List<UserOrGroup>();
                 UserEnum oUsers = new UserEnum(m_oConnection);
                 GroupEnum oGroups = new GroupEnum(m_oConnection);
 
@@ -153,10 +153,10 @@ namespace MeltaTra.Client
                         oUserOrGroup = oGroups.GetById(m_anValidOperators[i]);
 
                     if (oUserOrGroup != null)
-                        Users.Add(oUserOrGroup);
+                        aoUsers.Add(oUserOrGroup);
                 }
 
-                return Users;
+                return aoUsers;
             }
         }
 
@@ -164,7 +164,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                List<IssueField> MandatoryFields = new List<IssueField>();
+                List<IssueField> aoMandatoryFields = new List<IssueField>();
                 IssueFieldEnum oFields = new IssueFieldEnum(m_oConnection, m_nType);
 
                 for (int i = 0; i < m_anMandatoryFields.Length; i++)
@@ -175,10 +175,10 @@ namespace MeltaTra.Client
 
                     // GetById never returns null. An unknown id adds a placeholder field named
                     // "Unknown" with id 0.
-                    MandatoryFields.Add(oFields.GetById(m_anMandatoryFields[i]));
+                    aoMandatoryFields.Add(oFields.GetById(m_anMandatoryFields[i]));
                 }
 
-                return MandatoryFields;
+                return aoMandatoryFields;
             }
         }
    
@@ -190,7 +190,7 @@ namespace MeltaTra.Client
         {
             get 
             {
-                List<UserOrGroup> Users = new List<UserOrGroup>();
+                List<UserOrGroup> aoUsers = new List<UserOrGroup>();
                 UserEnum oUsers = new UserEnum(m_oConnection);
                 GroupEnum oGroups = new GroupEnum(m_oConnection);
 
@@ -204,10 +204,10 @@ namespace MeltaTra.Client
                         oUserOrGroup = oGroups.GetById(m_anNotifiedUsers[i]);
 
                     if (oUserOrGroup != null)
-                        Users.Add(oUserOrGroup);
+                        aoUsers.Add(oUserOrGroup);
                 }
 
-                return Users;
+                return aoUsers;
             }
         }
     

@@ -34,7 +34,7 @@ namespace MeltaTra.Client
                 if (m_oCurrent == null)
                     MoveNext();
 
-                return (object)m_oCurrent;
+                return m_oCurrent;
             }
         }
 
@@ -82,11 +82,10 @@ namespace MeltaTra.Client
             m_oConnection.HandleExceptions();
             if (errCode == SDK.TPCMReturnCode.pcmSuccess)
             {
-                IssueAction oAction = new IssueAction(tIssueAction.nId, tIssueAction.nType, tIssueAction.strName, tIssueAction.strLabel,
+                return new IssueAction(tIssueAction.nId, tIssueAction.nType, tIssueAction.strName, tIssueAction.strLabel,
                     tIssueAction.nEndState, tIssueAction.tEndUserType, tIssueAction.anValidEndUsers, tIssueAction.anValidOperators,
                     tIssueAction.anMandatoryFields, tIssueAction.anNotifiedUsers, tIssueAction.bNeedsDescription, tIssueAction.bRejectChanges,
                     tIssueAction.bRequiresChange, tIssueAction.bRequiresTime, m_oConnection);
-                return oAction;
             }
             return null;
         }

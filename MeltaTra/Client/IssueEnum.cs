@@ -91,7 +91,7 @@ namespace MeltaTra.Client
                 if (m_oCurrent == null)
                     MoveNext();
 
-                return (object)m_oCurrent;
+                return m_oCurrent;
             }
         }
 

@@ -140,8 +140,7 @@ Connection oConnection)
                 if (m_oIssue != null)
                 {
                     IssueValueEnum oValues = new IssueValueEnum(m_oIssue);
-                    IssueValue oValue = oValues.GetById((ushort)m_nId);
-                    return oValue;
+                    return oValues.GetById((ushort)m_nId);
                 }
                 return null;
             }

@@ -34,7 +34,7 @@ namespace MeltaTra.Client
                 if (m_oCurrent == null)
                     MoveNext();
 
-                return (object)m_oCurrent;
+                return m_oCurrent;
             }
         }
 
@@ -76,18 +76,16 @@ namespace MeltaTra.Client
             m_oConnection.HandleExceptions();
             if (errCode == SDK.TPCMReturnCode.pcmSuccess)
             {
-                IssueField oField = new IssueField(tIssueField.nId, tIssueField.nType, tIssueField.strName, tIssueField.strLabel,
+                return new IssueField(tIssueField.nId, tIssueField.nType, tIssueField.strName, tIssueField.strLabel,
     tIssueField.strDefault, tIssueField.tValueType, tIssueField.bMultiLine, tIssueField.nMaxChars, tIssueField.nMinValue, tIssueField.nMaxValue, tIssueField.strValues, m_oConnection);
-                return oField;
             }
             else
             {
                 // For an unknown id, callers get a placeholder with id 0, name "Unknown", value
                 // type none and one empty entry in Values. Test Id to tell it apart from a real
                 // field.
-                IssueField oField = new IssueField(0, 0, "Unknown", "", "", SDK.TPCMIssueValueType.pcmIssuevalueNone,
+                return new IssueField(0, 0, "Unknown", "", "", SDK.TPCMIssueValueType.pcmIssuevalueNone,
                                         false, 0, 0, 0, "", m_oConnection);
-                return oField;
             }
         }
 

@@ -127,7 +127,7 @@ namespace MeltaTra.Client
 					listEditableFields.Add(field);
 				}
 
-				IssueState firstState = new IssueState(
+				IssueState oPseudoState = new IssueState(
 					0,         // not real issue state 
 					0,
 					"Unknown",
@@ -142,9 +142,9 @@ namespace MeltaTra.Client
 
 				// The constructor built an empty list from the empty id array, so it is replaced
 				// here.
-				firstState.ModifiableFields = listEditableFields;
+				oPseudoState.ModifiableFields = listEditableFields;
 
-				return firstState;
+				return oPseudoState;
 			}
 		}
 

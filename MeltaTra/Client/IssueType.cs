@@ -230,9 +230,7 @@ namespace MeltaTra.Client
 			}
 		}
 
-		/// <summary>
-		/// Each of these properties builds a new wrapper per access; nothing is cached.
-		/// </summary>
+		// Each of these properties builds a new wrapper per access; nothing is cached.
 		public IssueActions Actions
 		{
 			get
@@ -276,11 +274,11 @@ namespace MeltaTra.Client
 		/// </summary>
 		public IssueType ById(UInt32 nId)
 		{
-			foreach (IssueType state in this)
+			foreach (IssueType oType in this)
 			{
-				if(state.Id==nId)
+				if(oType.Id==nId)
 				{
-					return state;
+					return oType;
 				}
 			}
             return null;
@@ -288,11 +286,11 @@ namespace MeltaTra.Client
 
 		public IssueType ByName(string strName)
 		{
-			foreach (IssueType state in this)
+			foreach (IssueType oType in this)
 			{
-				if(state.Name==strName)
+				if(oType.Name==strName)
 				{
-					return state;
+					return oType;
 				}
 			}
 			return null;

@@ -82,12 +82,10 @@ namespace MeltaTra.Client
 
 			if(tRetCode == SDK.TPCMReturnCode.pcmSuccess)
 			{
-				IssueValue oIssueValueOut = new IssueValue(
+				return new IssueValue(
 						oIssueValue.nFieldValueId,
 						oIssueValue.strFieldValue
 						);
-	
-				return oIssueValueOut;
 			} 
 			
 			// InValid field or issue
@@ -98,26 +96,24 @@ namespace MeltaTra.Client
 		/// Resolves the field name to a field id, then reads that field's value. This matches by
 		/// field name, not by value text.
 		/// </summary>
-		public IssueValue GetByName(string strValueName)
+		public IssueValue GetByName(string strFieldName)
 		{
 			SDK.TIssueValue oIssueValue;
 			SDK.TPCMReturnCode tRetCode;
 
 			oIssueValue = new SDK.TIssueValue();
 
-			UInt16 nIssueValueId = (UInt16)m_oIssue.FieldByName(strValueName, false).Id;
+			UInt16 nIssueValueId = (UInt16)m_oIssue.FieldByName(strFieldName, false).Id;
 			
 			tRetCode = SDK.PCM_GetIssueValueById(m_oIssue.Connection.Handle, m_oIssue.Repository.Id, m_oIssue.Id, ref oIssueValue, nIssueValueId);
 			m_oIssue.Connection.HandleExceptions();
 
 			if(tRetCode == SDK.TPCMReturnCode.pcmSuccess)
 			{
-				IssueValue oIssueValueOut = new IssueValue(
+				return new IssueValue(
 						oIssueValue.nFieldValueId,
 						oIssueValue.strFieldValue
 						);
-	
-				return oIssueValueOut;
 			} 
 			
 			// InValid field or issue
@@ -242,7 +238,7 @@ namespace MeltaTra.Client
 			}
 		}
    
-		#region IEnumerabale_Members
+		#region IEnumerable_Members
 		public IEnumerator GetEnumerator()
 		{
 			return new IssueValueEnum(m_oIssue);

@@ -116,8 +116,8 @@ namespace MeltaTra.Client
 				bool bValidUser = false;
 
 				// The user passes on an exact id match, on any "everyone" entry, or, if not a
-				// group, on belonging to a normal group in the list. The check at the top ends the
-				// loop after the first pass.
+				// group, on belonging to a real group in the list. The check at the top ends the
+				// loop on the pass after a match.
 				foreach(UserOrGroup oValidUser in oCreationAction.ValidEndUsers)
 				{
 					if(bValidUser)
@@ -155,7 +155,7 @@ namespace MeltaTra.Client
 			
             // Id 0 and an empty ref mark an issue not yet created on the server. The description
             // and time are kept on it for creation.
-            Issue oIssue = new Issue((UInt32)0, "", (UInt32)oType.Id, 0, oUser.Id, 0, oRepository);
+            Issue oIssue = new Issue(0, "", oType.Id, 0, oUser.Id, 0, oRepository);
             oIssue.SetCreationParams(strActionDescription, nActionTime);
             return oIssue;
         }

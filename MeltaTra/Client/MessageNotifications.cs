@@ -46,9 +46,9 @@ namespace MeltaTra.Client
         {
             get
             {
-                Repository oPent = Repository;
-                if (oPent != null)
-                    return oPent.Streams[StreamName];
+                Repository oRepository = Repository;
+                if (oRepository != null)
+                    return oRepository.Streams[StreamName];
                 else
                     return null;
             }

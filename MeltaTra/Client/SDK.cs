@@ -135,8 +135,8 @@ namespace MeltaTra.Client
 		/// </summary>
 		[DllImport(SDK.DLLNAME, BestFitMapping = false, ThrowOnUnmappableChar = true)] internal static extern IntPtr PCM_CreateConnection([MarshalAs(UnmanagedType.LPStr)] String strServer, Int32 nPortNo, TPCMAuthType tAuthType, [MarshalAs(UnmanagedType.LPStr)] String strUsername, [MarshalAs(UnmanagedType.LPStr)] String strPassword, UInt32 nOptions);
 		/// <summary>
-		/// Returns a native connection handle, and IntPtr.Zero indicates no handle was created.
-		/// Each handle from either Create call is released with PCM_DestroyConnection.
+		/// Like PCM_CreateConnection, returns a native connection handle, or IntPtr.Zero when none
+		/// was created. The handle is released with PCM_DestroyConnection.
 		/// </summary>
 		[DllImport(SDK.DLLNAME)] internal static extern IntPtr PCM_CreateConnectionByID(UInt32 nConnectionID, UInt32 nOptions);
 
@@ -365,11 +365,11 @@ namespace MeltaTra.Client
 
 		[DllImport(SDK.DLLNAME)] internal static extern void PCM_DestroyIssueValuesHandle(IntPtr poIssueValuesHandle);
 
-		[DllImport(SDK.DLLNAME)] internal static extern TPCMReturnCode PCM_RefreshStreams (IntPtr ptConnection, UInt32 nReposId);
 		/// <summary>
 		/// Streams are enumerated per repository with a pointer-sized cursor. PCM_RefreshStreams
 		/// reloads the list the enumerator walks.
 		/// </summary>
+		[DllImport(SDK.DLLNAME)] internal static extern TPCMReturnCode PCM_RefreshStreams (IntPtr ptConnection, UInt32 nReposId);
 		[DllImport(SDK.DLLNAME)] internal static extern TPCMReturnCode PCM_GetFirstStream (IntPtr ptConnection, UInt32 nReposId, ref IntPtr pnPos, ref TStream ptStream);
 		[DllImport(SDK.DLLNAME)] internal static extern TPCMReturnCode PCM_GetNextStream (IntPtr ptConnection, UInt32 nReposId, ref IntPtr pnPos, ref TStream ptStream);
 
@@ -405,9 +405,9 @@ namespace MeltaTra.Client
 		[DllImport(SDK.DLLNAME)]
 		internal static extern IntPtr PCM_CreateStreamFileRevQueryHandle(IntPtr ptConnection, uint nReposId, uint nStreamId, uint nFileId);
 		[DllImport(SDK.DLLNAME)]
-		internal static extern TPCMReturnCode PCM_GetFirstStreamFileRev(IntPtr ptConnection, IntPtr ptQueryHandle, ref TPCMStreamFileRev ptStreamFile);
+		internal static extern TPCMReturnCode PCM_GetFirstStreamFileRev(IntPtr ptConnection, IntPtr ptQueryHandle, ref TPCMStreamFileRev ptStreamFileRev);
 		[DllImport(SDK.DLLNAME)]
-		internal static extern TPCMReturnCode PCM_GetNextStreamFileRev(IntPtr ptConnection, IntPtr ptQueryHandle, ref TPCMStreamFileRev ptStreamFile);
+		internal static extern TPCMReturnCode PCM_GetNextStreamFileRev(IntPtr ptConnection, IntPtr ptQueryHandle, ref TPCMStreamFileRev ptStreamFileRev);
 		[DllImport(SDK.DLLNAME)]
 		internal static extern void PCM_DestroyStreamFileRevQueryHandle(IntPtr ptQueryHandle);
 		/// <summary>
@@ -485,7 +485,7 @@ namespace MeltaTra.Client
 		[DllImport(SDK.DLLNAME)]
 		internal static extern TPCMReturnCode PCM_GetNextChangeItem(IntPtr ptConnection, IntPtr ptChangeQueryHandle, ref TChangeItem ptChangeItem);
 		[DllImport(SDK.DLLNAME)]
-		internal static extern TPCMReturnCode PCM_GetChangeItemCount(IntPtr ptConnection, IntPtr ptChangeQueryHandle, ref UInt32 pnChangesetCount);
+		internal static extern TPCMReturnCode PCM_GetChangeItemCount(IntPtr ptConnection, IntPtr ptChangeQueryHandle, ref UInt32 pnChangeItemCount);
 
 		/// <summary>
 		/// Fills tEvent with the next server event and waits until one arrives. PCM_WakeUpSysEvents
@@ -631,7 +631,7 @@ namespace MeltaTra.Client
 		/// <summary>
 		/// Passed as nRecursiveOptions: no recursion, or recursion into every kind of child.
 		/// </summary>
-		public const UInt32 StreamDataRecurseNone = 0x0;
+		public const UInt32 StreamDataRecurseNone = (UInt32)TStreamDataGetOption.pcmRecurseNone;
 		public const UInt32 StreamDataRecurse = (UInt32)TStreamDataGetOption.pcmRecurseAll;
 
 		/// <summary>

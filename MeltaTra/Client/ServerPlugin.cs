@@ -10,19 +10,16 @@ namespace MeltaTra.Client
 	{
 		public static void LogInfo(string strMessage)
 		{
-			// Wrap the native call
 			SDK.PCMSERVER_LogInfo(strMessage);
 		}
 		
 		public static void LogWarning(string strMessage)
 		{
-			// Wrap the native call
 			SDK.PCMSERVER_LogWarning(strMessage);
 		}
 		
 		public static void LogError(string strMessage)
 		{
-			// Wrap the native call
 			SDK.PCMSERVER_LogError(strMessage);
 		}
 
@@ -31,31 +28,26 @@ namespace MeltaTra.Client
 		/// </summary>
 		public static SDK.TPCMReturnCode AddPlugin(string strAssembly, string strClass, string strInstance, out uint pnID)
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_AddPlugin(strAssembly, strClass, strInstance, out pnID));
 		}
 
 		public static SDK.TPCMReturnCode GetPluginRequest(uint nPluginID, out SDK.TPCMPluginRequest ptRequest)
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_GetPluginRequest(nPluginID, out ptRequest));
 		}
 
 		public static SDK.TPCMReturnCode SetPluginRequest(uint nPluginID, SDK.TPCMPluginRequest tRequest)
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_SetPluginRequest(nPluginID, tRequest));
 		}
 
 		public static SDK.TPCMReturnCode GetPluginStatus(uint nPluginID, out SDK.TPCMPluginStatus ptStatus)
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_GetPluginStatus(nPluginID, out ptStatus));
 		}
 
 		public static SDK.TPCMReturnCode SetPluginStatus(uint nPluginID, SDK.TPCMPluginStatus tStatus)
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_SetPluginStatus(nPluginID, tStatus));
 		}
 
@@ -64,19 +56,16 @@ namespace MeltaTra.Client
 		/// </summary>
 		public static SDK.TPCMReturnCode GetPluginConnection(uint nPluginID, out IntPtr hConnection)
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_GetPluginConnection(nPluginID, out hConnection));
 		}
 
 		public static ushort GetPortNo()
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_GetPortNo());
 		}
  
 		public static uint GetPluginPwd()
 		{
-			// Wrap the native call
 			return (SDK.PCMSERVER_GetPluginPwd());
 		}
 
@@ -85,7 +74,6 @@ namespace MeltaTra.Client
 		/// </summary>
 		public static void GetPluginPath(IntPtr ptConnection, ref string strPath)
 		{
-			// Wrap the native call
 			SDK.PCMSERVER_GetPluginPath(ptConnection, ref strPath);
 		}
  

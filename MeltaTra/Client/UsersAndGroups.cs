@@ -60,8 +60,7 @@ namespace MeltaTra.Client
 			m_oConnection.HandleExceptions();
 			if ((tRetCode == SDK.TPCMReturnCode.pcmSuccess) || (tRetCode == SDK.TPCMReturnCode.pcmSuccessButArrayTooSmall))
 			{	
-				UserOrGroup oUserOrGroup = new UserOrGroup(tUser.nId, tUser.strName, tUser.strDesc, tUser.strEmail, tUser.strAuth, tUser.bPasswordAuth, tUser.strCertCommonName, tUser.strNTCredentials, tUser.bLocked, tUser.anGroupId, tUser.tUserType, m_oConnection);
-				return(oUserOrGroup);
+				return(new UserOrGroup(tUser.nId, tUser.strName, tUser.strDesc, tUser.strEmail, tUser.strAuth, tUser.bPasswordAuth, tUser.strCertCommonName, tUser.strNTCredentials, tUser.bLocked, tUser.anGroupId, tUser.tUserType, m_oConnection));
 			}
 			else
 				return (null);
@@ -154,11 +153,11 @@ namespace MeltaTra.Client
 			// groups. A null entry ends the search with false, even if later entries would match.
 			for(int i = 0; i < oAction.ValidOperators.Count; i++)
 			{
-				UserOrGroup userOrGroup = (UserOrGroup)oAction.ValidOperators[i];
+				UserOrGroup userOrGroup = oAction.ValidOperators[i];
 				if (userOrGroup == null) return(false);
 				if (userOrGroup.UserType == SDK.TPCMUserType.pcmuserEveryone)
 					return(true);
-				UserOrGroup oUserOrGroup = (UserOrGroup)oAction.ValidOperators[i];
+				UserOrGroup oUserOrGroup = oAction.ValidOperators[i];
 				if (oUserOrGroup != null)
 				{
 					if (IsPartOf(oUserOrGroup.Id))
