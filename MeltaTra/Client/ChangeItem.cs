@@ -76,16 +76,16 @@ namespace MeltaTra.Client
         public bool MoveNext()
         {
             SDK.TChangeItem tItem = new SDK.TChangeItem();
-            SDK.TPCMReturnCode t;
+            SDK.TPCMReturnCode tRet;
 
             if (m_oCurrent == null)
-                t = SDK.PCM_GetFirstChangeItem(Connection.Handle, m_tChangeQueryHandle, ref tItem);
+                tRet = SDK.PCM_GetFirstChangeItem(Connection.Handle, m_tChangeQueryHandle, ref tItem);
             else
-                t = SDK.PCM_GetNextChangeItem(Connection.Handle, m_tChangeQueryHandle, ref tItem);
+                tRet = SDK.PCM_GetNextChangeItem(Connection.Handle, m_tChangeQueryHandle, ref tItem);
 
             // Runs after every SDK call, before the return code is looked at.
             Connection.HandleExceptions();
-            if (t == SDK.TPCMReturnCode.pcmSuccess)
+            if (tRet == SDK.TPCMReturnCode.pcmSuccess)
             {
                 m_oCurrent = new ChangeItem(m_oChangeset, tItem);
 
@@ -166,9 +166,7 @@ namespace MeltaTra.Client
                 StreamFile oFile = (Changeset.Stream ?? Changeset.Workspace.Stream).FileByPath(m_tItem.strPath);
                 if (oFile != null)
                 {
-                    StreamFileRev oFileRev = oFile.Revisions.ByRevision(m_tItem.nServerBaseRevision);
-
-                    return oFileRev;
+                    return oFile.Revisions.ByRevision(m_tItem.nServerBaseRevision);
                 }
 
                 return null;
@@ -185,9 +183,7 @@ namespace MeltaTra.Client
                 StreamFile oFile = (Changeset.Stream ?? Changeset.Workspace.Stream).FileByPath(m_tItem.strPath);
                 if (oFile != null)
                 {
-                    StreamFileRev oFileRev = oFile.Revisions.ByRevision(m_tItem.nServerNewRevision);
-
-                    return oFileRev;
+                    return oFile.Revisions.ByRevision(m_tItem.nServerNewRevision);
                 }
 
                 return null;

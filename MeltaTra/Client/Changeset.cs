@@ -74,15 +74,15 @@ namespace MeltaTra.Client
         public bool MoveNext()
         {
             SDK.TChangeset tChange = new SDK.TChangeset();
-            SDK.TPCMReturnCode t;
+            SDK.TPCMReturnCode tRet;
 
             if (m_oCurrent == null)
-                t = SDK.PCM_GetFirstChangeset(Connection.Handle, m_tChangesetsQueryHandle, ref tChange);
+                tRet = SDK.PCM_GetFirstChangeset(Connection.Handle, m_tChangesetsQueryHandle, ref tChange);
             else
-                t = SDK.PCM_GetNextChangeset(Connection.Handle, m_tChangesetsQueryHandle, ref tChange);
+                tRet = SDK.PCM_GetNextChangeset(Connection.Handle, m_tChangesetsQueryHandle, ref tChange);
 
             Connection.HandleExceptions();
-            if (t == SDK.TPCMReturnCode.pcmSuccess)
+            if (tRet == SDK.TPCMReturnCode.pcmSuccess)
             {
                 // No workspace means a stream or repository query. If no stream was given, each
                 // row's stream is resolved from the repository by its stream id and may stay null

@@ -44,10 +44,10 @@ namespace MeltaTra.Client
     {
       get
       {
-        Repository tRepository = Repository;
-        if(tRepository != null)
+        Repository oRepository = Repository;
+        if(oRepository != null)
         {
-          return tRepository.Streams[StreamName];
+          return oRepository.Streams[StreamName];
         }
 
         return null;
@@ -65,11 +65,11 @@ namespace MeltaTra.Client
         // then.
         if(!string.IsNullOrEmpty(ChangeID))
         {
-          Stream tStream = Stream;
-          if(tStream != null)
+          Stream oStream = Stream;
+          if(oStream != null)
           {
             // Null when the stream or changeset cannot be resolved.
-            return tStream.SubmittedChangeset(ChangeID);
+            return oStream.SubmittedChangeset(ChangeID);
           }
         }
 

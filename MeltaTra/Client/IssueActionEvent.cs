@@ -55,10 +55,10 @@ namespace MeltaTra.Client
       {
         // The action is looked up within the resolved issue type, so a missing type yields null
         // rather than an exception.
-        IssueType tIssueType = IssueType;
-        if(tIssueType != null)
+        IssueType oIssueType = IssueType;
+        if(oIssueType != null)
         {
-          return tIssueType.Actions.ByName(IssueActionName);
+          return oIssueType.Actions.ByName(IssueActionName);
         }
 
         return null;

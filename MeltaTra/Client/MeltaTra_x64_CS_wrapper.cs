@@ -112,9 +112,9 @@ namespace MeltaTra.Client
             uint nFlags = 9153;
 
             if (bIncludeGroups)
-                nFlags |= 16384;
+                nFlags |= (uint)SDK.TStreamDataGetOption.pcmStreamGetOwnerMyGroup;
 
-            uint nRecurseFlags = 33782;
+            uint nRecurseFlags = (uint)SDK.TStreamDataGetOption.pcmRecurseActive;
 
             return new ProjectItems(this, nFlags, nRecurseFlags);
         }
@@ -133,7 +133,7 @@ namespace MeltaTra.Client
             {
                 uint nFlags = 976;
 
-                uint nRecurseFlags = 33782;
+                uint nRecurseFlags = (uint)SDK.TStreamDataGetOption.pcmRecurseActive;
 
                 return new Versions(this, nFlags, nRecurseFlags);
             }
@@ -183,9 +183,9 @@ namespace MeltaTra.Client
         {
             get
             {
-                uint nFlags = 8129;
+                uint nFlags = (uint)SDK.TStreamDataGetOption.pcmStreamGetAllTasks;
 
-                uint nRecurseFlags = 40950;
+                uint nRecurseFlags = SDK.StreamDataRecurse;
 
                 return new Tasks(this, nFlags, nRecurseFlags);
             }
@@ -197,7 +197,7 @@ namespace MeltaTra.Client
             {
                 uint nFlags = 8130;
 
-                uint nRecurseFlags = 40950;
+                uint nRecurseFlags = SDK.StreamDataRecurse;
 
                 return new Features(this, nFlags, nRecurseFlags);
             }
@@ -870,24 +870,24 @@ namespace MeltaTra.Client
         /// </summary>
         public ProjectFolder AddFolder(string strName)
         {
-            SDK.TStreamType newFolder = new SDK.TStreamType();
-            newFolder.pszName = strName;
+            SDK.TStreamType tFolder = new SDK.TStreamType();
+            tFolder.pszName = strName;
             // ParentId is 0 when the collection has no parent, which creates a top-level folder.
-            newFolder.nParentId = ParentId;
+            tFolder.nParentId = ParentId;
             // Uses the version-folder type. CreateChild later reads it back as a project folder
             // because its parent has no project.
-            newFolder.tType = SDK.TStreamDataType.pcmStreamTypeVersionFolder;
-            newFolder.bIsActive = true;
-            newFolder.bInheritOwnerFromParent = true;
+            tFolder.tType = SDK.TStreamDataType.pcmStreamTypeVersionFolder;
+            tFolder.bIsActive = true;
+            tFolder.bInheritOwnerFromParent = true;
 
-            SDK.TPCMReturnCode iRet = SDK.PCM_CreateStreamType(this.Repository.Connection.Handle, GetQueryHandle(), ref newFolder);
+            SDK.TPCMReturnCode iRet = SDK.PCM_CreateStreamType(this.Repository.Connection.Handle, GetQueryHandle(), ref tFolder);
             this.Repository.Connection.HandleExceptions();
 
-            if (iRet == 0)
+            if (iRet == SDK.TPCMReturnCode.pcmSuccess)
             {
                 if (m_oParent != null)
-                    return new ProjectFolder(newFolder, m_oParent);
-                return new ProjectFolder(newFolder, m_oRepos);
+                    return new ProjectFolder(tFolder, m_oParent);
+                return new ProjectFolder(tFolder, m_oRepos);
             }
             return null;
         }
@@ -1248,16 +1248,16 @@ namespace MeltaTra.Client
                     {
                         // ProgramW6432 is defined only on 64-bit Windows, so when it is empty the
                         // folder is left alone.
-                        string strFF86 = Environment.GetEnvironmentVariable("ProgramW6432");
-                        if (strFF86 == null)
-                            strFF86 = String.Empty;
-                        if (strFF86.Length > 0)
+                        string strW6432 = Environment.GetEnvironmentVariable("ProgramW6432");
+                        if (strW6432 == null)
+                            strW6432 = String.Empty;
+                        if (strW6432.Length > 0)
                         {
                             string strProgFilesX86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-                            string strExePath = System.IO.Path.Combine(strProgFilesX86, "meltatra\\client");
-                            if (System.IO.Directory.Exists(strExePath))
+                            string strInstallPath = System.IO.Path.Combine(strProgFilesX86, "meltatra\\client");
+                            if (System.IO.Directory.Exists(strInstallPath))
                             {
-                                SetDllDirectory(strExePath);
+                                SetDllDirectory(strInstallPath);
                             }
                         }
                     }

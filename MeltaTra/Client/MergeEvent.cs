@@ -38,11 +38,11 @@ namespace MeltaTra.Client
     {
       get
       {
-        Repository tRepository = this.Repository;
-        if(tRepository != null)
+        Repository oRepository = this.Repository;
+        if(oRepository != null)
         {
           // Resolved from the cached stream list; null if the stream is not present.
-          return tRepository.Streams[StreamName];
+          return oRepository.Streams[StreamName];
         }
 
         return null;
@@ -56,11 +56,11 @@ namespace MeltaTra.Client
     {
       get
       {
-        Repository tRepository = this.Repository;
-        if(tRepository != null)
+        Repository oRepository = this.Repository;
+        if(oRepository != null)
         {
           // Null when the source stream is not in the same repository's cached list.
-          return tRepository.Streams[MergeStreamName];
+          return oRepository.Streams[MergeStreamName];
         }
 
         return null;
@@ -74,12 +74,12 @@ namespace MeltaTra.Client
     {
       get
       {
-        Stream tStream = this.Stream;
-        if(tStream != null)
+        Stream oStream = this.Stream;
+        if(oStream != null)
         {
           // Looked up by name through SubmittedChangesets, unlike SubmittedChangeset(ID) in the
           // other events.
-          return tStream.SubmittedChangesets.ByName(ChangeID);
+          return oStream.SubmittedChangesets.ByName(ChangeID);
         }
 
         return null;

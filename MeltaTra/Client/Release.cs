@@ -8,7 +8,7 @@ namespace MeltaTra.Client
     public class Release : ProjectItem
     {
         /// <summary>
-        /// Nothing creates a Release yet; the constructor mirrors the other project items.
+        /// The constructor mirrors the other project items.
         /// </summary>
         internal Release(SDK.TStreamType tRelease, ProjectItem oParent)
             : base(tRelease, oParent.Project, oParent.Version, oParent)

@@ -29,23 +29,23 @@ namespace MeltaTra.Client
         {
             // The release gets its own new stream, and that stream's parent is the stream of the
             // item the release sits under.
-            SDK.TStreamType tType = new SDK.TStreamType();
-            tType.pszName = strName;
-            tType.nParentId = base.ParentId;
-            tType.tType = SDK.TStreamDataType.pcmStreamTypeRelease;
-            tType.bIsActive = true;
-            tType.bInheritOwnerFromParent = true;
-            tType.bCreateNewStream = true;
-            tType.nStreamParentId = m_oParent.StreamId;
+            SDK.TStreamType tRelease = new SDK.TStreamType();
+            tRelease.pszName = strName;
+            tRelease.nParentId = base.ParentId;
+            tRelease.tType = SDK.TStreamDataType.pcmStreamTypeRelease;
+            tRelease.bIsActive = true;
+            tRelease.bInheritOwnerFromParent = true;
+            tRelease.bCreateNewStream = true;
+            tRelease.nStreamParentId = m_oParent.StreamId;
 
-            // tType is passed by ref, so the Release is built from the struct as this call left
+            // tRelease is passed by ref, so the Release is built from the struct as this call left
             // it. HandleExceptions runs before the return code is tested, and any code other than
             // OK gives null.
-            SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(m_oParent.Repository.Connection.Handle, GetQueryHandle(), ref tType);
+            SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(m_oParent.Repository.Connection.Handle, GetQueryHandle(), ref tRelease);
             m_oParent.Repository.Connection.HandleExceptions();
             if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
-                Release oNew = new Release(tType, m_oParent);
+                Release oNew = new Release(tRelease, m_oParent);
                 oNew.CreateStream();
                 return oNew;
             }

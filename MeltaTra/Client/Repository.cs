@@ -96,9 +96,9 @@ namespace MeltaTra.Client
     {
       // These flags are passed on unchanged. 16384 is added only when groups are wanted.
       uint nFilterFlags = 9153;
-      uint nRecurseFlags = 33782;
+      uint nRecurseFlags = (uint)SDK.TStreamDataGetOption.pcmRecurseActive;
       if(bIncludeGroups)
-        nFilterFlags |= 16384;
+        nFilterFlags |= (uint)SDK.TStreamDataGetOption.pcmStreamGetOwnerMyGroup;
 
       return new ProjectItems(this, nFilterFlags, nRecurseFlags);
     }
@@ -275,7 +275,7 @@ namespace MeltaTra.Client
     /// </summary>
     public Projects ProjectsRecursive
     {
-      get { return new Projects(this, 992, 33782); }
+      get { return new Projects(this, 992, (uint)SDK.TStreamDataGetOption.pcmRecurseActive); }
     }
 
     /// <summary>
@@ -329,12 +329,9 @@ namespace MeltaTra.Client
       return nPureCMID;
     }
 
-    /// <summary>
-    /// The value is already a uint, so Convert.ToUInt32 passes it through unchanged.
-    /// </summary>
-    public void SetMeltaTraPluginID(uint tType, uint nPureCMID, uint nPluginID)
+    public void SetMeltaTraPluginID(uint nType, uint nPureCMID, uint nPluginID)
     {
-      SDK.PCM_SetPluginIDForPureCMID(m_oConnection.Handle, m_nId, Convert.ToUInt32(tType), nPureCMID, nPluginID);
+      SDK.PCM_SetPluginIDForPureCMID(m_oConnection.Handle, m_nId, nType, nPureCMID, nPluginID);
       m_oConnection.HandleExceptions();
     }
 
@@ -569,7 +566,7 @@ namespace MeltaTra.Client
     /// <summary>
     /// After a successful create, the connection is refreshed so the repository list includes the
     /// new one. It is then found by name, which returns the first repository with that name.
-    /// Returns null when the SDK result is not pcmOK.
+    /// Returns null when the SDK result is not pcmSuccess.
     /// </summary>
     public Repository CreateNew(string strName)
     {

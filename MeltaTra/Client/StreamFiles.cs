@@ -16,11 +16,11 @@ namespace MeltaTra.Client
         /// <summary>
         /// Access the revision number
         /// </summary>
-        public uint Revision { get { return m_oRev.nRevision; } }
+        public uint Revision { get { return m_tRev.nRevision; } }
         /// <summary>
         /// Access the file type
         /// </summary>
-        public FileType FileType { get { return m_oFile.Stream.Repository.LookupFileType(m_oRev.pszFileType); } }
+        public FileType FileType { get { return m_oFile.Stream.Repository.LookupFileType(m_tRev.pszFileType); } }
         /// <summary>
         /// Access the content of this file revision
         /// </summary>
@@ -30,7 +30,7 @@ namespace MeltaTra.Client
             {
                 // Each read opens a new native read stream, so every access returns a separate
                 // FileRevStream. The result is null when the call gives back no handle.
-                IntPtr hReadStream = SDK.PCM_OpenStreamFileRev(m_oFile.Stream.Repository.Connection.Handle, m_oFile.Stream.Repository.Id, m_oFile.Stream.Id, m_oRev.nFileID, m_oRev.nRevision);
+                IntPtr hReadStream = SDK.PCM_OpenStreamFileRev(m_oFile.Stream.Repository.Connection.Handle, m_oFile.Stream.Repository.Id, m_oFile.Stream.Id, m_tRev.nFileID, m_tRev.nRevision);
                 m_oFile.Stream.Repository.Connection.HandleExceptions();
 
                 if (hReadStream != IntPtr.Zero)
@@ -42,19 +42,19 @@ namespace MeltaTra.Client
             }
         }
         #endregion
-        #region Members
+        #region Constructors
         /// <summary>
         /// The revision record is stored as received and is never reassigned.
         /// </summary>
-        internal StreamFileRev(StreamFile oFile, SDK.TPCMStreamFileRev oRev)
+        internal StreamFileRev(StreamFile oFile, SDK.TPCMStreamFileRev tRev)
         {
             m_oFile = oFile;
-            m_oRev = oRev;
+            m_tRev = tRev;
         }
         #endregion
-        #region Members
+        #region Private Members
         private StreamFile m_oFile;
-        private SDK.TPCMStreamFileRev m_oRev;
+        private SDK.TPCMStreamFileRev m_tRev;
         #endregion
     }
     /// <summary>
@@ -164,27 +164,27 @@ namespace MeltaTra.Client
         {
             SDK.TPCMReturnCode nResult;
 
-            SDK.TPCMStreamFileRev tType = new SDK.TPCMStreamFileRev();
+            SDK.TPCMStreamFileRev tRev = new SDK.TPCMStreamFileRev();
 
             // A null current item selects GetFirst. After the last revision MoveNext leaves it
             // null, so the next call starts over from the first revision instead of staying at the
             // end.
             if (m_oCurrent == null)
             {
-                nResult = SDK.PCM_GetFirstStreamFileRev(m_oFile.Stream.Repository.Connection.Handle, m_tQueryHandle, ref tType);
+                nResult = SDK.PCM_GetFirstStreamFileRev(m_oFile.Stream.Repository.Connection.Handle, m_tQueryHandle, ref tRev);
             }
             else
             {
                 // The current item is cleared before fetching, so any result other than OK leaves
                 // none and MoveNext returns false.
                 m_oCurrent = null;
-                nResult = SDK.PCM_GetNextStreamFileRev(m_oFile.Stream.Repository.Connection.Handle, m_tQueryHandle, ref tType);
+                nResult = SDK.PCM_GetNextStreamFileRev(m_oFile.Stream.Repository.Connection.Handle, m_tQueryHandle, ref tRev);
             }
             // HandleExceptions runs whatever the return code, before the result is tested.
             m_oFile.Stream.Repository.Connection.HandleExceptions();
             if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
-                m_oCurrent = new StreamFileRev(m_oFile, tType);
+                m_oCurrent = new StreamFileRev(m_oFile, tRev);
             }
 
             return m_oCurrent != null;
@@ -441,7 +441,7 @@ namespace MeltaTra.Client
         /// <summary>
         /// Gets the name of this file
         /// </summary>
-        public string Name { get { return m_oFile.pszName; } }
+        public string Name { get { return m_tFile.pszName; } }
         #endregion
         #region Path
         /// <summary>
@@ -453,7 +453,7 @@ namespace MeltaTra.Client
         /// <summary>
         /// Access to the current revision number in the specified stream
         /// </summary>
-        public int HeadRevNo { get { return (int)m_oFile.nHeadRev; } }
+        public int HeadRevNo { get { return (int)m_tFile.nHeadRev; } }
         #endregion
         #region Timestamp
         /// <summary>
@@ -466,8 +466,8 @@ namespace MeltaTra.Client
                 // The value is built from the record's separate fields with
                 // DateTimeKind.Unspecified. An out-of-range field, such as a zero month or day,
                 // makes the DateTime constructor throw ArgumentOutOfRangeException.
-                return new DateTime(m_oFile.tModTime.nYear, m_oFile.tModTime.nMonth, m_oFile.tModTime.nDay,
-                                    m_oFile.tModTime.nHour, m_oFile.tModTime.nMinute, m_oFile.tModTime.nSecond);
+                return new DateTime(m_tFile.tModTime.nYear, m_tFile.tModTime.nMonth, m_tFile.tModTime.nDay,
+                                    m_tFile.tModTime.nHour, m_tFile.tModTime.nMinute, m_tFile.tModTime.nSecond);
             }
         }
         #endregion
@@ -482,7 +482,7 @@ namespace MeltaTra.Client
                 // Each access creates a new revision query owned by the returned StreamFileRevs,
                 // which should be disposed after use. The result is null when no handle comes
                 // back.
-                IntPtr hQuery = SDK.PCM_CreateStreamFileRevQueryHandle(m_oStream.Repository.Connection.Handle, m_oStream.Repository.Id, m_oStream.Id, m_oFile.nId);
+                IntPtr hQuery = SDK.PCM_CreateStreamFileRevQueryHandle(m_oStream.Repository.Connection.Handle, m_oStream.Repository.Id, m_oStream.Id, m_tFile.nId);
                 m_oStream.Repository.Connection.HandleExceptions();
 
                 if (hQuery != IntPtr.Zero)
@@ -500,17 +500,17 @@ namespace MeltaTra.Client
         /// strPath is the file's full path, which StreamFiles builds from the folder path and the
         /// file name.
         /// </summary>
-        internal StreamFile(Stream oStream, string strPath, SDK.TPCMStreamFile oFile)
+        internal StreamFile(Stream oStream, string strPath, SDK.TPCMStreamFile tFile)
         {
             m_oStream = oStream;
             m_strPath = strPath;
-            m_oFile = oFile;
+            m_tFile = tFile;
         }
         #endregion
         #region Private Members
         private Stream m_oStream;
         private string m_strPath;
-        private SDK.TPCMStreamFile m_oFile;
+        private SDK.TPCMStreamFile m_tFile;
         #endregion
     }
     /// <summary>

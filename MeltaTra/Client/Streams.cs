@@ -76,7 +76,7 @@ namespace MeltaTra.Client
 			lock(this.Repository.Connection)
 			{
 				tRetCode = SDK.TPCMReturnCode.pcmSuccess;
-				// The fourth flag is always passed as true. Only the last three are under the
+				// The first of the four flags is always passed as true. Only the last three are under the
 				// caller's control.
 				tRetCode = SDK.PCM_CreateClientWorkspaceAdvanced(m_oRepository.Connection.Handle, m_oRepository.Id, m_nId, strStreamFolder, strOSRootPath, strFriendlyName,
 					true, bDownloadAllRevisions, bStoreDatabaseInHomeDir, bMakeFilesReadOnly);

@@ -27,7 +27,7 @@ namespace MeltaTra.Client
         /// This protected constructor is not intended for general use, it is used by derived classes to create a list of the tasks held below a project or release item
         /// </summary>
         protected internal Tasks(ProjectItem oParent)
-            : base(oParent, 8129u, 0u)
+            : base(oParent, (uint)SDK.TStreamDataGetOption.pcmStreamGetAllTasks, 0u)
         {
         }
         /// <summary>
@@ -53,22 +53,22 @@ namespace MeltaTra.Client
         {
             // Unlike AddRelease, no new stream is requested and nStreamParentId is not set. The
             // parent is given as m_oParent.Id rather than ParentId.
-            SDK.TStreamType tType = new SDK.TStreamType();
-            tType.pszName = strName;
-            tType.pszDescription = strDescription;
-            tType.nParentId = m_oParent.Id;
-            tType.tType = SDK.TStreamDataType.pcmStreamTypeTask;
-            tType.bIsActive = true;
-            tType.bInheritOwnerFromParent = true;
+            SDK.TStreamType tTask = new SDK.TStreamType();
+            tTask.pszName = strName;
+            tTask.pszDescription = strDescription;
+            tTask.nParentId = m_oParent.Id;
+            tTask.tType = SDK.TStreamDataType.pcmStreamTypeTask;
+            tTask.bIsActive = true;
+            tTask.bInheritOwnerFromParent = true;
 
-            // tType is passed by ref, so the Task is built from the struct as this call left it.
+            // tTask is passed by ref, so the Task is built from the struct as this call left it.
             // HandleExceptions runs before the return code is tested, and any code other than OK
             // gives null.
-            SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(Repository.Connection.Handle, GetQueryHandle(), ref tType);
+            SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(Repository.Connection.Handle, GetQueryHandle(), ref tTask);
             Repository.Connection.HandleExceptions();
             if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
-                return new Task(tType, m_oParent);
+                return new Task(tTask, m_oParent);
             }
             else
             {

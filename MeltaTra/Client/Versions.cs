@@ -51,23 +51,23 @@ namespace MeltaTra.Client
             // A new stream is created only when oParentVersion is given, with nStreamParentId set
             // to that version's stream. With null, no stream is created and nStreamParentId stays
             // unset.
-            SDK.TStreamType tType = new SDK.TStreamType();
-            tType.pszName = strName;
-            tType.nParentId = base.ParentId;
-            tType.tType = SDK.TStreamDataType.pcmStreamTypeVersion;
-            tType.bIsActive = true;
-            tType.bInheritOwnerFromParent = true;
-            tType.bCreateNewStream = oParentVersion != null;
+            SDK.TStreamType tVersion = new SDK.TStreamType();
+            tVersion.pszName = strName;
+            tVersion.nParentId = base.ParentId;
+            tVersion.tType = SDK.TStreamDataType.pcmStreamTypeVersion;
+            tVersion.bIsActive = true;
+            tVersion.bInheritOwnerFromParent = true;
+            tVersion.bCreateNewStream = oParentVersion != null;
             if (oParentVersion != null)
-                tType.nStreamParentId = oParentVersion.StreamId;
+                tVersion.nStreamParentId = oParentVersion.StreamId;
 
             // HandleExceptions runs before the result is tested. Any code other than OK returns
-            // null; otherwise the Version is built from tType as the call updated it.
-            SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(m_oParent.Repository.Connection.Handle, GetQueryHandle(), ref tType);
+            // null; otherwise the Version is built from tVersion as the call updated it.
+            SDK.TPCMReturnCode nResult = SDK.PCM_CreateStreamType(m_oParent.Repository.Connection.Handle, GetQueryHandle(), ref tVersion);
             m_oParent.Repository.Connection.HandleExceptions();
             if (nResult == SDK.TPCMReturnCode.pcmSuccess)
             {
-                return new Version(tType, m_oParent);
+                return new Version(tVersion, m_oParent);
             }
             else
             {

@@ -127,11 +127,11 @@ namespace MeltaTra.Client
         /// Indicates whether this file is checked out in this workspace
         /// Use PCM_GetWSFileCheckOutInfo if you wish to find check out info for a file like this.
         /// </summary>
-        public bool IsCheckedOut { get { return (m_tFileInfo.nStatus & 1u) != 0; } }
+        public bool IsCheckedOut { get { return (m_tFileInfo.nStatus & (uint)SDK.TPCMFileStates.pcmFileCheckedOut) != 0; } }
         #endregion
         #region StatusFlags
         /// <summary>
-        /// Combination of SDK.pcmWSFileInfoFlag constants
+        /// Combination of SDK.TPCMFileStates flags
         /// </summary>
         public uint StatusFlags { get { return m_tFileInfo.nStatus; } }
         #endregion
