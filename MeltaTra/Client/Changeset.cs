@@ -447,4 +447,87 @@ namespace MeltaTra.Client
             }
         }
     }
+
+    /// <summary>
+    /// Wrapper around a changeset holding local changes in a workspace
+    /// </summary>
+    public class LocalChangeset : Changeset
+    {
+        /// <summary>
+        /// Called by changeset constructor, not to be used directly
+        /// </summary>
+        /// <param name="tChange">Change structure, normalised and provided byt server</param>
+        /// <param name="oWorkspace">Workspace that provied the changesets</param>
+        internal LocalChangeset(SDK.TChangeset tChange, Workspace oWorkspace)
+            : base(tChange, null, oWorkspace, SDK.TPCMWSChangesType.pcmWSLocalChanges) { }
+
+        /// <summary>
+        /// Submit back onto the stream of origin
+        /// </summary>
+        /// <param name="strDescription">Description of the submit</param>
+        /// <returns>True if successful</returns>
+        public bool Submit(string strDescription)
+        {
+            // True only when the server answers with the success code; any other return code gives
+            // false.
+            bool bReturn = SDK.PCM_SubmitChanges(
+                Workspace.Handle,
+                IdString,
+                strDescription) == SDK.TPCMReturnCode.pcmSuccess;
+            // Called whether or not the submit succeeded, so any pending error from the call is
+            // processed before the result is returned.
+            Connection.HandleExceptions();
+            return bReturn;
+        }
+
+        /// <summary>
+        /// Submit a changeset with the date/time and user of the orignal submit.
+        /// </summary>
+        /// <param name="strDescription">Description of the submit</param>
+        /// <param name="strUser">The user for the orignal submit</param>
+        /// <param name="tDateTime">The date and time for the orignal submit</param>
+        /// <returns>True if successful</returns>
+        public bool SubmitAsImport(string strDescription, string strUser, DateTime tDateTime)
+        {
+            // Converted to the SDK date structure because the native call cannot take a .NET
+            // DateTime.
+            SDK.TDateTime tNewDateTime = new SDK.TDateTime(tDateTime);
+            bool bReturn = SDK.PCM_SubmitImportChanges(
+                Workspace.Handle,
+                IdString,
+                strDescription,
+                strUser,
+                tNewDateTime) == SDK.TPCMReturnCode.pcmSuccess;
+            // Handled after the call just as in Submit, so errors surface the same way for
+            // imports.
+            Connection.HandleExceptions();
+            return bReturn;
+        }
+
+        /// <summary>
+        /// Is this a default changeset
+        /// </summary>
+        public bool IsDefault
+        {
+            get { return m_tChange.bIsDefault; }
+        }
+    }
+
+    /// <summary>
+    /// Wrapper around the changeset that holds integration changes pending in a workspace.
+    /// </summary>
+    public class IntegChangeset : Changeset
+    {
+        internal IntegChangeset(SDK.TChangeset tChange, Workspace oWorkspace)
+            : base(tChange, null, oWorkspace, SDK.TPCMWSChangesType.pcmWSIntegChanges) { }
+    }
+
+    /// <summary>
+    /// Changeset already submitted to a stream; it has a stream but no workspace, and is created
+    /// with the local-changes type.
+    /// </summary>
+    public class SubmittedChangeset : Changeset
+    {
+        internal SubmittedChangeset(SDK.TChangeset tChange, Stream oStream)  : base(tChange, oStream, null, SDK.TPCMWSChangesType.pcmWSLocalChanges) { }
+    }
 }

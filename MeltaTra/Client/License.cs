@@ -158,4 +158,57 @@ namespace MeltaTra.Client
 	}
 	#endregion	
 	#endregion
+
+    /// <summary>
+    /// Collection of licenses
+    /// </summary>
+    public class Licenses : System.Collections.ICollection
+    {
+
+        Connection m_oConnection;
+
+        public Licenses(Connection oConnect)
+        {
+            m_oConnection = oConnect;
+        }
+
+        /// <summary>
+        /// Queried from the server on every access.
+        /// </summary>
+        public int Count
+        {
+            get
+            {
+                uint count = 0;
+                SDK.PCM_GetLicenseCount(m_oConnection.Handle, ref count);
+                m_oConnection.HandleExceptions();
+                // The uint count is cast to int unchecked, so a count above int.MaxValue would
+                // come out negative.
+                return (int)count;
+            }
+        }
+
+        public void CopyTo(System.Array array, int index)
+        {
+            // There is no copy to on these enumerators
+        }
+
+        public bool IsSynchronized
+        {
+            get { return false; }
+        }
+
+        public object SyncRoot
+        {
+            get { return this; }
+        }
+
+        /// <summary>
+        /// Each call starts a fresh enumeration from the first licence.
+        /// </summary>
+        public System.Collections.IEnumerator GetEnumerator()
+        {
+            return new LicenseEnum(m_oConnection);
+        }
+    }
 }
