@@ -62,8 +62,7 @@ namespace MeltaTra.UI
             // convert the list of files that were passed by handle to a list of strings for the API
             int nCount = listFiles.Count;
             // The native call takes an array plus an explicit count, so the list is copied into an
-            // array of exactly nCount entries. For example, three paths give a three-element array
-            // and nCount 3. An empty list gives an empty array and a count of 0.
+            // array of exactly nCount entries.
             String[] astrNames = new String[nCount];
             for (int i = 0; i < nCount; i++)
             {

@@ -130,11 +130,10 @@ namespace MeltaTra.Client
                     return null;
                 // The revision is found through the stream by path. A null result means either the
                 // path is not in the stream or the revision number is not in its history.
-                StreamFile f = this.Changeset.Stream.FileByPath(m_tItem.strPath);
-                if (f != null)
+                StreamFile oFile = this.Changeset.Stream.FileByPath(m_tItem.strPath);
+                if (oFile != null)
                 {
-                    StreamFileRev r = f.Revisions.ByRevision(m_tItem.nServerBaseRevision);
-                    return r;
+                    return oFile.Revisions.ByRevision(m_tItem.nServerBaseRevision);
                 }
                 return null;
             }
@@ -151,11 +150,10 @@ namespace MeltaTra.Client
                 // server revision to look up.
                 if (m_tItem.nServerNewRevision == 0)
                     return null;
-                StreamFile f = this.Changeset.Stream.FileByPath(m_tItem.strPath);
-                if (f != null)
+                StreamFile oFile = this.Changeset.Stream.FileByPath(m_tItem.strPath);
+                if (oFile != null)
                 {
-                    StreamFileRev r = f.Revisions.ByRevision(m_tItem.nServerNewRevision);
-                    return r;
+                    return oFile.Revisions.ByRevision(m_tItem.nServerNewRevision);
                 }
                 return null;
             }

@@ -72,7 +72,7 @@ namespace MeltaTra.Client
 
 		public bool MoveNext()
 		{
-			SDK.TChangeItem tChangeItem = new Client.SDK.TChangeItem();
+			SDK.TChangeItem tChangeItem = new SDK.TChangeItem();
 			SDK.TPCMReturnCode res;
 
 			// A null current item means this is the first call or the first call after Reset, so

@@ -35,12 +35,12 @@ namespace MeltaTra.Client
     {
       get
       {
-        Repository tRepository = Repository;
-        if(tRepository != null)
+        Repository oRepository = Repository;
+        if(oRepository != null)
         {
           // Cached stream list only; unlike StreamCreatedEvent there is no refresh here, so a new
           // stream may give null.
-          return tRepository.Streams[StreamName];
+          return oRepository.Streams[StreamName];
         }
 
         return null;
@@ -54,12 +54,12 @@ namespace MeltaTra.Client
     {
       get
       {
-        Stream tStream = Stream;
-        if(tStream != null)
+        Stream oStream = Stream;
+        if(oStream != null)
         {
           // ChangeID is passed as it stands; each step returns null if the previous one could not
           // be resolved.
-          return tStream.SubmittedChangeset(ChangeID);
+          return oStream.SubmittedChangeset(ChangeID);
         }
 
         return null;

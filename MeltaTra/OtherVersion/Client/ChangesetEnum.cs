@@ -85,7 +85,7 @@ namespace MeltaTra.Client
 
 		public bool MoveNext()
 		{
-			SDK.TChangeset tChangeset = new Client.SDK.TChangeset();
+			SDK.TChangeset tChangeset = new SDK.TChangeset();
 			SDK.TPCMReturnCode res;
 
 			// A null current changeset means the first call or a call after Reset, so the fetch

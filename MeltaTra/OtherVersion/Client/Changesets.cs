@@ -145,9 +145,9 @@ namespace MeltaTra.Client
         {
             Changeset oChangeset = null;
 
-            foreach (Changeset oS in this)
+            foreach (Changeset oChangeTmp in this)
             {
-                oChangeset = oS;
+                oChangeset = oChangeTmp;
             }
 
             return (oChangeset);
@@ -163,7 +163,7 @@ namespace MeltaTra.Client
 				foreach (LocalChangeset oChange in this)
 				{
 					if (oChange.IsDefault)
-						return ((LocalChangeset) oChange);
+						return (oChange);
 				}
 					
 				return null;

@@ -182,9 +182,9 @@ namespace MeltaTra.Client
             get
             {
                 // Each read builds a new type enumerator and queries again; nothing is cached.
-                IssueTypeEnum oTypen = new IssueTypeEnum(m_oRepository.Connection);
+                IssueTypeEnum oTypes = new IssueTypeEnum(m_oRepository.Connection);
 
-                return oTypen.GetById(m_nTypeId);
+                return oTypes.GetById(m_nTypeId);
             }
         }
 
@@ -195,9 +195,7 @@ namespace MeltaTra.Client
         {
             get
             {
-                IssueFields oFields = new IssueFields(m_oRepository.Connection, m_nTypeId);
-
-                return oFields;
+                return new IssueFields(m_oRepository.Connection, m_nTypeId);
             }
         }
 
@@ -229,9 +227,9 @@ namespace MeltaTra.Client
             {
                 // State ids are looked up within this issue's type, so m_nStateId means something
                 // only together with m_nTypeId.
-                IssueStateEnum oStaten = new IssueStateEnum(m_oRepository.Connection, m_nTypeId);
+                IssueStateEnum oStates = new IssueStateEnum(m_oRepository.Connection, m_nTypeId);
 
-                return oStaten.GetById(m_nStateId);
+                return oStates.GetById(m_nStateId);
             }
         }
 
@@ -285,9 +283,7 @@ namespace MeltaTra.Client
         {
             get
             {
-				UserOrGroup oUser = new UserOrGroup(m_nUserId, m_oRepository.Connection);
-
-                return oUser;
+                return new UserOrGroup(m_nUserId, m_oRepository.Connection);
             }
         }
 

@@ -8,11 +8,11 @@ namespace MeltaTra.Client
     /// </summary>
     public class IssueActionEnum : System.Collections.IEnumerator
     {
+        private Connection m_oConnection = null;
         /// <summary>
         /// The native cursor m_nPos walks the action list; m_oCurrent being null marks that the
         /// walk has not started, so MoveNext calls GetFirst instead of GetNext.
         /// </summary>
-        private Connection m_oConnection = null;
         private IssueAction m_oCurrent = null;
         private IntPtr m_nPos;
         private UInt32 m_nIssueType;
@@ -77,11 +77,10 @@ namespace MeltaTra.Client
             // pcmSuccessButArrayTooSmall, yields null.
             if (retVal == SDK.TPCMReturnCode.pcmSuccess)
             {
-                IssueAction oIssueAction = new IssueAction(issAction.nId, issAction.nType, issAction.strName, issAction.strLabel,
+                return new IssueAction(issAction.nId, issAction.nType, issAction.strName, issAction.strLabel,
                    issAction.nEndState, issAction.tEndUserType, issAction.anValidEndUsers,issAction.anValidOperators,
                    issAction.anMandatoryFields, issAction.anNotifiedUsers, issAction.bNeedsDescription,
                    issAction.bRejectChanges, issAction.bRequiresChange, issAction.bRequiresTime, m_oConnection);
-                return oIssueAction;
             }
             else
             {

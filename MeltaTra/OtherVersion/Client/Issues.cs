@@ -285,10 +285,8 @@ namespace MeltaTra.Client
         {
             get
             {
-                Issue oIssue = this.ByRef(strIssueRef);
-
                 // may be null if the issueref can not be found
-                return oIssue;
+                return this.ByRef(strIssueRef);
             }
         }
 
@@ -299,10 +297,8 @@ namespace MeltaTra.Client
         {
             get
             {
-                Issue oIssue = this.ById(nIssueId);
-
                 // may be null if the issue id can not be found
-                return oIssue;
+                return this.ById(nIssueId);
             }
         }
 
@@ -365,8 +361,7 @@ namespace MeltaTra.Client
         {
             // The enumerator gets this set's own query handle, which is destroyed when this set is
             // disposed, and keeps this set alive.
-            IssueEnum oIter = m_oRepository == null ? new IssueEnum() : new IssueEnum(m_oRepository, IssueQueryHandle, this);
-            return oIter;
+            return m_oRepository == null ? new IssueEnum() : new IssueEnum(m_oRepository, IssueQueryHandle, this);
         }
 
         #endregion

@@ -7,10 +7,10 @@ namespace MeltaTra.Client
   /// </summary>
   public class ReposDeletedEvent
   {
+    public Connection Connection;
     /// <summary>
     /// Repos holds only the name, because the repository no longer exists once deleted.
     /// </summary>
-    public Connection Connection;
     public string Repos;
     /// <summary>
     /// The date and time the deletion occured.

@@ -15,18 +15,18 @@ namespace MeltaTra.Client
         private const string DLLNAME = "meltatra-ui.dll";
 
         /// <summary>Do not recurse when fetching child streams</summary>
-        public const uint StreamDataRecurseNone = (uint)0;
+        public const uint StreamDataRecurseNone = 0;
         
         /// <summary>Recurse into every kind of child stream when fetching child streams</summary>
         public const uint StreamDataRecurse = (uint)TStreamDataGetOption.pcmRecurseAll;
 
         // for PCM_CreateConnection - nOptions parameter
-        internal const int PCM_CONNOPT_ALLOC_USING_COM = 1;
         /// <summary>
         /// Values for the nOptions argument of PCM_CreateConnection and PCM_CreateConnectionByID.
         /// They are distinct bits, so they can be ORed together; the argument is uint, so cast
         /// before passing.
         /// </summary>
+        internal const int PCM_CONNOPT_ALLOC_USING_COM = 1;
         internal const int PCM_CONNOPT_USE_USERDB = 2;
 
         /// <summary>Point to the first connection in the connection list, if there is one</summary>
@@ -1317,14 +1317,14 @@ namespace MeltaTra.Client
         //----------------------
         // the structure TChangeItem
         //----------------------
+        /// <summary>
+        /// Structs without a StructLayout attribute get sequential layout by default, so field
+        /// order here must match the native struct exactly. Strings marshal as pointers to ANSI
+        /// text.
+        /// </summary>
         internal struct TChangeItem
         {
             internal uint nChangeID;
-            /// <summary>
-            /// Structs without a StructLayout attribute get sequential layout by default, so field
-            /// order here must match the native struct exactly. Strings marshal as pointers to ANSI
-            /// text.
-            /// </summary>
             internal string strChangeID;
             internal uint nItem;
             internal TPCMChangeItemType nType;
@@ -2000,7 +2000,7 @@ namespace MeltaTra.Client
         }
 
         //----------------------
-        // the structure SysEvent
+        // the structure TSysEvent
         //----------------------
         internal struct TSysEvent
         {

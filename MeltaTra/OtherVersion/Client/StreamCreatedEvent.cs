@@ -20,15 +20,15 @@ namespace MeltaTra.Client
       get
       {
         // A newly created repository may not be in the cached list yet.
-        Repository tRepos = this.Connection.Repositories[this.RepositoryName];
-        if(tRepos == null)
+        Repository oRepos = this.Connection.Repositories[this.RepositoryName];
+        if(oRepos == null)
         {
           // Refreshes so the repository list is reloaded, without reconnecting.
           this.Connection.RefreshConnection();
-          tRepos = this.Connection.Repositories[RepositoryName];
+          oRepos = this.Connection.Repositories[RepositoryName];
         }
 
-        return tRepos;
+        return oRepos;
       }
     }
 
@@ -36,16 +36,16 @@ namespace MeltaTra.Client
     {
       get
       {
-        Repository tRepository = this.Repository;
-        if (tRepository != null)
+        Repository oRepository = this.Repository;
+        if (oRepository != null)
         {
           // The stream may be newer than the cached stream list, so it is refreshed once and
           // looked up again.
-          Stream oStream = tRepository.Streams[StreamName];
+          Stream oStream = oRepository.Streams[StreamName];
           if(oStream == null)
           {
-            tRepository.RefreshStreams();
-            oStream = tRepository.Streams[StreamName];
+            oRepository.RefreshStreams();
+            oStream = oRepository.Streams[StreamName];
           }
 
           return oStream;
